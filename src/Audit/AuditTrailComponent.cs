@@ -5,7 +5,6 @@ using System.IO;
 using System.Globalization;
 using System.Timers;
 using System.Threading;
-using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting;
 
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;

@@ -1,6 +1,5 @@
 using System;
 using Zentevik.EvvaVex.Public.Exceptions;
-using Zentevik.EvvaVex.Private.Interfaces.Logging;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 
 namespace Zentevik.EvvaVex.Private.Base.SysLog

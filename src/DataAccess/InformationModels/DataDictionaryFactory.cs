@@ -1,6 +1,5 @@
 using System;
 
-using System.Runtime.Remoting.Lifetime;
 
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;

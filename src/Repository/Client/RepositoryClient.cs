@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting;
-using System.Runtime.Remoting.Lifetime;
 using System.Text;
 using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Base.Repository.Query;
