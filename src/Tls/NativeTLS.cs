@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Net.Sockets;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
-using Zentevik.EvvaVex.Private.Interfaces.Logging;
 using Zentevik.EvvaVex.Public.Exceptions;
 using System.Runtime.InteropServices;
 using Zentevik.EvvaVex.Private.Base.Utilities.IO;

@@ -50,7 +50,7 @@ namespace Zentevik.EvvaVex.Private.Base.Tls
 			// The native call reports failure by putting a negative code in the handle, so the low
 			// 32 bits are read back as a signed int; for example TLSInvalidSocket comes back as
 			// -16.
-			int rslt = (int)tlsServerSocketHandle.ToUInt32();
+			int rslt = (int)tlsServerSocketHandle.ToUInt64();
 			if ( NativeTLS.TLSErrBadCertificate == rslt )
 			{
 				throw new TLSException( "Bad Certificate name '" + myCertificate + "' specified" );
@@ -84,7 +84,7 @@ namespace Zentevik.EvvaVex.Private.Base.Tls
 			catch(Exception)
 			{}
 
-			int rslt = (int)tlsSocketHandle.ToUInt32();
+			int rslt = (int)tlsSocketHandle.ToUInt64();
 			if ( NativeTLS.TLSErrNegotiate == rslt )
 			{
 				throw new TLSException( "Negotiation error" );

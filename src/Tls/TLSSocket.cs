@@ -44,7 +44,7 @@ public class TLSSocket : Socket
     /// Default constructor
     /// </summary>
     private TLSSocket()
-        : base(AddressFamily.Unspecified, SocketType.Stream, ProtocolType.Tcp)
+        : base(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
     {
     }
 
@@ -53,7 +53,7 @@ public class TLSSocket : Socket
     /// </summary>
     /// <param name="tlsHandle"></param>
     protected internal TLSSocket(nuint tlsHandle)
-        : base(AddressFamily.Unspecified, SocketType.Stream, ProtocolType.Tcp)
+        : base(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
     {
         // Handle-based sockets skip the connect path, so certificate, mode and cipher stay at
         // their defaults until set.
@@ -75,7 +75,7 @@ public class TLSSocket : Socket
     /// <param name="checkCertificateUsage">checkCertificateUsage</param>
     /// <exception cref="TLSSocketException"></exception>
     public TLSSocket(string cert, int mode, int cipher, string host, int port, int negotiationTimeout, bool checkHostName, bool useAuthorizedNodeList, bool allowSelfSigned, bool checkCertificateUsage)
-        : base(AddressFamily.Unspecified, SocketType.Stream, ProtocolType.Tcp)
+        : base(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
     {
         IPAddress ipaddress = null;
         nuint socket = 0; /*IVCShandle to the socket */
@@ -124,7 +124,7 @@ public class TLSSocket : Socket
         // The native create call returns either a handle or a status code in the same value; the
         // value is truncated to 32 bits and read as signed so that negative library errors and
         // positive socket error codes can be told apart.
-        int info = (int)socket.ToUInt32();
+        int info = (int)socket.ToUInt64();
         // Any value not listed here is taken as a valid handle, so a new native error code must be
         // added as a case or it will be stored and used as a handle.
         switch (info)
