@@ -1,0 +1,11 @@
+namespace Zentevik.EvvaVex.Public.InformationModels.Audit
+{
+    /// <summary>
+    /// Start or stop.
+    /// </summary>
+    public enum IHEYr4ActorStartStopApplicationAction
+    {
+        Start,
+        Stop,
+    }
+}
