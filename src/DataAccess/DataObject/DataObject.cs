@@ -3,12 +3,8 @@ using System;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Courier.XmlCourier;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
-using Zentevik.EvvaVex.Public.Utilities.DataAccess;
-using Zentevik.EvvaVex.Public.Utilities.NumericTypes;
-using Zentevik.EvvaVex.Public.Utilities.ObservableTypes;
 
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Interfaces.Miscellaneous;
@@ -16,8 +12,6 @@ using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
-using Zentevik.EvvaVex.Private.Base.Utilities.NumericTypes;
-using Zentevik.EvvaVex.Private.InformationModels;
 
 
 namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
@@ -30,7 +24,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 	[VisibilityControl(Visibility = Visibility.PKG_VISIBLE)]
 	public class DataObject : ReadOnlyDataObject, IDataObject
 	{
-		public DataObject() : base(false)
+		public DataObject()
 		{
 		}
 

@@ -745,7 +745,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         public Delegate GetLocalEventHandler(Delegate[] list, Delegate value)
         {
             object o = value.Target;
-            if (RemotingServices.IsTransparentProxy(o))
+            if (false) // was RemotingServices.IsTransparentProxy(o): .NET 10 has no transparent proxies
             {
                 System.Reflection.MethodInfo methodValue = value.Method;
                 foreach (Delegate entry in list)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Runtime.CompilerServices;
 
-using Zentevik.EvvaVex.Public.Utilities.Collections;
 
 using Zentevik.EvvaVex.Public.Exceptions;
 
@@ -23,7 +22,6 @@ using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
 
 using Zentevik.EvvaVex.Private.Base.Utilities.Stream;
 
-using Zentevik.EvvaVex.Private.Base.Utilities.AuditSerializers;
 
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 
@@ -34,7 +32,6 @@ using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 
 using Zentevik.EvvaVex.Public.Utilities.Base.Native;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.ExtendedDataObject;
 
 namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 {

@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using Zentevik.EvvaVex.Private.Base.Error;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Public.Exceptions;
-using Zentevik.EvvaVex.Private.Base.Utilities.Parse;
 using Zentevik.EvvaVex.Private.Interfaces.Stream;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
-using Zentevik.EvvaVex.Private.Base.Utilities.Util;
 
 namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 {
@@ -333,7 +330,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
       }
       Eat(stream, '{');
       UnfinishedObjectTypeDef typeBuilder = builder.FindOrCreateUnfinishedObjectTypeDef(oTypeName);
-      DataObjectTypeDefinition definion = typeBuilder.GetObjectTypeDefinition();
+      DataObjectTypeDefinition definion = (DataObjectTypeDefinition) typeBuilder.GetObjectTypeDefinition();
       bool error = false;
       // 125 is the character '}', which closes the object type block.
       while(!stream.AcceptDelimiter(125))
@@ -493,7 +490,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
             }
             Eat(its, '{');
             UnfinishedModuleDef moduleBuilder = dictionaryBuilder.FindOrCreateUnfinishedModuleDef(moduleName);
-            DataModuleDefinition definition = moduleBuilder.GetModuleDefinition();
+            DataModuleDefinition definition = (DataModuleDefinition) moduleBuilder.GetModuleDefinition();
             while(!its.AcceptDelimiter(125))
             {
               UnfinishedAttributeTypeDef attribTypeBuilder = UnfinishedAttrTypeDefFromStream(its);

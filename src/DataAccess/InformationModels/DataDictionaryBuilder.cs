@@ -385,8 +385,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 
 					{
 					string message = "Attribute definition with name " + atdName + " not allowed with different tags 0x" +
-						Convert.ToString(conflictingAtd.Tag,16) + " and 0x" +
-						Convert.ToString(toBeAdded.Tag,16) + " in " +
+						System.Convert.ToString(conflictingAtd.Tag,16) + " and 0x" +
+						System.Convert.ToString(toBeAdded.Tag,16) + " in " +
 						DictionaryUtil.GetIDString((IDataDictionary) this.dictionary) + ".";
 					Log.LogNonRecoverableError(LogEvent.dataDictionaryConsistency,message);
 					this.failedVar = true;

@@ -13,7 +13,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
     using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
     using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 
-    public class DictionaryUtil
+    public partial class DictionaryUtil
 	{
 
 		/// <summary>

@@ -179,7 +179,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Repository
       {
         dictionary = ((IGetDataDictionary)originalConfig).Dictionary;
       }
-      IDataObject result = originalConfig;
+      IDataObject result = (IDataObject)originalConfig;
       result = DataItemsFactoryUtil.CopyDataObject(result, dictionary, "CONFIG");
       // The cast of originalConfig assumes that a modifiable hierarchical copy comes from a
       // hierarchical original.

@@ -15,23 +15,16 @@ using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Streamer;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Interfaces.Miscellaneous;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-using Zentevik.EvvaVex.Private.Interfaces.Utilities.Collections;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities.IO;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.Dictionary;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Graph;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer.Filter;
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
 using Zentevik.EvvaVex.Public.Utilities.Base;
-using Zentevik.EvvaVex.Public.Utilities.Base.ServiceToolkit;
-using Zentevik.EvvaVex.Public.Interfaces.Utilities;
-using Zentevik.EvvaVex.Public.Utilities.Base.RunTime;
-using Zentevik.EvvaVex.Public.Interfaces.Log;
 
 #endregion
 

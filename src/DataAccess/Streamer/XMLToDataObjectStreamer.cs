@@ -30,10 +30,8 @@ using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
 using Zentevik.EvvaVex.Public.Services.ServiceToolkit.Logging;
 
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.ObjectTypes;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit;
 using System.Xml;
-using Zentevik.EvvaVex.Private.Interfaces.DataAccess.ObjectTypes;
 
 namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
 {

@@ -7,6 +7,10 @@ namespace Zentevik.EvvaVex.Public.Exceptions
   /// </summary>
   public class FailException : Exception, IAlreadyLogged
   {
+    public FailException()
+    {
+    }
+
     public FailException(string message) : base(message)
     {
     }

@@ -51,6 +51,11 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
       return result;
     }
 
+    public string ContextName
+    {
+      get { return context; }
+    }
+
     /// <summary>The broker of a context; null means "DEFAULT".</summary>
     public static Broker GetBroker(string context)
     {

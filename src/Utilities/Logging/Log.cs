@@ -8,6 +8,11 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Logging
   /// </summary>
   public static class Log
   {
+    /// <summary>The data-object verifier's log levels: nothing, per object, per attribute.</summary>
+    public const int NONE = 0;
+    public const int OBJECT = 1;
+    public const int ATTRIBUTE = 2;
+
     private static readonly object writeLock = new object();
 
     private static void Write(string level, BaseLogEvent logEvent, string message, Exception e)

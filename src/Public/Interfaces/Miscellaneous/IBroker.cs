@@ -5,6 +5,9 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Miscellaneous
   /// </summary>
   public interface IBroker
   {
+    /// <summary>The context this broker creates in.</summary>
+    string ContextName { get; }
+
     /// <summary>A new instance of the class the name maps to.</summary>
     object CreateInstance(string name);
 

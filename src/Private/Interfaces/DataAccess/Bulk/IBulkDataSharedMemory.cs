@@ -1,0 +1,16 @@
+using System;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
+using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
+
+namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
+{
+    /// <summary>
+    /// A bulk in a block of system shared memory, with stream, random, shared and put routes.
+    /// </summary>
+    public interface IBulkDataSharedMemory : IBulkDataStreamAccessUnsafe, IBulkDataRandomAccessUnsafe,
+        IBulkDataSystemSharedAccessUnsafe, IBulkDataSystemSharedPutUnsafe, IBulkDataStreamPutUnsafe, IBulkDataIdent, IDisposable
+    {
+        /// <summary>The shared memory block holding the bulk.</summary>
+        ISharedMemory UnderlyingBulkMemory { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Zentevik.EvvaVex.Private.Interfaces.Dicom.DataAccess
+{
+    /// <summary>
+    /// Maps between DICOM SOP Class UIDs and data object types.
+    /// </summary>
+    public interface ISopTypeMapping
+    {
+        /// <summary>The object type for a SOP Class UID, or null when none is mapped.</summary>
+        string SopClassUIDToDataObjectType(string sopClassUID);
+
+        /// <summary>The SOP Class UIDs mapped to an object type, or null when none.</summary>
+        string[] DataObjectTypeToSopClassUID(string dataObjectType);
+    }
+}

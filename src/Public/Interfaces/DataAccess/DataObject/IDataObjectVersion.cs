@@ -1,0 +1,18 @@
+using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
+
+namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
+{
+    /// <summary>
+    /// Change counters of the package's own data object: one for attribute changes and one for
+    /// transient changes. Only that data object implements this, so it also carries the package-level
+    /// data object interface.
+    /// </summary>
+    public interface IDataObjectVersion : IPkgDataObject
+    {
+        /// <summary>Counts the changes of the attributes.</summary>
+        uint DataObjectVersion { get; }
+
+        /// <summary>Counts the transient changes of the attributes.</summary>
+        uint DataObjectTransientVersion { get; }
+    }
+}

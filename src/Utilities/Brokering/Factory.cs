@@ -1,0 +1,55 @@
+using Zentevik.EvvaVex.Private.Base.DataAccess.Repository;
+using Zentevik.EvvaVex.Private.Base.Utilities.Config;
+using Zentevik.EvvaVex.Public.Exceptions;
+
+namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
+{
+  /// <summary>
+  /// Platform-wide services: creating a class by name (as configuration data names it), the
+  /// repository factory and the configuration access layer.
+  /// </summary>
+  public static class Factory
+  {
+    private static readonly object factoryLock = new object();
+
+    private static DataRepositoryFactory dataRepositoryFactory;
+
+    /// <summary>
+    /// A new instance for the name through the "DEFAULT" broker: a name the broker table maps,
+    /// else a full class name.
+    /// </summary>
+    /// <exception cref="BrokerObjectCreationException">no class for the name, or its creation
+    /// failed</exception>
+    public static object CreateInstance(string name)
+    {
+      return Broker.GetBroker(Broker.DefaultContext).CreateInstance(name);
+    }
+
+    /// <summary>The one repository factory of the process.</summary>
+    public static DataRepositoryFactory DataRepositoryFactory
+    {
+      get
+      {
+        lock (factoryLock)
+        {
+          if (dataRepositoryFactory == null)
+          {
+            dataRepositoryFactory = new DataRepositoryFactory();
+          }
+          return dataRepositoryFactory;
+        }
+      }
+    }
+
+    /// <summary>The configuration access layer.</summary>
+    /// <exception cref="FailException">always for now: the configuration records come with the
+    /// configuration issue</exception>
+    public static ConfigurationAccessLayer ConfigurationAccessLayer
+    {
+      get
+      {
+        throw new FailException("no configuration");
+      }
+    }
+  }
+}

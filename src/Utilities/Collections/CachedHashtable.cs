@@ -1,0 +1,75 @@
+using System.Collections;
+
+namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
+{
+  /// <summary>
+  /// A Hashtable that remembers the last key looked up and its value, so repeated lookups of the
+  /// same key skip hashing. Any change to the table drops the remembered pair. The indexer returns
+  /// null for an absent key.
+  /// </summary>
+  public class CachedHashtable : Hashtable
+  {
+    private readonly object cacheLock = new object();
+
+    private object lastKey;
+
+    private object lastValue;
+
+    public CachedHashtable()
+    {
+    }
+
+    public override object this[object key]
+    {
+      get
+      {
+        lock (cacheLock)
+        {
+          if (lastKey != null && lastKey.Equals(key))
+          {
+            return lastValue;
+          }
+        }
+        object value = base[key];
+        lock (cacheLock)
+        {
+          lastKey = key;
+          lastValue = value;
+        }
+        return value;
+      }
+      set
+      {
+        DropCache();
+        base[key] = value;
+      }
+    }
+
+    public override void Add(object key, object value)
+    {
+      DropCache();
+      base.Add(key, value);
+    }
+
+    public override void Remove(object key)
+    {
+      DropCache();
+      base.Remove(key);
+    }
+
+    public override void Clear()
+    {
+      DropCache();
+      base.Clear();
+    }
+
+    private void DropCache()
+    {
+      lock (cacheLock)
+      {
+        lastKey = null;
+        lastValue = null;
+      }
+    }
+  }
+}

@@ -1,0 +1,43 @@
+using System.Globalization;
+using Zentevik.EvvaVex.Private.Base.Utilities.BootStrapping;
+
+namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
+{
+  /// <summary>
+  /// Keeps patient information (names, ids, ROIDs built from them) out of logs and messages
+  /// unless the setting "PatientAnonymization" / "logPatientInfo" is on (default off).
+  /// </summary>
+  public static class PatientAnonymization
+  {
+    private static readonly bool logPatientInfo = Wall.RootGetBoolean("PatientAnonymization", "logPatientInfo", false);
+
+    /// <summary>True when patient information may be logged as it is.</summary>
+    public static bool LogPatientInfo
+    {
+      get { return logPatientInfo; }
+    }
+
+    /// <summary>
+    /// The text itself when patient information may be logged; otherwise a stand-in
+    /// "anonymized-XXXXXXXX" (a fixed FNV-1a hash of the text, so equal texts stay recognisable
+    /// across messages). Null gives "null".
+    /// </summary>
+    public static string AnonymizePatientInfoForDeployment(this string text)
+    {
+      if (text == null)
+      {
+        return "null";
+      }
+      if (logPatientInfo)
+      {
+        return text;
+      }
+      uint hash = 2166136261;
+      foreach (char c in text)
+      {
+        hash = (hash ^ c) * 16777619;
+      }
+      return "anonymized-" + hash.ToString("X8", CultureInfo.InvariantCulture);
+    }
+  }
+}
