@@ -1,6 +1,8 @@
 using Zentevik.EvvaVex.Private.Base.DataAccess.Repository;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Public.Exceptions;
+using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
+using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
 {
@@ -50,6 +52,12 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
       {
         throw new FailException("no configuration");
       }
+    }
+
+    /// <summary>A new, empty ordered collection.</summary>
+    public static IOrderedCollection CreateIOrderedCollection()
+    {
+      return new OrderedCollection();
     }
   }
 }
