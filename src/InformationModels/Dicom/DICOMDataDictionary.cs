@@ -6,7 +6,6 @@ using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Private.Interfaces.Dicom.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 
-using Zentevik.EvvaVex.Private.DataAccess;
 using Zentevik.EvvaVex.Private.InformationModels;
 
 using Zentevik.EvvaVex.Public.Exceptions;
@@ -26,7 +25,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Dicom
     /// This data dictionary adds the possibility to store Private Data Elements (attributes).
     /// </summary>
 		/// <remarks>Class has method names in the form of GetXXX, which may be properties or methods.</remarks>
-    public class DICOMDataDictionary : DataDictionary, IDICOMDataDictionary
+    public class DICOMDataDictionary : DataDictionary, IDICOMDataDictionary, IDICOMDataDictionaryModify
     {
 
         #region private static fields

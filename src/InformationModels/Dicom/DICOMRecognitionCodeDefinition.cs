@@ -3,6 +3,7 @@ using System.Text;
 
 using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
+using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Interfaces.Dicom.DataAccess;
 using Zentevik.EvvaVex.Private.Interfaces.Stream;
 

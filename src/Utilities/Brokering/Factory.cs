@@ -1,5 +1,7 @@
 using Zentevik.EvvaVex.Private.Base.DataAccess.Repository;
+using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
+using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 using Zentevik.EvvaVex.Public.Exceptions;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
@@ -23,6 +25,12 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
     public static object CreateInstance(string name)
     {
       return Broker.GetBroker(Broker.DefaultContext).CreateInstance(name);
+    }
+
+    /// <summary>A new empty ordered collection.</summary>
+    public static IOrderedCollection CreateIOrderedCollection()
+    {
+      return new OrderedCollection();
     }
 
     /// <summary>The one repository factory of the process.</summary>

@@ -51,6 +51,19 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
       }
     }
 
+    /// <summary>Appends the elements the enumerator yields, from its current position on, that are not yet present.</summary>
+    public virtual void AddAllUnique(IEnumerator enumerator)
+    {
+      if (enumerator == null)
+      {
+        return;
+      }
+      while (enumerator.MoveNext())
+      {
+        AddUnique(enumerator.Current);
+      }
+    }
+
     public virtual void AddUnique(object element)
     {
       if (!Contains(element))

@@ -1,6 +1,10 @@
 using System;
 using System.Collections;
+using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
+using Zentevik.EvvaVex.Private.InformationModels;
+using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
+using Zentevik.EvvaVex.Public.InformationModels.Dicom;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
@@ -33,6 +37,104 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
                     return piimDictionary;
                 }
             }
+        }
+
+        private const string ConfigIndexFile = "InformationModels/Config/ConfigDataDictionaryIndex.apf";
+
+        private const string PIMIndexFile = "InformationModels/Pim/PIMDataDictionaryIndex.apf";
+
+        private const string DICOMIndexFile = "InformationModels/Dicom/DICOMDataDictionaryIndex.apf";
+
+        private static IDataDictionary pimMultiDictionary;
+
+        private static IDataDictionary piimDicomDictionary;
+
+        private static IDataDictionary completeMultiDictionary;
+
+        /// <summary>The configuration dictionary (InformationModels/Config), read once and cached.</summary>
+        public static IDataDictionary ConfigDictionary
+        {
+            get { return DataDictionaryFactory.GetCachedDataDictionary(null, ConfigIndexFile, InfoModelResourceLocator.assembly); }
+        }
+
+        /// <summary>The PIM (job and queue) dictionary (InformationModels/Pim), read once and cached.</summary>
+        public static IDataDictionary PIMDictionary
+        {
+            get { return DataDictionaryFactory.GetCachedDataDictionary(null, PIMIndexFile, InfoModelResourceLocator.assembly); }
+        }
+
+        /// <summary>
+        /// The dictionary of job data: the PIM dictionary, then the configuration and PIIM
+        /// dictionaries for the configuration and image data jobs carry.
+        /// </summary>
+        public static IDataDictionary PIMMultiDictionary
+        {
+            get
+            {
+                lock (piimLock)
+                {
+                    if (pimMultiDictionary == null)
+                    {
+                        pimMultiDictionary = CreateMultiDictionary(PIMDictionary, ConfigDictionary, PIIMDictionary);
+                    }
+                    return pimMultiDictionary;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The PIIM dictionary (with its SOP mapping) over the plain DICOM dictionary
+        /// (InformationModels/Dicom) as secondary, for DICOM attributes PIIM does not define.
+        /// </summary>
+        public static IDataDictionary PIIMDICOMDictionary
+        {
+            get
+            {
+                lock (piimLock)
+                {
+                    if (piimDicomDictionary == null)
+                    {
+                        IMultiDataDictionary multi = (IMultiDataDictionary)CreateMultiDictionary(PIIMDictionary, DICOMDictionary);
+                        multi.PrimaryPredefinedMappings = DICOMSOPConstants.sopToPIIMObjectHash;
+                        piimDicomDictionary = (IDataDictionary)multi;
+                    }
+                    return piimDicomDictionary;
+                }
+            }
+        }
+
+        /// <summary>Every model the platform knows: PIIM (with its SOP mapping), then DICOM, configuration and PIM.</summary>
+        public static IDataDictionary CompleteMultiDictionary
+        {
+            get
+            {
+                lock (piimLock)
+                {
+                    if (completeMultiDictionary == null)
+                    {
+                        IMultiDataDictionary multi = (IMultiDataDictionary)CreateMultiDictionary(PIIMDictionary, DICOMDictionary, ConfigDictionary, PIMDictionary);
+                        multi.PrimaryPredefinedMappings = DICOMSOPConstants.sopToPIIMObjectHash;
+                        completeMultiDictionary = (IDataDictionary)multi;
+                    }
+                    return completeMultiDictionary;
+                }
+            }
+        }
+
+        private static IDataDictionary DICOMDictionary
+        {
+            get { return DataDictionaryFactory.GetCachedDataDictionary(null, DICOMIndexFile, InfoModelResourceLocator.assembly); }
+        }
+
+        private static IDataDictionary CreateMultiDictionary(IDataDictionary primary, params IDataDictionary[] secondaries)
+        {
+            IMultiDataDictionary multi = (IMultiDataDictionary)Broker.GetBroker(Broker.DefaultContext).CreateInstance("IMultiDataDictionary");
+            multi.Init(primary);
+            foreach (IDataDictionary secondary in secondaries)
+            {
+                multi.AddSecondaryDataDictionary(secondary);
+            }
+            return (IDataDictionary)multi;
         }
 
         /// <summary>The attribute definition of the tag in the dictionary, or null (also for a null dictionary).</summary>
@@ -70,6 +172,16 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
                 }
             }
             return null;
+        }
+
+        /// <summary>The object type definition with this name in the dictionary, or null (also for a null name or dictionary).</summary>
+        public static IDataObjectTypeDefinition GetObjectTypeDefinition(string objectTypeName, IDataDictionary dictionary)
+        {
+            if (objectTypeName == null || dictionary == null || !dictionary.HasObjectTypeDefinition(objectTypeName))
+            {
+                return null;
+            }
+            return dictionary.GetObjectTypeDefinition(objectTypeName);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
@@ -42,5 +43,89 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return null;
     }
-  }
+  
+    /// <summary>The string under the tag (see GetStringValue), or defaultValue when there is none.</summary>
+    public static string GetStringValue(IDataObject dataObject, uint tag, string defaultValue)
+    {
+      string value = GetStringValue(dataObject, tag);
+      return value ?? defaultValue;
+    }
+
+    /// <summary>
+    /// Stores the string under the tag, with the DICOM VR the object (or its dictionary) has for
+    /// the tag; a null value stores the tag without a value.
+    /// </summary>
+    public static void SetStringValue(IDataObject dataObject, uint tag, string value)
+    {
+      IDataObjectDictionaryAccess access = dataObject as IDataObjectDictionaryAccess;
+      int dicomVr = access != null ? access.GetDICOMRepresentation(tag) : VR.NoVr;
+      if (value == null)
+      {
+        dataObject.SetAttributeNoValue(tag, (int)DorlelioRepresentation.ISTRING, dicomVr);
+      }
+      else
+      {
+        dataObject.SetString(tag, (int)DorlelioRepresentation.ISTRING, dicomVr, new string[] { value });
+      }
+    }
+
+    /// <summary>
+    /// The nested data objects under the tag: the elements of a data object array, or a single
+    /// nested data object as a one-element array; null when there is none.
+    /// </summary>
+    public static IDataObject[] GetDataObjectArrayValue(IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      IDataAttributeValue value = dataObject.GetAttributeValue(tag);
+      if (value is IDataObjectArray)
+      {
+        IDataObjectArray array = (IDataObjectArray)value;
+        int n = ((IDataAttributeValue)array).NrOfElements;
+        return n > 0 ? array.GetElementsRange(0, n - 1) : new IDataObject[0];
+      }
+      if (value is IDataObject)
+      {
+        return new IDataObject[] { (IDataObject)value };
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// The integers under the tag (an Int32 array or single value, or any other integer value
+    /// converted); found tells whether there were any. Null when not found.
+    /// </summary>
+    public static int[] GetInt32ArrayValue(IDataObject dataObject, uint tag, ref bool found)
+    {
+      found = false;
+      if (dataObject == null)
+      {
+        return null;
+      }
+      IDataAttributeValue value = dataObject.GetAttributeValue(tag);
+      int[] result = null;
+      if (value is IInt32Array)
+      {
+        IInt32Array array = (IInt32Array)value;
+        result = value.NrOfElements > 0 ? array.GetElementsRange(0, value.NrOfElements - 1) : new int[0];
+      }
+      else if (value is IInt32)
+      {
+        result = new int[] { ((IInt32)value).Value };
+      }
+      else if (value is IUInt32Array)
+      {
+        IUInt32Array array = (IUInt32Array)value;
+        result = value.NrOfElements > 0 ? System.Array.ConvertAll(array.GetElementsRange(0, value.NrOfElements - 1), v => unchecked((int)v)) : new int[0];
+      }
+      else if (value is IUInt32)
+      {
+        result = new int[] { unchecked((int)((IUInt32)value).Value) };
+      }
+      found = result != null;
+      return result;
+    }
+}
 }

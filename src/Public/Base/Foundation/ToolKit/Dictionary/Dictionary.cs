@@ -18,7 +18,7 @@ namespace Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.Dictionary
         /// <summary>The dictionary of every model the platform knows, for lookups across models.</summary>
         public static IDataDictionary CompleteMultiDictionary
         {
-            get { return DAIDictionaryUtil.PIIMDictionary; }
+            get { return DAIDictionaryUtil.CompleteMultiDictionary; }
         }
 
         public static IDataAttributeDefinition GetAttributeDefinition(uint tag, IDataDictionary dictionary)
