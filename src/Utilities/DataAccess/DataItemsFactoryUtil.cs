@@ -61,8 +61,9 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
     }
 
     /// <summary>
-    /// A new data object of the given type and dictionary, created in the broker context
-    /// ("DEFAULT" for null).
+    /// A new persistent (so also hierarchical) data object of the given type and dictionary,
+    /// created in the broker context ("DEFAULT" for null): the streamers read hierarchical and
+    /// persistent objects through it, adding children and setting the ROID.
     /// </summary>
     public static IDataObject CreateDataObject(string type, IDataDictionary dictionary, string context)
     {
@@ -82,7 +83,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
 
     private static IDataObject CreateDataObject(string type, IDataDictionary dictionary, IBroker broker)
     {
-      IDataObject dataObject = CreateIDataObject(broker);
+      IDataObject dataObject = (IDataObject)(broker ?? Broker.GetBroker(Broker.DefaultContext)).CreateInstance(DataAccessAliases.IPersistentDataObjectAlias);
       if (dataObject is IPkgDataObject)
       {
         ((IPkgDataObject)dataObject).Init(type, dictionary);

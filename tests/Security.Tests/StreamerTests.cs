@@ -1,0 +1,89 @@
+using System.IO;
+using Xunit;
+using Zentevik.EvvaVex.Private.Base.DataAccess.Streamer;
+using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
+using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
+using Zentevik.EvvaVex.Public.Exceptions;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+
+namespace Zentevik.EvvaVex.Tests
+{
+  public class StreamerTests
+  {
+    // A root with the sample attributes and two children, one with a child of its own.
+    private static IHierarchicalDataObjectModify Tree()
+    {
+      IHierarchicalDataObjectModify root = Node(null);
+      ((IDataObject) root).InitFrom(DataObjectTests.Sample());
+      IHierarchicalDataObjectModify series = Node("SERIES"), image = Node("IMAGE");
+      series.SetString(0x0020000E, VR.String, -1, new[] { "1.2.3" });
+      image.SetInt32(0x00200013, VR.Int32, -1, new[] { 7 });
+      series.AddChild(image);
+      root.AddChild(series);
+      root.AddChild(Node("SERIES"));
+      return root;
+    }
+
+    private static IHierarchicalDataObjectModify Node(string type)
+    {
+      IHierarchicalDataObjectModify node = (IHierarchicalDataObjectModify) Broker.GetBroker("DEFAULT").CreateInstance("IHierarchicalDataObjectModify");
+      if (type != null) node.Init(type);
+      return node;
+    }
+
+    private static void AssertSameTree(IHierarchicalDataObject expected, IHierarchicalDataObject actual)
+    {
+      Assert.Equal(expected.Type, actual.Type);
+      Assert.Equal(CompareResult.Equal, DataObjectTests.Compare(expected, actual));
+      Assert.Equal(expected.NumberOfChildren, actual.NumberOfChildren);
+      for (int i = 0; i < expected.NumberOfChildren; i++)
+      {
+        AssertSameTree((IHierarchicalDataObject) expected.Children[i], (IHierarchicalDataObject) actual.Children[i]);
+      }
+    }
+
+    [Fact]
+    public void BinaryStreamersRoundTripATree()
+    {
+      IHierarchicalDataObjectModify tree = Tree();
+      MemoryStream stream = new MemoryStream();
+      new DataObjectToBinaryStreamer().WriteHierarchicalDataObject(stream, tree);
+      stream.Position = 0;
+      IHierarchicalDataObject back = new BinaryToDataObjectStreamer().ReadHierarchicalDataObject(stream);
+      AssertSameTree(tree, back);
+      Assert.Equal(new byte[] { 1, 2, 3, 4 }, Bytes(back));
+    }
+
+    [Fact]
+    public void BinaryReaderRejectsAnotherVersion()
+    {
+      MemoryStream stream = new MemoryStream();
+      new DataObjectToBinaryStreamer().WriteDataObject(stream, DataObjectTests.Sample());
+      byte[] bytes = stream.ToArray();
+      bytes[0] = 2;
+      Assert.Throws<FailException>(() => new BinaryToDataObjectStreamer().ReadDataObject(new MemoryStream(bytes)));
+    }
+
+    [Fact]
+    public void TextStreamerWritesEachAttribute()
+    {
+      StringWriter writer = new StringWriter();
+      new DataObjectToTextStreamer().WriteHierarchicalDataObject(writer, Tree());
+      string text = writer.ToString();
+      Assert.StartsWith("PATIENT HierarchicalDataObject {", text);
+      foreach (string expected in new[] { "Doe^John", "512", "1.5", "CT", "T-04000", "1.2.3", "CHILDREN" })
+      {
+        Assert.Contains(expected, text);
+      }
+    }
+
+    private static byte[] Bytes(IDataObject obj)
+    {
+      IBulkDataAccess bulk = (IBulkDataAccess) obj.GetBulkData(0x7FE00010)[0];
+      byte[] bytes = new byte[bulk.Size];
+      bulk.GetBulk(bytes.Length, ref bytes);
+      return bytes;
+    }
+  }
+}
