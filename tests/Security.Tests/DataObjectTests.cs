@@ -26,16 +26,16 @@ namespace Zentevik.EvvaVex.Tests
     internal static IDataObject Sample()
     {
       IDataObject obj = Make("PATIENT");
-      obj.SetInt32(0x00280010, VR.Int32, -1, new[] { 512 });
-      obj.SetDouble(0x00181050, VR.DoubleArray, -1, new[] { 1.5, -2.25 });
+      obj.SetInt32(0x00111001, VR.Int32, -1, new[] { 512 });
+      obj.SetDouble(0x00111002, VR.DoubleArray, -1, new[] { 1.5, -2.25 });
       obj.SetString(0x00100010, VR.String, -1, new[] { "Doe^John" });
-      obj.SetString(0x00080060, VR.StringArray, -1, new[] { "CT", "MR" });
+      obj.SetString(0x00111003, VR.StringArray, -1, new[] { "CT", "MR" });
       IDataObject nested = Make("CODE");
       nested.SetString(0x00080100, VR.String, -1, new[] { "T-04000" });
       obj.SetDataObject(0x00400260, VR.DataObject, -1, new[] { nested });
       IDataObject item1 = Make("ITEM"), item2 = Make("ITEM");
-      item1.SetInt16(0x00200013, VR.Int16, -1, new short[] { 1 });
-      item2.SetInt16(0x00200013, VR.Int16, -1, new short[] { 2 });
+      item1.SetInt16(0x00111004, VR.Int16, -1, new short[] { 1 });
+      item2.SetInt16(0x00111004, VR.Int16, -1, new short[] { 2 });
       obj.SetDataObject(0x00081115, VR.DataObjectArray, -1, new[] { item1, item2 });
       IBulkData bulk = Make<IBulkData>("IBulkData");
       ((Zentevik.EvvaVex.Private.Base.DataAccess.Bulk.BulkData) bulk).Init(new byte[] { 1, 2, 3, 4 });
@@ -53,23 +53,23 @@ namespace Zentevik.EvvaVex.Tests
     {
       IDataObject obj = Sample();
       Assert.Equal(7, obj.NumberOfAttributes);
-      Assert.Equal(new[] { 512 }, obj.GetInt32(0x00280010));
-      Assert.Equal(new[] { 1.5, -2.25 }, obj.GetDouble(0x00181050));
+      Assert.Equal(new[] { 512 }, obj.GetInt32(0x00111001));
+      Assert.Equal(new[] { 1.5, -2.25 }, obj.GetDouble(0x00111002));
       Assert.Equal(new[] { "Doe^John" }, obj.GetString(0x00100010));
-      Assert.Equal(new[] { "CT", "MR" }, obj.GetString(0x00080060));
+      Assert.Equal(new[] { "CT", "MR" }, obj.GetString(0x00111003));
       Assert.Equal("T-04000", obj.GetDataObject(0x00400260)[0].GetString(0x00080100)[0]);
       IDataObject[] items = obj.GetDataObject(0x00081115);
-      Assert.Equal(new short[] { 2 }, items[1].GetInt16(0x00200013));
+      Assert.Equal(new short[] { 2 }, items[1].GetInt16(0x00111004));
       Assert.Equal(4L, obj.GetBulkData(0x7FE00010)[0].Size);
-      Assert.Equal(VR.StringArray, obj.GetAttribute(0x00080060).DORLELIORepresentation);
+      Assert.Equal(VR.StringArray, obj.GetAttribute(0x00111003).DORLELIORepresentation);
 
       IDataObject copy = Make<IDataObject>("IDataObject");
       copy.InitFrom(obj);
       Assert.Equal(CompareResult.Equal, Compare(obj, copy));
       Assert.Equal(CompareResult.Equal, Compare((IDataObject) ((Zentevik.EvvaVex.Private.Base.DataAccess.DataObject.DataObject) obj).Copy(), obj));
-      copy.SetInt32(0x00280010, VR.Int32, -1, new[] { 256 });
+      copy.SetInt32(0x00111001, VR.Int32, -1, new[] { 256 });
       Assert.NotEqual(CompareResult.Equal, Compare(obj, copy));
-      Assert.Equal(new[] { 512 }, obj.GetInt32(0x00280010));
+      Assert.Equal(new[] { 512 }, obj.GetInt32(0x00111001));
     }
 
     [Fact]
