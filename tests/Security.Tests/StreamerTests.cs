@@ -18,7 +18,7 @@ namespace Zentevik.EvvaVex.Tests
       ((IDataObject) root).InitFrom(DataObjectTests.Sample());
       IHierarchicalDataObjectModify series = Node("SERIES"), image = Node("IMAGE");
       series.SetString(0x0020000E, VR.String, -1, new[] { "1.2.3" });
-      image.SetInt32(0x00200013, VR.Int32, -1, new[] { 7 });
+      image.SetInt32(0x00111004, VR.Int32, -1, new[] { 7 });
       series.AddChild(image);
       root.AddChild(series);
       root.AddChild(Node("SERIES"));
@@ -66,13 +66,36 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void XmlStreamersRoundTripATree()
+    {
+      IHierarchicalDataObjectModify tree = Tree();
+      StringWriter writer = new StringWriter();
+      DataObjectToXMLStreamer xml = new DataObjectToXMLStreamer();
+      xml.WriteBulkValues(true);
+      xml.WriteHierarchicalDataObject(writer, tree);
+      IHierarchicalDataObject back = new XMLToDataObjectStreamer().ReadHierarchicalDataObject(new StringReader(writer.ToString()));
+      AssertSameTree(tree, back);
+      Assert.Equal(new byte[] { 1, 2, 3, 4 }, Bytes(back));
+    }
+
+    [Fact]
+    public void XmlPersistentObjectNeedsRoid()
+    {
+      string xml = "<PersistentDataObject ObjectType=\"STUDY\"></PersistentDataObject>";
+      Assert.Throws<FailException>(() => new XMLToDataObjectStreamer().ReadPersistentDataObject(new StringReader(xml)));
+      IPersistentDataObject study = new XMLToDataObjectStreamer().ReadPersistentDataObject(new StringReader(xml.Replace("STUDY\"", "STUDY\" ROID=\"r1\"")));
+      Assert.Equal("r1", study.ROID);
+    }
+
+    [Fact]
     public void TextStreamerWritesEachAttribute()
     {
       StringWriter writer = new StringWriter();
       new DataObjectToTextStreamer().WriteHierarchicalDataObject(writer, Tree());
       string text = writer.ToString();
       Assert.StartsWith("PATIENT HierarchicalDataObject {", text);
-      foreach (string expected in new[] { "Doe^John", "512", "1.5", "CT", "T-04000", "1.2.3", "CHILDREN" })
+      foreach (string expected in new[] { "0x00100010  {\"Doe^John\"}", "0x00111001  { 512 }", "-2.25", "\"MR\"",
+        "0x00081115  {", "CODE DataObject {", "0x00080100  {\"T-04000\"}", "(size 4 bytes)", "IMAGE HierarchicalDataObject {" })
       {
         Assert.Contains(expected, text);
       }
