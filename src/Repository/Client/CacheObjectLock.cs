@@ -4,7 +4,6 @@ using System.Text;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities.Collections.Generic;
-using Zentevik.EvvaVex.Public.Interfaces.Utilities.Collections.Generic;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Interfaces.Dicom.Piim;
 

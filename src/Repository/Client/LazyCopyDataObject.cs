@@ -93,7 +93,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                             // NOTE: we must lookup the attribute type in the database dictionary; not the data
                             // object's dictionary :-)
                             var dictionary = Dictionary;
-                            var attribute = dictionary.GetAttributeDefinition(tag);
+                            var attribute = dictionary[tag];
                             if (attribute != null)
                             {
                                 vr.dorlelioVR = (short)attribute.Representation;

@@ -1,15 +1,10 @@
 using System;
 using System.Collections;
 using System.Text;
-using Zentevik.EvvaVex.Private.Base.BusinessEntities.Log;
-using Zentevik.EvvaVex.Private.Base.Utilities.AuditSerializers;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
-using Zentevik.EvvaVex.Private.Interfaces.Auditing.Auditors;
-using Zentevik.EvvaVex.Private.Interfaces.Config.Parameter;
 using Zentevik.EvvaVex.Private.Interfaces.Config.Setting;
-using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Log;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository.Client;
 using Zentevik.EvvaVex.Private.Interfaces.Dicom.Piim;
@@ -19,7 +14,6 @@ using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
-using Zentevik.EvvaVex.Private.Interfaces.Job.Performer;
 
 namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 {

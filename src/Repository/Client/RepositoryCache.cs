@@ -940,7 +940,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             IPersistentDataObject retrievedObject;
             try
             {
-                retrievedObject = connection.AccessObject(roid);
+                retrievedObject = ((IDataAccess)connection).AccessObject(roid);
             }
             catch (NotPresentException nfe)
             {
@@ -972,7 +972,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             IList retrievedObjects;
             try
             {
-                retrievedObjects = connection.AccessObjects(roids);
+                retrievedObjects = ((IDataAccess)connection).AccessObjects(roids);
             }
             catch (NotPresentException nfe)
             {

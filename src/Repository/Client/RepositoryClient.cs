@@ -1258,7 +1258,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 nativeIntermediateQueryResult = theNativeIntermediateQueryResult;
                 // The intermediate result is also the evaluator, so one native object serves both
                 // roles.
-                nativeEvaluator = nativeIntermediateQueryResult;
+                nativeEvaluator = (IDataQueryEvaluate)nativeIntermediateQueryResult;
                 this.outer = outer;
             }
 

@@ -6,24 +6,19 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
     using Zentevik.EvvaVex.Public.Exceptions;
     using Zentevik.EvvaVex.Public.Utilities;
-    using Zentevik.EvvaVex.Private.Utilities;
     using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
     using Zentevik.EvvaVex.Private.Interfaces.Utilities;
     using Zentevik.EvvaVex.Public.Interfaces.DataAccess;
-    using Zentevik.EvvaVex.Public.InformationModels.v1;
     using Zentevik.EvvaVex.Public.Interfaces.Services;
-    using Zentevik.EvvaVex.Public.Base.Foundation.Generic;
     using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository;
     using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
     using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
     using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
     using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
     using IDataObjectFactory = Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.IDataObjectFactory;
-    using Zentevik.EvvaVex.Public.Interfaces.Log;
     using Zentevik.EvvaVex.Private.Interfaces;
     using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository.Client;
     using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
-    using Zentevik.EvvaVex.Public.InformationModels.v2;
 
     /// <summary>
     ///   Caches object types and tags defined in the database.

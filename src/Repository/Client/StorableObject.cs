@@ -2850,7 +2850,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             notifier.AttributesChanged( new uint[]{tag}, new IDataAttributeValue[]{val} );
         }
 
-        private void NotifyAttributeAdded( IDataObject source, uint tag )
+        private void NotifyAttributeAdded( IDataObjectWriteAccess source, uint tag )
         {
             DataObjectNotifier notifier = dataObjectNotifier;
             if ( notifier == null )
@@ -2858,7 +2858,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 return;
             }
             
-            IDataAttributeValue val = source.GetAttributeValue( tag );
+            IDataAttributeValue val = ((IDataObjectReadAccess) source).GetAttributeValue( tag );
             
             notifier.AttributesAdded( new uint[]{tag}, new IDataAttributeValue[]{val} );
         }

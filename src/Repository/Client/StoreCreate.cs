@@ -680,7 +680,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             if(storable != null)
             {   // Include "identity" tests so another child cannot sneek in while the parent key is updated in cache
                 // Key is contaminated with cache if set ... force set it before anything else
-                dataObject = storable.OriginalDataObject;
+                dataObject = (IPersistentDataObject)storable.OriginalDataObject;
                 key = storable.Key;
                 var par = storable.TryGetParentKey;
                 storable = par == null ? null : par.StorableObject;

@@ -12,12 +12,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
-using Zentevik.EvvaVex.Private.Base.Repository.Services;
 using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Base.Utilities.DevTools;
-using Zentevik.EvvaVex.Private.Base.Utilities.ObjectModel;
 using Zentevik.EvvaVex.Private.Interfaces;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Exceptions;
@@ -216,14 +213,14 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 			dn.AttributesChanged(new uint[] { tag }, new IDataAttributeValue[] { dal });
 		}
 
-		private void NotifyAttributeAdded(IDataObject source, uint tag)
+		private void NotifyAttributeAdded(IDataObjectWriteAccess source, uint tag)
 		{
 			DataObjectNotifier dn = dataObjectNotifier;
 			if (dn == null)
 			{
 				return;
 			}
-			IDataAttributeValue dal = source.GetAttributeValue(tag);
+			IDataAttributeValue dal = ((IDataObjectReadAccess)source).GetAttributeValue(tag);
 			dn.AttributesAdded(new uint[] { tag }, new IDataAttributeValue[] { dal });
 		}
 

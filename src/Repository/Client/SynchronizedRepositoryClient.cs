@@ -9,7 +9,6 @@ using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels; 
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Query;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
-using Zentevik.EvvaVex.Public.Interfaces.Log;
 
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels; 
@@ -127,6 +126,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         internal static InvokeOnThread EventThread = new InvokeOnThread("RepositoryClientEvents");
 
         private static bool eventingGenerallyEnabled = true;
+        private const string Root_ObjectType = "Root";
 
         #endregion
 
@@ -224,7 +224,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             }
 
             IHierarchicalDataObject root = Root;
-            if (LogEvent.details.IsOn && root != null) Log.LogInfo(LogEvent.details, "Accessed root " + root.ROID);
+            if (LogEvent.details.IsOn && root != null) Log.LogInfo(LogEvent.details, "Accessed root " + ((IPersistentDataObject)root).ROID);
 
             // create the event subscribers if the connection supports it
             if (eventConnection != null)

@@ -248,7 +248,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 			subscribedChildrenEvents = false;
 			subscribedAnnotatedEvents = false;
 			// Only levels below Observation subscribe to child events.
-			if( ObjectTypeLevel < ObjectLevel.Observation )
+			if( ObjectTypeLevel < ObjectTypeLevel.Observation )
 			{
 				IDataChildrenEvents children = OriginalDataObject as IDataChildrenEvents;
 				if( children != null )

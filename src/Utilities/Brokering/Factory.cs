@@ -5,6 +5,8 @@ using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+using Zentevik.EvvaVex.Private.Base.DataAccess.Repository.Transfer.ObjectProcess;
+using Zentevik.EvvaVex.Private.Interfaces.Process;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
 {
@@ -27,6 +29,18 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
     public static object CreateInstance(string name)
     {
       return Broker.GetBroker(Broker.DefaultContext).CreateInstance(name);
+    }
+
+    /// <summary>A new processor for export pulls (over a pull tree).</summary>
+    public static IPIIM2DICOMProcessor CreateIPIIM2DICOMProcessor()
+    {
+      return new PIIM2DICOMProcessor();
+    }
+
+    /// <summary>A new processor for import pulls (over a source connection).</summary>
+    public static IDICOM2PIIMProcessor CreateIDICOM2PIIMProcessor()
+    {
+      return new DICOM2PIIMProcessor();
     }
 
     /// <summary>A new empty ordered collection.</summary>

@@ -19,6 +19,23 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
     {
     }
 
+    /// <summary>Adds the elements to target (a list): target[index], target[index + 1] ... are set or appended.</summary>
+    public void CopyTo(IList<T> target, int index)
+    {
+      foreach (T element in this)
+      {
+        if (index < target.Count)
+        {
+          target[index] = element;
+        }
+        else
+        {
+          target.Add(element);
+        }
+        index++;
+      }
+    }
+
     /// <summary>Adds every element of the other set.</summary>
     public void AddAll(GenericSet<T> other)
     {

@@ -84,6 +84,12 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
       }
     }
 
+    /// <summary>Copies the values, in ascending key order, into array from index on.</summary>
+    public void CopyTo(object[] array, int index)
+    {
+      Array.Copy(values, 0, array, index, count);
+    }
+
     public bool Contains(uint key)
     {
       return IndexOf(key) >= 0;

@@ -35,5 +35,17 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
     {
       Keys.CopyTo(keys, 0);
     }
+
+    /// <summary>Copies the keys into keys from index on, in the dictionary's order.</summary>
+    public void CopyKeysTo(uint[] keys, int index)
+    {
+      Keys.CopyTo(keys, index);
+    }
+
+    /// <summary>Copies the values into values from index on, in the same order as CopyKeysTo.</summary>
+    public void CopyValuesTo(T[] values, int index)
+    {
+      Values.CopyTo(values, index);
+    }
   }
 }

@@ -151,6 +151,29 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       return CompareResult.Equal;
     }
 
+    /// <summary>
+    /// Compares two objects on the given tags only, in the order given: the first tag whose values
+    /// differ decides (a missing value sorts before a present one); Equal when all agree.
+    /// </summary>
+    public static CompareResult CompareObjectsOnTags(IPersistentDataObject first, IPersistentDataObject second, uint[] tags)
+    {
+      if (first == null || second == null)
+      {
+        return CompareNulls(first, second);
+      }
+      foreach (uint tag in tags)
+      {
+        IDataAttributeValue firstValue = first.GetAttributeValue(tag);
+        IDataAttributeValue secondValue = second.GetAttributeValue(tag);
+        CompareResult result = firstValue == null || secondValue == null ? CompareNulls(firstValue, secondValue) : firstValue.Compare(secondValue);
+        if (result != CompareResult.Equal)
+        {
+          return result;
+        }
+      }
+      return CompareResult.Equal;
+    }
+
     private static CompareResult CompareArrays<T>(T[] first, T[] second) where T : IComparable<T>
     {
       if (first == null || second == null)

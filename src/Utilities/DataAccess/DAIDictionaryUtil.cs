@@ -216,10 +216,10 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
         }
 
         /// <summary>
-        /// The definition of the tag among the attributes of the object type, its super types and
-        /// its parent types up to the root; null when none of them defines it.
+        /// The object type that defines the tag, searched in the object type, its super types and
+        /// its parent types (and their super types) up to the root; null when none of them defines it.
         /// </summary>
-        public static IDataObjectAttributeDefinition SearchAttributeInHierarchy(uint tag, IDataDictionary dictionary, string objectType)
+        public static IDataObjectTypeDefinition SearchAttributeInHierarchy(uint tag, IDataDictionary dictionary, string objectType)
         {
             if (dictionary == null || objectType == null)
             {
@@ -227,23 +227,53 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
             }
             for (IDataObjectTypeDefinition level = dictionary.GetObjectTypeDefinition(objectType); level != null; level = level.Parent)
             {
-                for (IDataObjectTypeDefinition type = level; type != null; type = type.Super)
+                IDataObjectTypeDefinition found = SearchAttributeInSuperTypes(tag, level);
+                if (found != null)
                 {
-                    IList definitions = type.AttributeDefinitions;
-                    if (definitions == null)
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The object type that defines the tag, searched in the named object type and its super
+        /// types only (not its parents); null when they do not define it.
+        /// </summary>
+        public static IDataObjectTypeDefinition SearchAttributeAtLevel(uint tag, IDataDictionary dictionary, string objectType)
+        {
+            if (dictionary == null || objectType == null)
+            {
+                return null;
+            }
+            return SearchAttributeInSuperTypes(tag, dictionary.GetObjectTypeDefinition(objectType));
+        }
+
+        private static IDataObjectTypeDefinition SearchAttributeInSuperTypes(uint tag, IDataObjectTypeDefinition typeDefinition)
+        {
+            for (IDataObjectTypeDefinition type = typeDefinition; type != null; type = type.Super)
+            {
+                IList definitions = type.AttributeDefinitions;
+                if (definitions == null)
+                {
+                    continue;
+                }
+                foreach (IDataAttributeDefinition definition in definitions)
+                {
+                    if (definition.Tag == tag)
                     {
-                        continue;
-                    }
-                    foreach (IDataAttributeDefinition definition in definitions)
-                    {
-                        if (definition.Tag == tag)
-                        {
-                            return definition;
-                        }
+                        return type;
                     }
                 }
             }
             return null;
+        }
+
+        /// <summary>The name of the topmost super type of the named type (the type itself when it has none); null when the dictionary does not know it.</summary>
+        public static string GetTopSuperObjectType(string objectType, IDataDictionary dictionary)
+        {
+            IDataObjectTypeDefinition top = dictionary == null || objectType == null ? null : GetTopSuperObjectTypeDef(dictionary.GetObjectTypeDefinition(objectType));
+            return top == null ? null : top.Name;
         }
     }
 }

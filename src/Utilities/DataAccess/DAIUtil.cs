@@ -46,6 +46,69 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       return null;
     }
   
+    /// <summary>
+    /// The nested data object under the tag (the value itself, not a copy), or the first element
+    /// of a data object array; null when absent.
+    /// </summary>
+    public static IDataObject GetDataObjectValue(IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      IDataAttributeValue value = dataObject.GetAttributeValue(tag);
+      if (value is IDataObject)
+      {
+        return (IDataObject)value;
+      }
+      IDataObjectArray array = value as IDataObjectArray;
+      return array != null && array.NrOfElements > 0 ? array[0] : null;
+    }
+
+    /// <summary>The unsigned 16-bit value under the tag (first element of an array); 0 when absent or of another kind.</summary>
+    public static int GetUInt16Value(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = dataObject == null ? null : dataObject.GetAttributeValue(tag);
+      if (value is IUInt16)
+      {
+        return ((IUInt16)value).Value;
+      }
+      if (value is IInt16)
+      {
+        return (ushort)((IInt16)value).Value;
+      }
+      return 0;
+    }
+
+    /// <summary>
+    /// The whole number under the tag, held as a 16-, 32- or 64-bit integer or as a decimal
+    /// string (e.g. DICOM IS); 0 when absent or not a number. The dictionary is not needed: the
+    /// stored value says its own kind.
+    /// </summary>
+    public static int GetIntegerValue(IDataObject dataObject, IDataDictionary dictionary, uint tag)
+    {
+      IDataAttributeValue value = dataObject == null ? null : dataObject.GetAttributeValue(tag);
+      if (value is IInt32)
+      {
+        return ((IInt32)value).Value;
+      }
+      if (value is IUInt16)
+      {
+        return ((IUInt16)value).Value;
+      }
+      if (value is IInt16)
+      {
+        return ((IInt16)value).Value;
+      }
+      if (value is IInt64)
+      {
+        return checked((int)((IInt64)value).Value);
+      }
+      int result;
+      string text = StringOf(value);
+      return text != null && int.TryParse(text.Trim(), System.Globalization.NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out result) ? result : 0;
+    }
+
     /// <summary>The string under the tag (see GetStringValue), or defaultValue when there is none.</summary>
     public static string GetStringValue(IDataObject dataObject, uint tag, string defaultValue)
     {

@@ -169,6 +169,77 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
     }
 
+    /// <summary>
+    /// A shallow copy of the original: a new data object (broker context, "DEFAULT" for null) of
+    /// the same type holding the same attribute value objects, so the values are shared, not
+    /// copied. The copy gets the given dictionary, or the original's when null.
+    /// </summary>
+    public static IDataObject ShallowCopyDataObject(IDataObject original, IDataDictionary dictionary, string context)
+    {
+      if (original == null)
+      {
+        return null;
+      }
+      if (dictionary == null && original is IGetDataDictionary)
+      {
+        dictionary = ((IGetDataDictionary)original).Dictionary;
+      }
+      IDataObject copy = CreateIDataObject(Broker.GetBroker(context));
+      ReadOnlyDataObject target = copy as ReadOnlyDataObject;
+      if (target == null)
+      {
+        copy.InitFrom(original);
+        return copy;
+      }
+      target.Init(original.Type, dictionary);
+      foreach (uint tag in original.AttributeTags)
+      {
+        int dorlelioVr;
+        int dicomVr;
+        AttributeInfoUtil.GetStoredVRInformation(original, tag, out dorlelioVr, out dicomVr);
+        IDataAttributeValue value = original.GetAttributeValue(tag);
+        if (value != null)
+        {
+          target.SetAttributeValue(tag, dorlelioVr, dicomVr, value);
+        }
+        else
+        {
+          target.SetAttributeNoValue(tag, dorlelioVr, dicomVr);
+        }
+      }
+      return copy;
+    }
+
+    /// <summary>
+    /// Copies one attribute of the source with the given representations: a copy of its value
+    /// (see CopyAttributeValue) goes to valueTarget, a tag present without value is stored
+    /// without value in noValueTarget; an absent tag is skipped.
+    /// </summary>
+    public static void CopyAttribute(IDataObjectReadAccess source, uint tag, int dorlelioVr, int dicomVr,
+      ReadOnlyDataObject valueTarget, ReadOnlyDataObject noValueTarget)
+    {
+      CopyDataObjectAttribute(source, tag, dorlelioVr, dicomVr, valueTarget, noValueTarget, null, null);
+    }
+
+    /// <summary>
+    /// As CopyAttribute, where a nested data object value is deep-copied with the given
+    /// dictionary and broker context.
+    /// </summary>
+    public static void CopyDataObjectAttribute(IDataObjectReadAccess source, uint tag, int dorlelioVr, int dicomVr,
+      ReadOnlyDataObject valueTarget, ReadOnlyDataObject noValueTarget, IDataDictionary dictionary, string context)
+    {
+      IDataObject sourceObject = (IDataObject)source;
+      IDataAttributeValue value = sourceObject.GetAttributeValue(tag);
+      if (value != null)
+      {
+        valueTarget.SetAttributeValue(tag, dorlelioVr, dicomVr, CopyAttributeValue(value, dictionary, context));
+      }
+      else if (sourceObject.HasAttribute(tag))
+      {
+        noValueTarget.SetAttributeNoValue(tag, dorlelioVr, dicomVr);
+      }
+    }
+
     /// <summary>Stores a copy of the value (see CopyAttributeValue) under the tag of the
     /// target.</summary>
     public static void SetAttribute(ReadOnlyDataObject target, uint tag, int dorlelioVr, int dicomVr,

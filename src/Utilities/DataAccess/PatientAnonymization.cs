@@ -17,6 +17,25 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       get { return logPatientInfo; }
     }
 
+    /// <summary>The ROIDs of the list, each anonymized as a text (see the string form), joined by ", ".</summary>
+    public static string AnonymizePatientInfoForDeployment(System.Collections.IList roids)
+    {
+      if (roids == null)
+      {
+        return "null";
+      }
+      System.Text.StringBuilder result = new System.Text.StringBuilder();
+      foreach (object roid in roids)
+      {
+        if (result.Length > 0)
+        {
+          result.Append(", ");
+        }
+        result.Append(AnonymizePatientInfoForDeployment(roid == null ? null : roid.ToString()));
+      }
+      return result.ToString();
+    }
+
     /// <summary>
     /// The text itself when patient information may be logged; otherwise a stand-in
     /// "anonymized-XXXXXXXX" (a fixed FNV-1a hash of the text, so equal texts stay recognisable

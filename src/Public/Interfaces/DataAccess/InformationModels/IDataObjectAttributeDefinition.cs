@@ -1,8 +1,9 @@
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels
 {
     /// <summary>
-    /// An attribute definition as found among the attributes of an object type's hierarchy
-    /// (DAIDictionaryUtil.SearchAttributeInHierarchy); every IDataAttributeDefinition is one.
+    /// What a search for an attribute in an object type's hierarchy finds
+    /// (DAIDictionaryUtil.SearchAttributeInHierarchy gives the object type that defines it);
+    /// every IDataAttributeDefinition and IDataObjectTypeDefinition is one.
     /// </summary>
     public interface IDataObjectAttributeDefinition
     {

@@ -6,7 +6,7 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels
     /// The dictionary definition of a data object type: its name, place in the super/parent
     /// hierarchy and the attributes it holds.
     /// </summary>
-    public interface IDataObjectTypeDefinition
+    public interface IDataObjectTypeDefinition : IDataObjectAttributeDefinition
     {
         /// <summary>The object type name.</summary>
         string Name { get; }

@@ -26,6 +26,12 @@ namespace Zentevik.EvvaVex.Public.Services.ServiceToolkit.Logging
       return new StackTrace(1, true).ToString();
     }
 
+    /// <summary>The message, a line break and the current thread's stack (without this method's frame).</summary>
+    public static string GetStackTraceFromCurrentThread(string message)
+    {
+      return message + Environment.NewLine + new StackTrace(1, true).ToString();
+    }
+
     /// <summary>
     /// Appends the exception's type, message and stack trace, then those of each inner
     /// exception, one line each, every line starting with prefix (null for none). A null
