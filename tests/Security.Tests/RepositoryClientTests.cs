@@ -47,6 +47,77 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
+    [Fact]
+    public void StoresAndDeletesThroughTheClientWithTheCacheInStep()
+    {
+      RepositoryClient client = Open();
+      IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "P2");
+      IStorableObject root = client.RepositoryCache.RootObject;
+      int before = root.NumberOfChildKeys;
+      Assert.IsAssignableFrom<IStorableObject>(patient);
+
+      client.DeleteObject((IPersistentDataObject) ((IStorableObject) patient).OriginalDataObject);
+      Assert.Null(client.RepositoryCache.GetCachedStorableObject(patient.ROID));
+      Assert.Equal(before - 1, root.NumberOfChildKeys);
+      client.Close();
+    }
+
+    [Fact]
+    public void StoreCreateBuildsATreeInMemoryAndStoresIt()
+    {
+      RepositoryClient client = Open();
+      IRepositoryStoreCreate create = client.CreateAndStore;
+      IDataObject patient = create.CreateDataObject("Patient");
+      ((IHierarchicalDataObjectModify) patient).SetString(0x00100020, VR.String, -1, new[] { "P3" });
+      Assert.True(create.LinkChildToParent(client.Root, patient));
+      IPersistentDataObject storedPatient;
+      create.StoreObject(patient, (IPersistentDataObject) client.Root, out storedPatient);
+
+      IDataObject study = create.CreateDataObject("Study");
+      ((IHierarchicalDataObjectModify) study).SetString(0x0020000D, VR.String, -1, new[] { "3.1" });
+      Assert.True(create.LinkChildToParent(storedPatient, study));
+      Assert.Same(storedPatient, ((IHierarchicalDataObject) study).Parent);
+      IPersistentDataObject storedStudy;
+      create.StoreObject(study, storedPatient, out storedStudy);
+
+      IStorableObject cached = client.AccessStorableObjectForROID(storedPatient.ROID);
+      Assert.Equal("P3", DAI(cached, 0x00100020));
+      IStorableObject cachedStudy = ((IStorableObjectKey) cached.ChildKeys[0]).StorableObject;
+      Assert.Same(client.AccessStorableObjectForROID(storedStudy.ROID), cachedStudy);
+      Assert.Equal("3.1", DAI(cachedStudy, 0x0020000D));
+      client.Close();
+    }
+
+    [Fact]
+    public void QueriesThroughTheClientGiveCachedObjects()
+    {
+      RepositoryClient client = Open();
+      IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "Q-1");
+      Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "Q-2");
+      IString id = (IString) client.CreateDataAttributeValue(VR.String, 0x00100020, "Patient");
+      id.Value = "Q-1";
+      Public.Interfaces.DataAccess.Query.IDataQuery query = client.CreateDataQuery();
+      query.ObjectType = "Patient";
+      query.Expression = client.GetDataQueryExpressionFactory().Equals(0x00100020, id);
+
+      IList result = client.Evaluate(query);
+      Assert.Single(result.Cast());
+      Assert.Same(client.AccessStorableObjectForROID(patient.ROID), result[0]);
+
+      client.StartEvaluate(query);
+      IList partial;
+      var found = new System.Collections.Generic.List<object>();
+      while (!client.GetTimedOutQueryResult(1000, out partial))
+      {
+        if (partial != null) found.AddRange(partial.Cast());
+      }
+      if (partial != null) found.AddRange(partial.Cast());
+      // The asynchronous results come from the connection as they are (the client does not wrap
+      // them); their ROIDs lead to the cached objects.
+      Assert.Equal(patient.ROID, ((IPersistentDataObject) Assert.Single(found)).ROID);
+      client.Close();
+    }
+
     private static string DAI(IStorableObject o, uint tag)
     {
       return Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(o, tag);
