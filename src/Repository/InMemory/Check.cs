@@ -1,5 +1,4 @@
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Accession;
 
 namespace Zentevik.EvvaVex.Private.Base.Repository.InMemory
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Base.Utilities.Repository;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
-using Zentevik.EvvaVex.Private.Interfaces.Services.Logging.Log;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 

@@ -4,7 +4,6 @@ using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Query;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Query;
 using SysEnv = System.Environment;
-using Zentevik.EvvaVex.Public.Utilities.Management;
 
 namespace Zentevik.EvvaVex.Private.Base.Repository.Query
 {		

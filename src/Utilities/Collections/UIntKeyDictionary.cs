@@ -29,5 +29,11 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
         base[key] = value;
       }
     }
+
+    /// <summary>Copies the keys into keys, from index 0 (the array must hold Count keys).</summary>
+    public void GetKeys(uint[] keys)
+    {
+      Keys.CopyTo(keys, 0);
+    }
   }
 }

@@ -186,5 +186,43 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return sign > 0 ? CompareResult.Greater : CompareResult.Equal;
     }
+
+    /// <summary>
+    /// Orders two string values (IString or IStringArray) ignoring case (invariant culture);
+    /// other values compare through first.Compare(second).
+    /// </summary>
+    public static CompareResult CompareStringsIgnoreCase(IDataAttributeValue first, IDataAttributeValue second)
+    {
+      string[] firstStrings = StringsOf(first);
+      string[] secondStrings = StringsOf(second);
+      if (firstStrings == null || secondStrings == null)
+      {
+        return first.Compare(second);
+      }
+      return Compare(ToUpper(firstStrings), ToUpper(secondStrings));
+    }
+
+    private static string[] StringsOf(IDataAttributeValue value)
+    {
+      if (value is IString)
+      {
+        return new string[] { ((IString)value).Value };
+      }
+      if (value is IStringArray)
+      {
+        return value.NrOfElements == 0 ? new string[0] : ((IStringArray)value).GetElementsRange(0, value.NrOfElements - 1);
+      }
+      return null;
+    }
+
+    private static string[] ToUpper(string[] values)
+    {
+      string[] result = new string[values.Length];
+      for (int i = 0; i < values.Length; i++)
+      {
+        result[i] = values[i] == null ? null : values[i].ToUpperInvariant();
+      }
+      return result;
+    }
   }
 }

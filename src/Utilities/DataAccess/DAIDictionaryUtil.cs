@@ -198,5 +198,52 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
             }
             return tagString;
         }
+
+        /// <summary>The topmost super type of the type (the type itself when it has none); null for null.</summary>
+        public static IDataObjectTypeDefinition GetTopSuperObjectTypeDef(IDataObjectTypeDefinition typeDefinition)
+        {
+            while (typeDefinition != null && typeDefinition.Super != null)
+            {
+                typeDefinition = typeDefinition.Super;
+            }
+            return typeDefinition;
+        }
+
+        /// <summary>The dictionary's definition of the tag, or null (also for a null dictionary).</summary>
+        public static IDataAttributeDefinition SearchAttributeDefinition(uint tag, IDataDictionary dictionary)
+        {
+            return GetAttributeDefinition(tag, dictionary);
+        }
+
+        /// <summary>
+        /// The definition of the tag among the attributes of the object type, its super types and
+        /// its parent types up to the root; null when none of them defines it.
+        /// </summary>
+        public static IDataObjectAttributeDefinition SearchAttributeInHierarchy(uint tag, IDataDictionary dictionary, string objectType)
+        {
+            if (dictionary == null || objectType == null)
+            {
+                return null;
+            }
+            for (IDataObjectTypeDefinition level = dictionary.GetObjectTypeDefinition(objectType); level != null; level = level.Parent)
+            {
+                for (IDataObjectTypeDefinition type = level; type != null; type = type.Super)
+                {
+                    IList definitions = type.AttributeDefinitions;
+                    if (definitions == null)
+                    {
+                        continue;
+                    }
+                    foreach (IDataAttributeDefinition definition in definitions)
+                    {
+                        if (definition.Tag == tag)
+                        {
+                            return definition;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
     }
 }

@@ -5,6 +5,8 @@ using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Query;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
 {
@@ -221,6 +223,36 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       text.Append(']');
       return text.ToString();
+    }
+
+    /// <summary>
+    /// "SELECT type WHERE expression ORDER BY sort, ...", tags named from the dictionary when it
+    /// has them, e.g. "SELECT Patient WHERE PATIENT_NAME (0010,0010) LIKE "D*" ORDER BY
+    /// (0010,0010) ASC".
+    /// </summary>
+    public static string ComposeDataQueryToString(IDataQuery dataQuery, IDataDictionary dictionary)
+    {
+      StringBuilder text = new StringBuilder("SELECT ");
+      text.Append(dataQuery.ObjectType ?? "null");
+      text.Append(" WHERE ").Append(dataQuery.Expression == null ? "null" : dataQuery.Expression.ToString());
+      System.Collections.IList sortAttributes = dataQuery.SortAttributes;
+      if (sortAttributes != null && sortAttributes.Count > 0)
+      {
+        text.Append(" ORDER BY ");
+        for (int i = 0; i < sortAttributes.Count; i++)
+        {
+          IDataSortAttribute sortAttribute = (IDataSortAttribute)sortAttributes[i];
+          text.Append(i == 0 ? "" : ", ").Append(DAIDictionaryUtil.GetTagName(sortAttribute.Tag, dictionary));
+          text.Append(sortAttribute.SortOrder == 0 ? " ASC" : " DESC");
+        }
+      }
+      return text.ToString();
+    }
+
+    /// <summary>"(gggg,eeee) ASC" for sort order 0, "(gggg,eeee) DESC" otherwise.</summary>
+    public static string ComposeDataSortAttributeToString(IDataSortAttribute sortAttribute)
+    {
+      return Tag.ToString(sortAttribute.Tag) + (sortAttribute.SortOrder == 0 ? " ASC" : " DESC");
     }
   }
 }

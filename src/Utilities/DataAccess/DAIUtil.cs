@@ -1,3 +1,5 @@
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
+using System.Collections;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
@@ -126,6 +128,108 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       found = result != null;
       return result;
+    }
+
+    /// <summary>The value under the tag; null when the object is null or the tag is absent.</summary>
+    public static IDataAttributeValue GetAttributeValue(IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      return dataObject.GetAttributeValue(tag);
+    }
+
+    /// <summary>
+    /// The object holding the tag: the object itself, or, at the lowest level (a query result
+    /// candidate, whose ancestors were not filtered on the way down), the nearest ancestor that
+    /// holds it; null when none does.
+    /// </summary>
+    public static IDataObject FindTag(IDataObject dataObject, uint tag, bool lowestLevel)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      if (lowestLevel)
+      {
+        return FindTagInHierarchy(dataObject, tag);
+      }
+      return dataObject.HasAttribute(tag) ? dataObject : null;
+    }
+
+    /// <summary>The object itself or its nearest ancestor that holds the tag; null when none does.</summary>
+    public static IDataObject FindTagInHierarchy(IDataObject dataObject, uint tag)
+    {
+      for (IDataObject current = dataObject; current != null; current = ParentOf(current))
+      {
+        if (current.HasAttribute(tag))
+        {
+          return current;
+        }
+      }
+      return null;
+    }
+
+    /// <summary>The object itself or its nearest ancestor of the type (or a subtype); null when none is.</summary>
+    public static IHierarchicalDataObject FindObjectTypeInHierarchy(IHierarchicalDataObject dataObject, string objectType)
+    {
+      for (IDataObject current = dataObject; current != null; current = ParentOf(current))
+      {
+        if (current.IsKindOfType(objectType))
+        {
+          return (IHierarchicalDataObject)current;
+        }
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// The value of the tag at the object or its nearest ancestor holding it. typeTags (top super
+    /// type name to the sorted tags its hierarchy defines) rules out, without a walk, a tag the
+    /// object's type hierarchy does not define; null when absent.
+    /// </summary>
+    public static IDataAttributeValue GetAttributeValueInHierarchy(IDataDictionary dictionary, IDictionary typeTags, IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      if (typeTags != null && dictionary != null)
+      {
+        IDataObjectTypeDefinition top = DAIDictionaryUtil.GetTopSuperObjectTypeDef(dictionary.GetObjectTypeDefinition(dataObject.Type));
+        uint[] tags = top == null ? null : typeTags[top.Name] as uint[];
+        if (tags != null && System.Array.BinarySearch(tags, tag) < 0 && !dataObject.HasAttribute(tag))
+        {
+          return null;
+        }
+      }
+      return GetAttributeValue(FindTagInHierarchy(dataObject, tag), tag);
+    }
+
+    /// <summary>The value as text (its ToString form); "" for no value.</summary>
+    public static string GetStringRepresentationOfValue(IDataAttributeValue value)
+    {
+      return value == null ? string.Empty : value.ToString();
+    }
+
+    /// <summary>
+    /// The value as text for a column of the representation vr: the elements of a string array
+    /// joined with '\' (the DICOM value separator), otherwise as GetStringRepresentationOfValue.
+    /// </summary>
+    public static string GetStringRepresentationOfValue(int vr, IDataAttributeValue value)
+    {
+      if (vr == Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess.VR.StringArray && value is IStringArray && value.NrOfElements > 0)
+      {
+        return string.Join("\\", ((IStringArray)value).GetElementsRange(0, value.NrOfElements - 1));
+      }
+      return GetStringRepresentationOfValue(value);
+    }
+
+    private static IDataObject ParentOf(IDataObject dataObject)
+    {
+      IHierarchicalDataObject hierarchical = dataObject as IHierarchicalDataObject;
+      return hierarchical == null ? null : hierarchical.Parent;
     }
 }
 }

@@ -6,7 +6,7 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels
     /// The dictionary definition of one attribute: tag, name, DORLELIO and DICOM value
     /// representation, multiplicity and, for sequence-like attributes, the nested object types.
     /// </summary>
-    public interface IDataAttributeDefinition
+    public interface IDataAttributeDefinition : IDataObjectAttributeDefinition
     {
         /// <summary>The attribute name.</summary>
         string Name { get; }

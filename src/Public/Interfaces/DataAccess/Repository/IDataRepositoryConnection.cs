@@ -1,3 +1,5 @@
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
     /// </summary>
     public interface IDataRepositoryConnection
     {
+        /// <summary>The root object of the repository's tree.</summary>
+        IHierarchicalDataObject Root { get; }
+
+        /// <summary>Closes the connection and releases what it holds.</summary>
+        void CloseRepositoryConnection();
     }
 }

@@ -1,5 +1,6 @@
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
+using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
 
 namespace Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.Dictionary
 {
@@ -30,6 +31,13 @@ namespace Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.Dictionary
         public static string GetTagName(uint tag, IDataDictionary dictionary, bool withName)
         {
             return DAIDictionaryUtil.GetTagName(tag, withName ? dictionary : null);
+        }
+
+        /// <summary>Whether the dictionary defines the type as a nested (sequence item) type.</summary>
+        public static bool IsNestedObjectType(string objectType, IDataDictionary dictionary)
+        {
+            IGetNestedObjectTypeDefinition nested = dictionary as IGetNestedObjectTypeDefinition;
+            return nested != null && nested.HasNestedObjectTypeDefinition(objectType);
         }
     }
 }
