@@ -49,14 +49,25 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Brokering
       }
     }
 
-    /// <summary>The configuration access layer.</summary>
-    /// <exception cref="FailException">always for now: the configuration records come with the
-    /// configuration issue</exception>
+    private static ConfigurationAccessLayer configurationAccessLayer;
+
+    /// <summary>
+    /// The configuration records of the shipped configuration file
+    /// (ConfigurationAccessLayer.ConfigurationFile beside the assembly), read on first use.
+    /// </summary>
+    /// <exception cref="InitializationException">the file is missing or cannot be read</exception>
     public static ConfigurationAccessLayer ConfigurationAccessLayer
     {
       get
       {
-        throw new FailException("no configuration");
+        lock (factoryLock)
+        {
+          if (configurationAccessLayer == null)
+          {
+            configurationAccessLayer = new ConfigurationAccessLayer(ConfigurationAccessLayer.ConfigurationFile);
+          }
+          return configurationAccessLayer;
+        }
       }
     }
   }
