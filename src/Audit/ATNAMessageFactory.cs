@@ -87,15 +87,15 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             }
 
             StringWriter topstr = new StringWriter();
-            // Any line break written through this writer's WriteLine is emitted as nothing. This
-            // keeps the serialized message free of those line breaks.
+            // The serializer writes through an XmlWriter that neither indents nor writes raw line
+            // breaks (those in values become character references), so the message is one line.
             topstr.NewLine = "";
             string mssge = "";
 
             if (message != null)
             {
                 global::Microsoft.Xml.Serialization.GeneratedAssembly.AuditMessageSerializer topser = new global::Microsoft.Xml.Serialization.GeneratedAssembly.AuditMessageSerializer();
-                topser.Serialize(topstr, message);
+                topser.Serialize(XmlWriter.Create(topstr, new XmlWriterSettings { NewLineHandling = NewLineHandling.Entitize }), message);
                 topstr.Flush();
                 topstr.Close();
                 // StringWriter keeps its buffer after Close, so ToString still returns the full

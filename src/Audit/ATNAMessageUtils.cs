@@ -9,7 +9,7 @@ using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Log;
+using Zentevik.EvvaVex.Public.InformationModels.Audit;
 
 namespace Zentevik.EvvaVex.Private.Base.Audit
 {

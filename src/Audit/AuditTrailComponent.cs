@@ -5,36 +5,26 @@ using System.IO;
 using System.Globalization;
 using System.Timers;
 using System.Threading;
-using System.Runtime.Remoting;
 
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
 using Zentevik.EvvaVex.Public.Interfaces.Log;
-using Zentevik.EvvaVex.Public.Interfaces.Log.Service;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.Selection;
 using Zentevik.EvvaVex.Private.Interfaces.SysLog;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.Services;
 using Zentevik.EvvaVex.Public.Services.ServiceToolkit.Logging;
-using Zentevik.EvvaVex.Public.Interfaces.Job;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing;
 using Zentevik.EvvaVex.Public.Utilities;
 using Zentevik.EvvaVex.Private.Base.Utilities.Threading;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Base.Utilities.Audit;
 using Zentevik.EvvaVex.Private.Base.Audit;
-using Zentevik.EvvaVex.Private.Base.Utilities.Security;
-using Zentevik.EvvaVex.Private.Base.Utilities.Audit.AuditSerializers;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
-using Zentevik.EvvaVex.Private.Base.Utilities.Resources;
 using Zentevik.EvvaVex.Public.InformationModels;
-using Zentevik.EvvaVex.Private.InformationModels;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Services;
 
 using Zentevik.EvvaVex.Private.Base.Utilities.BootStrapping;
 
@@ -747,7 +737,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
 
                     if (constDataObj != null)
                     {
-                        attrValue = constDataObj;
+                        attrValue = (IDataAttributeValue)constDataObj;
                     }
                 }
             }

@@ -554,7 +554,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                 {
                     //Check if the queryKeys is already in Base64 encoded or not.
                     //if Base64 encoded decode in order have to back to original as per IHE Yr 4 and add to the IheYr4 Object
-                    queryKeysBase64 = Convert.FromBase64String(queryKeys);
+                    queryKeysBase64 = System.Convert.FromBase64String(queryKeys);
                 }
                 catch (FormatException)
                 {
@@ -1167,13 +1167,13 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             // Serializes the finished IHEYr4 tree to an XML string. A null argument yields an
             // empty string, because nothing is written to the writer before it is read back.
             TextWriter io = new StringWriter();
-            // With NewLine set to an empty string, any line break the serializer emits through
-            // WriteLine comes out as nothing, so the result stays on one line.
+            // The serializer writes through an XmlWriter that neither indents nor writes raw line
+            // breaks (those in values become character references), so the result is one line.
             io.NewLine = ""; //Result of above serialization did not contain new lines feed.            
             if (objectTobeStreamed != null)
             {
                 XmlSerializer serializer = new IHEYr4Serializer();
-                serializer.Serialize(io, objectTobeStreamed);
+                serializer.Serialize(System.Xml.XmlWriter.Create(io, new System.Xml.XmlWriterSettings { NewLineHandling = System.Xml.NewLineHandling.Entitize }), objectTobeStreamed);
                 io.Flush();
                 io.Close();
             }

@@ -137,6 +137,30 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
             return (IDataDictionary)multi;
         }
 
+        private static readonly object auditLock = new object();
+
+        private static IDataDictionary auditDictionary;
+
+        /// <summary>
+        /// The audit dictionary (Broker "DEFAULT" "AuditDataDictionaryFactory"), built on first
+        /// use and then shared; null while it cannot be loaded.
+        /// </summary>
+        public static IDataDictionary AuditDictionary
+        {
+            get
+            {
+                lock (auditLock)
+                {
+                    if (auditDictionary == null)
+                    {
+                        IGetDataDictionary factory = (IGetDataDictionary) Broker.GetBroker(Broker.DefaultContext).CreateInstance("AuditDataDictionaryFactory");
+                        auditDictionary = factory.Dictionary;
+                    }
+                    return auditDictionary;
+                }
+            }
+        }
+
         /// <summary>The attribute definition of the tag in the dictionary, or null (also for a null dictionary).</summary>
         public static IDataAttributeDefinition GetAttributeDefinition(uint tag, IDataDictionary dictionary)
         {

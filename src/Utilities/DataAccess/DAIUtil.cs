@@ -231,5 +231,91 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       IHierarchicalDataObject hierarchical = dataObject as IHierarchicalDataObject;
       return hierarchical == null ? null : hierarchical.Parent;
     }
-}
+
+    /// <summary>
+    /// The nested data object under the tag, or the first element of a data object array; null
+    /// when there is none.
+    /// </summary>
+    public static IDataObject GetDataObjectValue(IDataObject dataObject, uint tag)
+    {
+      IDataObject[] objects = GetDataObjectArrayValue(dataObject, tag);
+      return objects != null && objects.Length > 0 ? objects[0] : null;
+    }
+
+    /// <summary>The strings under the tag (a string or string array attribute); null when
+    /// there are none.</summary>
+    public static string[] GetStringArrayValue(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IStringArray)
+      {
+        return value.NrOfElements > 0 ? ((IStringArray)value).GetElementsRange(0, value.NrOfElements - 1) : new string[0];
+      }
+      if (value is IString)
+      {
+        return new string[] { ((IString)value).Value };
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// The integer under the tag: the value of an integer attribute or the first element of an
+    /// integer array; 0 when the tag is absent or holds no integer.
+    /// </summary>
+    public static int GetInt32Value(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IInt32)
+      {
+        return ((IInt32)value).Value;
+      }
+      if (value is IInt32Array && value.NrOfElements > 0)
+      {
+        return ((IInt32Array)value).GetElementsRange(0, 0)[0];
+      }
+      if (value is IUInt16)
+      {
+        return ((IUInt16)value).Value;
+      }
+      if (value is IInt16)
+      {
+        return ((IInt16)value).Value;
+      }
+      return 0;
+    }
+
+    /// <summary>
+    /// The first data object that has the tag: the object itself, else the objects nested in
+    /// it (in data object and data object array values, depth first in attribute order); null
+    /// when none has it.
+    /// </summary>
+    public static IDataObject FindFirstTagInNestedDataObjects(IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      if (dataObject.HasAttribute(tag))
+      {
+        return dataObject;
+      }
+      foreach (uint nestedTag in dataObject.AttributeTags)
+      {
+        IDataObject[] nested = GetDataObjectArrayValue(dataObject, nestedTag);
+        if (nested == null)
+        {
+          continue;
+        }
+        foreach (IDataObject child in nested)
+        {
+          IDataObject found = FindFirstTagInNestedDataObjects(child, tag);
+          if (found != null)
+          {
+            return found;
+          }
+        }
+      }
+      return null;
+    }
+  }
 }

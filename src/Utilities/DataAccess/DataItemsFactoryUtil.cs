@@ -202,5 +202,11 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return value;
     }
+
+    /// <summary>Stores the string under the tag (IString, DICOM representation unknown).</summary>
+    public static void SetIString(IDataObjectWriteAccess target, uint tag, string value)
+    {
+      target.SetString(tag, (int)DorlelioRepresentation.ISTRING, -1, new string[] { value });
+    }
   }
 }
