@@ -12,6 +12,7 @@ using System.Xml.Linq;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.Audit;
 using Zentevik.EvvaVex.Private.Base.Utilities.Audit;
+using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.InformationModels.Audit;
@@ -24,8 +25,8 @@ namespace Zentevik.EvvaVex.Tests
   /// <summary>
   /// The audit trail end to end: records through AuditTrailComponent (made by the Broker) to a
   /// syslog receiver on loopback. The component keeps its set-up in static fields, made once per
-  /// process from the audit configuration record; each test points that record at its own
-  /// receiver and buffer directory and has the component set up again.
+  /// process from the audit configuration record; each test gives it a copy of that record
+  /// pointing at its own receiver and buffer directory and has the component set up again.
   /// </summary>
   public class AuditTests
   {
@@ -35,21 +36,21 @@ namespace Zentevik.EvvaVex.Tests
     // <PRI>MMM dd HH:mm:ss host message; the message runs to the next such header (TCP has no framing).
     private static readonly Regex syslogLine = new Regex(@"<(\d+)>[A-Z][a-z]{2} [ \d]\d \d\d:\d\d:\d\d \S+ (.*?)(?=<\d+>[A-Z][a-z]{2} [ \d]\d \d\d:|$)", RegexOptions.Singleline);
 
-    private static readonly XNamespace none = XNamespace.None;
-
     /// <summary>
     /// Points the audit configuration at the receiver and has the component set up again on its
     /// next construction.
     /// </summary>
     private static IAuditTrail Configure(string protocol, int port, string bufferDir, string auditType)
     {
-      IDataObject config = AuditTrailUtil.AuditTrailConfig;
-      Assert.NotNull(config);
+      // A copy of the shipped record, so the configuration other tests read stays as shipped.
+      IDataObject config = DataItemsFactoryUtil.CopyDataObject(Factory.ConfigurationAccessLayer.AuditTrailConfiguration, DAIDictionaryUtil.ConfigDictionary, "DEFAULT");
       DataItemsFactoryUtil.SetIString(config, ProtocolTag, protocol);
       config.SetInt32(PortTag, (int)DorlelioRepresentation.IINT32, -1, new[] { port });
       DataItemsFactoryUtil.SetIString(config, IPTag, "127.0.0.1");
       DataItemsFactoryUtil.SetIString(config, BufferDirTag, bufferDir);
       DataItemsFactoryUtil.SetIString(config, AuditTypeTag, auditType);
+      typeof(AuditTrailUtil).GetField("auditTrailConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, config);
+      typeof(AuditTrailUtil).GetField("configRead", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
       Type component = typeof(AuditTrailComponent);
       component.GetField("initialised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
       component.GetField("centralAuditRepAvailable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -115,7 +116,7 @@ namespace Zentevik.EvvaVex.Tests
     private static string ReceiveUdp(UdpClient receiver)
     {
       IPEndPoint from = null;
-      Match m = syslogLine.Match(Encoding.ASCII.GetString(receiver.Receive(ref from)));
+      System.Text.RegularExpressions.Match m = syslogLine.Match(Encoding.ASCII.GetString(receiver.Receive(ref from)));
       Assert.True(m.Success);
       Assert.Equal((16 * 8 + 6).ToString(), m.Groups[1].Value);
       return m.Groups[2].Value;
@@ -165,7 +166,9 @@ namespace Zentevik.EvvaVex.Tests
         Assert.Equal("110114", (string)eventId.Element("EventID").Attribute("csd-code"));
         Assert.Equal("110122", (string)eventId.Element("EventTypeCode").Attribute("csd-code"));
         Assert.Equal("alice", (string)login.Element("ActiveParticipant").Attribute("UserID"));
-        Assert.Equal(Dns.GetHostName(), (string)login.Element("AuditSourceIdentification").Attribute("AuditSourceID"));
+        XElement source = login.Element("AuditSourceIdentification");
+        Assert.Equal(Dns.GetHostName(), (string)source.Attribute("AuditSourceID"));
+        Assert.Equal("EvvaVex", (string)source.Attribute("AuditEnterpriseSiteID"));
 
         trail.Audit(InstancesStored(trail));
         XElement stored = Xml(ReceiveUdp(receiver));
@@ -194,7 +197,8 @@ namespace Zentevik.EvvaVex.Tests
       Assert.NotEmpty(files);
       // A file is closed after two records (Security.settings), so the first one can be read.
       Assert.Equal(2, files.Length);
-      string[] lines = files.Select(f => File.Exists(f) ? f : null).Where(f => f != null).SelectMany(f => { try { return File.ReadAllLines(f); } catch (IOException) { return new string[0]; } }).ToArray();
+      // (The file still being written is locked.)
+      string[] lines = files.SelectMany(f => { try { return File.ReadAllLines(f); } catch (IOException) { return new string[0]; } }).ToArray();
       Assert.Equal(2, lines.Length);
       Assert.All(lines, l => Assert.EndsWith(">16", l));
 
