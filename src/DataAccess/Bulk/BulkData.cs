@@ -561,8 +561,7 @@ public class BulkData : IBulkDataMemory, IPkgDataAttributeValue, IBulkDataAccess
 
       if (numActuallyRead > 0)
       {
-        // offsetInBuffer is not applied; the copy always starts at buffer itself.
-        System.Runtime.InteropServices.Marshal.Copy(bulk, (int) offset, buffer, (int) numActuallyRead);
+        System.Runtime.InteropServices.Marshal.Copy(bulk, (int) offset, (IntPtr) ((long) buffer + offsetInBuffer), (int) numActuallyRead);
       }
       return numActuallyRead;
     }

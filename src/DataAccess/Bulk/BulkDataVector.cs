@@ -589,14 +589,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 		}
 
 		/// <summary>
-		/// Property: total size minus the bytes left in the current element.
+		/// Property: the bytes read or skipped so far.
 		/// </summary>
 		/// <returns>NrOfBytesRead</returns>
 		public virtual Int64 NrOfBytesRead
 		{
 			get      
 			{ 
-				return bulkSize-leftover;
+				return streamReadPosition;
 			}
 		}
 		#endregion
