@@ -1,11 +1,15 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.DataAccess.Bulk;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.IO;
+using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk;
+using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
 
 namespace Security.Tests
@@ -135,6 +139,194 @@ namespace Security.Tests
                     Assert.Equal(Sub(data, 0, 15), Sub(read, 0, 15));
                     Assert.Equal(Sub(data, 20, 40), Sub(read, 20, 40));
                 }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private const string Rle = "1.2.840.10008.1.2.5";
+
+        /// <summary>One RLE Lossless frame of 8-bit grey pixels: header, one PackBits segment.</summary>
+        private static byte[] RleFrame(byte[] pixels)
+        {
+            List<byte> o = new List<byte>(new byte[64]) { [0] = 1, [4] = 64 };
+            for (int i = 0, n; i < pixels.Length; i += n)
+            {
+                for (n = 1; i + n < pixels.Length && n < 128 && pixels[i + n] == pixels[i]; n++) { }
+                o.Add((byte)(1 - n));   // n == 1: a literal of one byte
+                o.Add(pixels[i]);
+            }
+            return o.ToArray();
+        }
+
+        /// <summary>Encapsulated pixel data: Basic Offset Table item, one fragment per frame, delimiter.</summary>
+        private static byte[] Encapsulated(params byte[][] frames)
+        {
+            MemoryStream m = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(m);
+            w.Write(0xE000FFFEu);
+            w.Write(4 * frames.Length);
+            int at = 0;
+            foreach (byte[] f in frames) { w.Write(at); at += 8 + f.Length; }
+            foreach (byte[] f in frames) { w.Write(0xE000FFFEu); w.Write(f.Length); w.Write(f); }
+            w.Write(0xE0DDFFFEu);
+            w.Write(0);
+            return m.ToArray();
+        }
+
+        [Fact]
+        public void FileRegionsAndCompressedFramesAreReadOnDemand()
+        {
+            byte[] data = Bytes(200);
+            byte[] frame1 = Bytes(64);
+            byte[] frame2 = new byte[64];
+            Array.Fill(frame2, (byte)9, 10, 40);
+            byte[] rle1 = RleFrame(frame1);
+            byte[] encapsulated = Encapsulated(rle1, RleFrame(frame2));
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                string plain = Path.Combine(dir, "plain"), raw = Path.Combine(dir, "raw"), encap = Path.Combine(dir, "encap");
+                File.WriteAllBytes(plain, data);
+                File.WriteAllBytes(raw, data.Take(10).Concat(rle1).ToArray());
+                File.WriteAllBytes(encap, data.Take(20).Concat(encapsulated).ToArray());
+
+                // A region of a file, opened on first read.
+                IBulkDataRandom region = (IBulkDataRandom)Broker.CreateInstance("IBulkDataRandom", "DEFAULT");
+                ((BulkDataRandom)region).Init(100, 50, null, plain);
+                AssertReads(region, Sub(data, 100, 50));
+
+                // One raw RLE frame in a file, decoded on first read.
+                BulkDataRandom rawFrame = new BulkDataRandom();
+                rawFrame.Init(10, new RandomAccessFileByteInputStream(raw), raw, Rle, 8, "MONOCHROME2", 0, rle1.Length, 64);
+                AssertReads(rawFrame, frame1);
+
+                // Encapsulated frames from the Basic Offset Table item on.
+                BulkDataRandom frames = new BulkDataRandom();
+                frames.Init(0, 128, null, encap);
+                frames.FallbackFileDicomCompressed(encap, 20, Rle, 1, 8, "MONOCHROME2", 0, -1, false, null);
+                AssertReads(frames, frame1.Concat(frame2).ToArray());
+
+                // Random access over a stream-only bulk, in chunks of 16.
+                BulkDataStream stream = new BulkDataStream();
+                stream.Init(new RandomAccessFileByteInputStream(plain), 200, true);
+                BulkDataRandomOnStream onStream = new BulkDataRandomOnStream();
+                onStream.Init(stream, 16);
+                byte[] seg = new byte[30];
+                Assert.Equal(30, onStream.GetBulkSegment(90, 30, ref seg, 0));
+                Assert.Equal(Sub(data, 90, 30), seg);
+                Assert.Equal(30, onStream.GetBulkSegment(5, 30, ref seg, 0));
+                Assert.Equal(Sub(data, 5, 30), seg);
+                AssertReads(onStream.MakeBulkDataWindow(150, 50), Sub(data, 150, 50));
+
+                // Over a compressed stream the Basic Offset Table gives each frame its own reader.
+                IBulkDataCompressedStream compressed = (IBulkDataCompressedStream)Broker.CreateInstance("IBulkDataCompressedStream", "DEFAULT");
+                RandomAccessFileByteInputStream input = new RandomAccessFileByteInputStream(encap) { Offset = 20 };
+                compressed.Init(input, Rle, 1, 1, 8, "MONOCHROME2", 0, 128, false);
+                BulkDataRandomOnStream perFrame = new BulkDataRandomOnStream();
+                perFrame.Init(compressed, 64);
+                perFrame.FallbackFileDicomCompressed(encap, Rle, 1, 8, "MONOCHROME2", 0);
+                Assert.True(perFrame.RandomIsTrueRandom);
+                AssertReads(perFrame.MakeBulkDataWindow(64, 64), frame2);
+                AssertReads(perFrame, frame1.Concat(frame2).ToArray());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CopiesTakeTheRouteEachPairOffers()
+        {
+            byte[] data = Bytes(70000);
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(file, data);
+                BulkDataFactoryManagedMemory managedFactory = new BulkDataFactoryManagedMemory();
+                BulkDataFactorySharedMemory sharedFactory = new BulkDataFactorySharedMemory();
+
+                // File region (random access) -> managed memory (process shared put), in chunks.
+                BulkDataRandom region = new BulkDataRandom();
+                region.Init(0, 70000, null, file);
+                IBulkData managed = managedFactory.CreateBulkData(70000);
+                BulkDataUtil.BulkDataCopyTo(region, managed);
+                AssertReads(managed, data);
+
+                // Managed memory -> plain memory (by reference).
+                BulkData plain = new BulkData();
+                plain.Init(70000);
+                BulkDataUtil.BulkDataCopyTo(managed, plain);
+                Assert.Equal(data, plain.BulkDataByReference);
+
+                // Byte stream -> system shared memory (pointer put).
+                BulkDataStream stream = new BulkDataStream();
+                stream.Init(new RandomAccessFileByteInputStream(file), 70000, true);
+                IBulkData shared = sharedFactory.CreateBulkData(70000);
+                BulkDataUtil.BulkDataCopyTo(stream, shared);
+                AssertReads(shared, data);
+
+                // Vector of unknown size -> stream put, which seals the bulk at what was put.
+                BulkData a = new BulkData();
+                a.Init(Sub(data, 0, 30));
+                BulkDataVectorStream unknown = new BulkDataVectorStream();
+                unknown.Init(new ArrayList { a, sharedFactory.AllocBulkWith(Sub(data, 30, 20)) }, false, true);
+                Assert.Equal(-1, unknown.Size);
+                IBulkData streamed = managedFactory.CreateBulkData(100);
+                BulkDataUtil.BulkDataCopyTo(unknown, streamed);
+                AssertReads(streamed, Sub(data, 0, 50));
+
+                // A factory copy of another bulk.
+                AssertReads(sharedFactory.AllocBulkWith(plain), data);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void BulkRulesRefuseWrongUse()
+        {
+            byte[] data = Bytes(20);
+            BulkData small = new BulkData();
+            small.Init(10);
+            BulkData source = new BulkData();
+            source.Init(data);
+            // A memory target has no room to grow, nor a stream put for a source of unknown size.
+            Assert.Throws<FailException>(() => BulkDataUtil.BulkDataCopyTo(source, small));
+            BulkDataVectorStream unknown = new BulkDataVectorStream();
+            unknown.Init(new ArrayList { source }, false, true);
+            Assert.Throws<FailException>(() => BulkDataUtil.BulkDataCopyTo(unknown, small));
+
+            // A managed bulk is read only once sealed, and written only before.
+            BulkDataManagedMemory managed = (BulkDataManagedMemory)new BulkDataFactoryManagedMemory().CreateBulkData(20);
+            byte[] buffer = new byte[20];
+            Assert.Throws<FailException>(() => managed.GetBulk(20, ref buffer));
+            Assert.Throws<FailException>(() => managed.PutBulk(21, new byte[21]));
+            managed.PutBulk(20, data);
+            managed.FixStream();
+            Assert.Throws<FailException>(() => managed.PutBulk(1, data));
+            Assert.Throws<FailException>(() => managed.GetBulk(19, ref buffer));
+
+            // A window stays inside its base; a file region must be in the file.
+            Assert.Throws<FailException>(() => new BulkDataWindow().Init(15, 10, source));
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(file, data);
+                BulkDataRandom past = new BulkDataRandom();
+                past.Init(10, 20, null, file);
+                Assert.Throws<FailException>(() => past.GetBulk(20, ref buffer));
+                // Compressed syntaxes other than RLE are refused; unknown UIDs too.
+                BulkDataRandom jpeg = new BulkDataRandom();
+                jpeg.Init(0, new RandomAccessFileByteInputStream(file), file, "1.2.840.10008.1.2.4.50", 8, "MONOCHROME2", 0, 20, 64);
+                byte[] pixels = new byte[64];
+                Assert.Throws<FailException>(() => jpeg.GetBulk(64, ref pixels));
+                Assert.Throws<FailException>(() => new BulkDataRandom().Init(0, null, file, "1.2.3", 8, "MONOCHROME2", 0, 20, 64));
             }
             finally
             {

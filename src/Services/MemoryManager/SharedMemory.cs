@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using Zentevik.EvvaVex.Public.Exceptions;
@@ -9,15 +10,19 @@ namespace Zentevik.EvvaVex.Private.Base.Services.MemoryManager
     /// <summary>
     /// A block of system shared memory under a system-wide label: a named memory map on Windows, a
     /// file of that name in /dev/shm (the POSIX shared memory folder) elsewhere, mapped for the life
-    /// of the block and removed by Destroy.
+    /// of the block and removed by Destroy, or when the process exits (its finalizers do not run then).
     /// </summary>
     internal sealed class SharedMemory : MemoryBlock, ISharedMemory
     {
         /// <summary>Folder of POSIX shared memory objects.</summary>
         private const string PosixSharedMemoryFolder = "/dev/shm";
 
+        /// <summary>Files in the shared memory folder of blocks not yet freed, removed at process exit.</summary>
+        private static readonly HashSet<string> liveFiles = CreateLiveFiles();
+
         private readonly object lockObject = new object();
         private readonly string label;
+        private string filePath;
         private readonly long size;
         private MemoryMappedFile map;
         private MemoryMappedViewAccessor view;
@@ -44,8 +49,13 @@ namespace Zentevik.EvvaVex.Private.Base.Services.MemoryManager
                     string folder = Directory.Exists(PosixSharedMemoryFolder) ? PosixSharedMemoryFolder : Path.GetTempPath();
                     // The file disappears when the map closes, so other processes see the label only
                     // while the block lives.
-                    FileStream file = new FileStream(Path.Combine(folder, label), FileMode.CreateNew, FileAccess.ReadWrite,
+                    filePath = Path.Combine(folder, label);
+                    FileStream file = new FileStream(filePath, FileMode.CreateNew, FileAccess.ReadWrite,
                                                      FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
+                    lock (liveFiles)
+                    {
+                        liveFiles.Add(filePath);
+                    }
                     try
                     {
                         file.SetLength(capacity);
@@ -174,7 +184,40 @@ namespace Zentevik.EvvaVex.Private.Base.Services.MemoryManager
                 view = null;
                 map = null;
                 address = IntPtr.Zero;
+                if (filePath != null)
+                {
+                    lock (liveFiles)
+                    {
+                        liveFiles.Remove(filePath);
+                    }
+                }
             }
+        }
+
+        private static HashSet<string> CreateLiveFiles()
+        {
+            HashSet<string> files = new HashSet<string>(StringComparer.Ordinal);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                lock (files)
+                {
+                    foreach (string path in files)
+                    {
+                        try
+                        {
+                            File.Delete(path);
+                        }
+                        catch (IOException)
+                        {
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                        }
+                    }
+                    files.Clear();
+                }
+            };
+            return files;
         }
     }
 }
