@@ -11,6 +11,7 @@ using Zentevik.EvvaVex.Private.Base.Utilities.IO;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
+using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 
 namespace Security.Tests
 {
@@ -197,6 +198,20 @@ namespace Security.Tests
                 IBulkDataRandom region = (IBulkDataRandom)Broker.CreateInstance("IBulkDataRandom", "DEFAULT");
                 ((BulkDataRandom)region).Init(100, 50, null, plain);
                 AssertReads(region, Sub(data, 100, 50));
+                // The same region loaded into managed memory in the background first.
+                BulkDataRandom loaded = new BulkDataRandom();
+                loaded.Init(100, 50, null, plain);
+                Assert.True(loaded.SetupFastLoad((IPrimitiveArrayFactory)Broker.CreateInstance("MemoryManager", "DEFAULT"), null,
+                                                 new FastFileLoader(), null, null, false));
+                AssertReads(loaded, Sub(data, 100, 50));
+                Assert.NotNull(loaded.GetManagedMemoryBulk(out _, out _));
+
+                // 16-bit words in memory, read as their bytes (pointer reads through kernel32 RtlMoveMemory).
+                ushort[] words = new ushort[20];
+                Buffer.BlockCopy(data, 0, words, 0, 40);
+                BulkDataRandom memory = new BulkDataRandom();
+                memory.Init(4, 36, words);
+                AssertReads(memory, Sub(data, 4, 36));
 
                 // One raw RLE frame in a file, decoded on first read.
                 BulkDataRandom rawFrame = new BulkDataRandom();
