@@ -17,10 +17,10 @@ namespace Security.Tests
 {
     public class BulkDataTests
     {
-        private static byte[] Bytes(int n, int seed = 1)
+        private static byte[] Bytes(int n)
         {
             byte[] b = new byte[n];
-            for (int i = 0; i < n; i++) b[i] = (byte)(i * 7 + seed);
+            for (int i = 0; i < n; i++) b[i] = (byte)(i * 7 + 1);
             return b;
         }
 
