@@ -11,6 +11,9 @@ using Zentevik.EvvaVex.Private.Base.Utilities.IO;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
+using Zentevik.EvvaVex.Tests;
 using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 
 namespace Security.Tests
@@ -347,6 +350,32 @@ namespace Security.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ClusterBulkIsAllocatedInTheObjectOfTheClusterLevel()
+        {
+            IDataRepositoryConnection connection = RepositoryTests.Connect();
+            IPersistentDataObject study = RepositoryTests.Store(connection, RepositoryTests.Store(connection, (IPersistentDataObject)connection.Root, "Patient"), "Study");
+            IPersistentDataObject series = RepositoryTests.Store(connection, study, "Series");
+            BulkDataFactoryFromCluster factory = new BulkDataFactoryFromCluster((IContextualBulkClusterFactory)connection, null, "Study");
+            Assert.True(factory.NeedContextHierarchy());
+
+            byte[] data = Bytes(40);
+            IBulkData pixels = factory.AllocBulkData(new ArrayList { series, study }, 0x7FE00010, 40);
+            Assert.Equal("InMemoryBulkData", pixels.GetType().Name);
+            BulkData source = new BulkData();
+            source.Init(data);
+            BulkDataUtil.BulkDataCopyTo(source, pixels);
+            AssertReads(pixels, data);
+            Assert.Equal(10, factory.AllocBulkData(new ArrayList { series, study }, 0x7FE00010, 10).Size);
+
+            // Without the level in the context, and no general cluster factory: no bulk.
+            Assert.Null(factory.AllocBulkData(new ArrayList { series }, 0x7FE00010, 40));
+            // A contextual factory alone needs a cluster level.
+            Assert.Throws<FailException>(() => new BulkDataFactoryFromCluster((IContextualBulkClusterFactory)connection, null, "ROOT"));
+            factory.Truncate();
+            connection.CloseRepositoryConnection();
         }
     }
 }
