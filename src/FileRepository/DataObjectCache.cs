@@ -24,7 +24,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
     /// <summary>
     /// The Data Object Cache is responsible for maintaining and accessing the Data Object/Information Model tree.
     /// </summary>
-	public class DataObjectCache : IDataObjectCache, IDataObjectCacheModify
+	public class DataObjectCache : IDataObjectCache, IDataObjectCacheModify, IBrokerContext
     {
 
         //HashTable used to store roids and associated objects for quick lookup

@@ -1,5 +1,7 @@
 namespace Zentevik.EvvaVex.Private.Base.FileRepository;
 
+using System.Collections;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
@@ -38,6 +40,19 @@ public interface IDataObjectCache
     /// Release all resoureces held; subsequent calls to HasROID should fail
     /// </summary>
     void Close();
+
+    // Access, create, store and delete (under the write lock), as FileDataAdministration calls them.
+    IPersistentDataObject AccessObject(string roid);
+    IList AccessObjects(IList roids);
+    void CreateObject(IDataObject dataObject, IPersistentDataObject parentDataObject, out IPersistentDataObject createdObject);
+    void CreateObjectWithBulk(IDataObject dataObject, IPersistentDataObject parent, IBulkDataCluster bulkDataCluster, out IPersistentDataObject createdObject);
+    void StoreObject(IDataObject dataObject, IPersistentDataObject parent, out IPersistentDataObject storedObject);
+    void DeleteObject(IPersistentDataObject dataObject);
+    void DeleteObjects(IList objects, out IList deletedObjects);
+
+    // The write lock, held across a batch or a save.
+    void BeginWrite();
+    void EndWrite();
 }
 
 public interface IDataObjectCacheModify

@@ -18,7 +18,6 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
 	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer;
     using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
-	using Zentevik.EvvaVex.Public.Interfaces.Services.ServiceToolkit.Logging;
 	using Zentevik.EvvaVex.Public.Services.ServiceToolkit.Logging;
 	using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 	using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
@@ -26,7 +25,6 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 	using Zentevik.EvvaVex.Private.Interfaces.FileRepository;
 	using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository;
 	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities.Repository;
 	using Zentevik.EvvaVex.Private.Interfaces.Utilities.Threading;	
 
 	public class FileDataAdministration : IFileRepositoryAdministration
@@ -669,7 +667,9 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 
 				// Only XML is read here. .apf names are routed to ReadFromInputStream before this
 				// point.
-				persistentDataObject = StreamerUtil.ReadPersistentDataObjectFromXMLStream(inputStream, dataDictionary);
+				IDataObjectInputStream streamer = (IDataObjectInputStream) Broker.GetBroker("XML_STREAMER").CreateInstance("IDataObjectInputStream");
+				((IDataObjectInputStreamCtl) streamer).Dictionary = dataDictionary;
+				persistentDataObject = streamer.ReadPersistentDataObject(inputStream);
 			} 
 			catch (Exception exception)
 			{
@@ -808,7 +808,9 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 				}
 
 				IDataObjectOutputStream streamer = (IDataObjectOutputStream) Broker.GetBroker(broker).CreateInstance("IDataObjectOutputStream");
-				IDataObjectOutputStreamCtl streamerctl = (IDataObjectOutputStreamCtl) streamer;
+				// The binary writer has none of these settings.
+				if (streamer is IDataObjectOutputStreamCtl streamerctl)
+				{
 				streamerctl.Dictionary = dataDictionary;
 				streamerctl.IsUsingHexForBulk = true;
 				streamerctl.IsWritingAttributeNames = true;
@@ -816,6 +818,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 				((IDataObjectOutputStreamSettings) streamerctl).IsWritingTagNumber = true;
 				((IDataObjectOutputStreamSettings) streamerctl).IsWritingRepresentation = true;
 				((IPkgDataObjectOutputStreamCtl) streamerctl).WriteBulkValues(false);
+				}
 
 				// Writing the .temp file first; it replaces the original in MakeBackup.
 				string tempFileName = fileLocation + ".temp";

@@ -10,13 +10,10 @@ using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Interfaces.FileRepository;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
-using Zentevik.EvvaVex.Private.Base.Utilities.AuditSerializers;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
-using Zentevik.EvvaVex.Private.Base.Utilities.ObjectStorage;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Public.Interfaces.Miscellaneous;
 using PMIILogging = Zentevik.EvvaVex.Public.Services.ServiceToolkit.Logging;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
@@ -169,9 +166,9 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 						if (initializationData != null)
 						{
 							homeDir = GetHomeDir(initializationData);
-							// Joins home directory and the default file name; for example homeDir
+							// Joins home directory and the configured file name (default data.apf); for example homeDir
 							// "C:\\dorlelio" gives "C:\\dorlelio" + separator + "data.apf".
-							fileName = homeDir + SystemConstants.fileSeparator + fileName;
+							fileName = homeDir + SystemConstants.fileSeparator + GetFileName(initializationData);
 							dataDictionaryIndexFile = GetDataDictionaryIndexFileName(initializationData);
 
 							// Read after the file names so a missing home directory fails before

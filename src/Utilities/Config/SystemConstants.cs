@@ -12,6 +12,9 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Config
     /// <summary>The platform's end-of-line string.</summary>
     public static readonly string eol = Environment.NewLine;
 
+    /// <summary>The separator of directory names in a path ("/" on Linux).</summary>
+    public static readonly string fileSeparator = System.IO.Path.DirectorySeparatorChar.ToString();
+
     /// <summary>Developer back doors (e.g. ignoring requests to filter patient data) are
     /// allowed.</summary>
     public static readonly bool BackDoors = Wall.RootGetBoolean("SystemConstants", "BackDoors", false);

@@ -54,6 +54,16 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
     }
 
     /// <summary>
+    /// The first unsigned 16-bit value under the tag, or defaultValue when the object is null or
+    /// the tag is absent or holds none.
+    /// </summary>
+    public static ushort GetUInt16Value(IDataObject dataObject, uint tag, ushort defaultValue)
+    {
+      ushort[] values = dataObject == null ? null : dataObject.GetUInt16(tag);
+      return values != null && values.Length > 0 ? values[0] : defaultValue;
+    }
+
+    /// <summary>
     /// Stores the string under the tag, with the DICOM VR the object (or its dictionary) has for
     /// the tag; a null value stores the tag without a value.
     /// </summary>

@@ -208,5 +208,36 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
     {
       target.SetString(tag, (int)DorlelioRepresentation.ISTRING, -1, new string[] { value });
     }
+
+    /// <summary>
+    /// A new data attribute (Broker name "IDataAttribute" in the context, "DEFAULT" for null)
+    /// with the tag, the representations and the dictionary; the attribute's definition is looked
+    /// up by tag, so objectType (the type of the object it is for) does not change it.
+    /// </summary>
+    public static IDataAttribute CreateDataAttribute(uint tag, int dorlelioRepresentation, int dicomRepresentation,
+      string objectType, IDataDictionary dictionary, string context)
+    {
+      IDataAttribute attribute = (IDataAttribute)Broker.GetBroker(context ?? Broker.DefaultContext).CreateInstance("IDataAttribute");
+      IPkgDataAttribute init = (IPkgDataAttribute)attribute;
+      init.Init(tag, dictionary);
+      init.DORLELIORepresentation = dorlelioRepresentation;
+      init.DICOMRepresentation = dicomRepresentation;
+      return attribute;
+    }
+
+    /// <summary>A new, empty value of the DORLELIO representation for an attribute with the tag
+    /// (see CreateDataAttribute).</summary>
+    /// <exception cref="BrokerObjectCreationException">no value class for the
+    /// representation</exception>
+    public static IDataAttributeValue CreateDataAttributeValue(int dorlelioRepresentation, uint tag, string objectType,
+      IDataDictionary dictionary, string context)
+    {
+      DataAttribute attribute = CreateDataAttribute(tag, dorlelioRepresentation, -1, objectType, dictionary, context) as DataAttribute;
+      if (attribute == null)
+      {
+        throw new BrokerObjectCreationException("No value for representation " + dorlelioRepresentation + ": IDataAttribute is no DataAttribute");
+      }
+      return attribute.CreateIDataAttributeValue(dorlelioRepresentation);
+    }
   }
 }
