@@ -15,5 +15,14 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities
             GC.WaitForPendingFinalizers();
             GC.Collect();
         }
+
+        /// <summary>
+        /// Asks for a non-blocking collection that the runtime makes only when it judges it
+        /// worthwhile (after large objects were dropped).
+        /// </summary>
+        public static void SuggestGC()
+        {
+            GC.Collect(GC.MaxGeneration, GCCollectionMode.Optimized, false);
+        }
     }
 }

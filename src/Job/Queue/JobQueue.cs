@@ -9,7 +9,6 @@ using Zentevik.EvvaVex.Private.Base.DataAccess;
 using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Job.Performer;
 using Zentevik.EvvaVex.Private.Base.Utilities;
-using Zentevik.EvvaVex.Private.Base.Utilities.AuditSerializers;
 using Zentevik.EvvaVex.Private.Base.Utilities.BootStrapping;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
@@ -21,8 +20,6 @@ using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Public.Interfaces.Job;
 using Zentevik.EvvaVex.Public.Interfaces.Job.Queue;
-using Zentevik.EvvaVex.Public.InformationModels.DataAccess;
-using ServiceToolkit.Logging;
 
 // Namespace declaration =============================================
 
@@ -1439,10 +1436,9 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                                                                                     + "."
                                                                                     + jobId
                                                                                     + ".ser.");
-              // This path is built with a backslash rather than Path.Combine. If no file exists
-              // for a job ID, jobFilename is null and reading the job fails; the catch below then
-              // drops the ID.
-              string jobPath = theSavedPersistencyDir + "\\" + jobFilename;
+              // If no file exists for a job ID, jobFilename is null and reading the job fails; the
+              // catch below then drops the ID.
+              string jobPath = Path.Combine(theSavedPersistencyDir, jobFilename ?? "");
               Job job = null;
               try
               {

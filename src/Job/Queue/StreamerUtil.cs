@@ -195,7 +195,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
 		/// A null string is stored as an attribute with no value rather than skipped, so the tag is
 		/// always present afterwards.
 		/// </summary>
-		protected internal static void SetString(IDataObject dataObject, int tag, string str)
+		protected internal static void SetString(IDataObject dataObject, uint tag, string str)
 		{
 			if ( str != null )
 				DataItemsFactoryUtil.SetIString(dataObject, (uint)tag, str);
@@ -203,7 +203,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
 				dataObject.SetAttributeNoValue((uint)tag, 15, -1);
 		}
 
-		protected internal static void SetDT(IDataObject dataObject, int tag, DateTimeUtil dt)
+		protected internal static void SetDT(IDataObject dataObject, uint tag, DateTimeUtil dt)
 		{
 			if ( dt != null )
 				SetString(dataObject, tag, dt.ToString());

@@ -19,6 +19,11 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
     {
     }
 
+    /// <summary>An empty table with room for capacity entries.</summary>
+    public CachedHashtable(int capacity) : base(capacity)
+    {
+    }
+
     public override object this[object key]
     {
       get

@@ -41,5 +41,20 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Config
       }
       return value;
     }
+
+    /// <summary>
+    /// The performer's name for log lines, with the procedure type and message node name of its
+    /// configuration when it has them: "name (procedureType, msgNodeName)".
+    /// </summary>
+    public static string PerformerDescriptiveForLogging(IDataObject configuration, string name)
+    {
+      string procedureType = GetConfigStringValue(configuration, DictionaryLookup.ProcedureType, false);
+      string msgNodeName = GetConfigStringValue(configuration, DictionaryLookup.MsgNodeName, false);
+      if (procedureType == null && msgNodeName == null)
+      {
+        return name;
+      }
+      return name + " (" + procedureType + ", " + msgNodeName + ")";
+    }
   }
 }

@@ -1,6 +1,7 @@
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using System.Collections;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
+using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
@@ -326,6 +327,56 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
         }
       }
       return null;
+    }
+
+    /// <summary>The ROIDs under the tag (a ROID or ROID array attribute).</summary>
+    /// <exception cref="NotPresentException">the tag is absent or has no value, or the value
+    /// holds no ROIDs</exception>
+    public static string[] GetDataROIDArrayValue(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IDataROIDArray)
+      {
+        return value.NrOfElements > 0 ? ((IDataROIDArray)value).GetElementsRange(0, value.NrOfElements - 1) : new string[0];
+      }
+      if (value is IDataROID)
+      {
+        return new string[] { ((IDataROID)value).Value };
+      }
+      throw new NotPresentException("No ROID value for " + Tag.ToString(tag));
+    }
+
+    /// <summary>
+    /// Adds to found the data object and every data object nested in it (in data object and
+    /// data object array values, at any depth) that has the tag, parents before their
+    /// children.
+    /// </summary>
+    public static void FindTagInNestedDataObjects(IDataObject dataObject, uint tag, IList found)
+    {
+      if (dataObject == null)
+      {
+        return;
+      }
+      if (dataObject.HasAttribute(tag))
+      {
+        found.Add(dataObject);
+      }
+      foreach (uint nestedTag in dataObject.AttributeTags)
+      {
+        IDataAttributeValue value = dataObject.GetAttributeValue(nestedTag);
+        if (value is IDataObject)
+        {
+          FindTagInNestedDataObjects((IDataObject)value, tag, found);
+        }
+        else if (value is IDataObjectArray)
+        {
+          IDataObjectArray array = (IDataObjectArray)value;
+          for (int i = 0; i < array.NrOfElements; i++)
+          {
+            FindTagInNestedDataObjects(array[i] as IDataObject, tag, found);
+          }
+        }
+      }
     }
   }
 }

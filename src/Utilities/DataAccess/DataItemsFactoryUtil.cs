@@ -239,5 +239,30 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return attribute.CreateIDataAttributeValue(dorlelioRepresentation);
     }
+
+    /// <summary>Stores the int under the tag (IInt32, DICOM representation unknown).</summary>
+    public static void SetIInt32(IDataObjectWriteAccess target, uint tag, int value)
+    {
+      target.SetInt32(tag, (int)DorlelioRepresentation.IINT32, -1, new int[] { value });
+    }
+
+    /// <summary>Stores the strings under the tag (IStringArray, DICOM representation
+    /// unknown).</summary>
+    public static void SetIStringArray(IDataObjectWriteAccess target, uint tag, string[] values)
+    {
+      target.SetString(tag, (int)DorlelioRepresentation.ISTRINGARRAY, -1, values);
+    }
+
+    /// <summary>Stores the data object (not a copy) under the tag (IDataObject).</summary>
+    public static void SetIDataObject(IDataObjectWriteAccess target, uint tag, IDataObject value)
+    {
+      target.SetDataObject(tag, (int)DorlelioRepresentation.IDATAOBJECT, -1, new IDataObject[] { value });
+    }
+
+    /// <summary>Stores the data objects (not copies) under the tag (IDataObjectArray).</summary>
+    public static void SetIDataObjectArray(IDataObjectWriteAccess target, uint tag, IDataObject[] values)
+    {
+      target.SetDataObject(tag, (int)DorlelioRepresentation.IDATAOBJECTARRAY, -1, values);
+    }
   }
 }

@@ -39,5 +39,23 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return "anonymized-" + hash.ToString("X8", CultureInfo.InvariantCulture);
     }
+
+    /// <summary>
+    /// The texts joined as "[a, b, ...]", each one passed through the single-text form. Null
+    /// gives "null".
+    /// </summary>
+    public static string AnonymizePatientInfoForDeployment(string[] texts)
+    {
+      if (texts == null)
+      {
+        return "null";
+      }
+      string[] parts = new string[texts.Length];
+      for (int i = 0; i < texts.Length; i++)
+      {
+        parts[i] = AnonymizePatientInfoForDeployment(texts[i]);
+      }
+      return "[" + string.Join(", ", parts) + "]";
+    }
   }
 }

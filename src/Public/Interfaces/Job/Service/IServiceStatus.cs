@@ -1,0 +1,11 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.Job.Service
+{
+    /// <summary>
+    /// The status of a service.
+    /// </summary>
+    public interface IServiceStatus
+    {
+        /// <summary>The status.</summary>
+        int Status { get; }
+    }
+}
