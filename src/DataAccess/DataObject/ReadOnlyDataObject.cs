@@ -28,7 +28,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
     /// <para>DataObject holds a number of DataAttributes that contain having tag, value and value type.
     /// </para>
     /// </summary>
-    public class ReadOnlyDataObject : MarshalByRefObject, IDataAttributeValue, IDataObjectReadAccess, IDataObject, IUpdateTransaction, IGetDataDictionary, IDataObjectDictionaryAccess, IDataObjectLazyBulk, IXmlStreamable, IBinaryStreamable, IDataObjectVersion
+    public class ReadOnlyDataObject : MarshalByRefObject, IDataAttributeValue, IDataObjectReadAccess, IDataObject, IUpdateTransaction, IGetDataDictionary, IDataObjectDictionaryAccess, IDataObjectLazyBulk, IXmlStreamable, IBinaryStreamable, IDataObjectVersion, ISetDictionary
     {
         // =================================================================================================
         /* Private typedefinitions	                                                                       */
