@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Base.DataAccess.Streamer;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Base.Utilities.Stream;
@@ -24,7 +23,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Config
     /// <summary>The shipped configuration file, relative to the install directory.</summary>
     public const string ConfigurationFile = "Configuration.xml";
 
-    private const string ConfigDictionaryIndexFile = "InformationModels/Config/ConfigDataDictionaryIndex.apf";
     private const uint RepositoryIdTag = 0x30011059;
     private const uint ProcedureTypeTag = 0x30011302;
 
@@ -44,7 +42,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Config
         using (TextReader reader = new StreamReader(input))
         {
           XMLToDataObjectStreamer streamer = new XMLToDataObjectStreamer();
-          streamer.Dictionary = DataDictionaryFactory.CreateDataDictionary(null, ConfigDictionaryIndexFile);
+          streamer.Dictionary = DAIDictionaryUtil.ConfigDictionary;
           IDataObjectArray array = streamer.ReadDataObjectArray(reader);
           int count = array == null ? 0 : ((IDataAttributeValue)array).NrOfElements;
           records = count == 0 ? new IDataObject[0] : array.GetElementsRange(0, count - 1);

@@ -1,6 +1,7 @@
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 using System.Collections;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
+using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
@@ -46,25 +47,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       return null;
     }
   
-    /// <summary>
-    /// The nested data object under the tag (the value itself, not a copy), or the first element
-    /// of a data object array; null when absent.
-    /// </summary>
-    public static IDataObject GetDataObjectValue(IDataObject dataObject, uint tag)
-    {
-      if (dataObject == null)
-      {
-        return null;
-      }
-      IDataAttributeValue value = dataObject.GetAttributeValue(tag);
-      if (value is IDataObject)
-      {
-        return (IDataObject)value;
-      }
-      IDataObjectArray array = value as IDataObjectArray;
-      return array != null && array.NrOfElements > 0 ? array[0] : null;
-    }
-
     /// <summary>The unsigned 16-bit value under the tag (first element of an array); 0 when absent or of another kind.</summary>
     public static int GetUInt16Value(IDataObject dataObject, uint tag)
     {
@@ -114,6 +96,16 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
     {
       string value = GetStringValue(dataObject, tag);
       return value ?? defaultValue;
+    }
+
+    /// <summary>
+    /// The first unsigned 16-bit value under the tag, or defaultValue when the object is null or
+    /// the tag is absent or holds none.
+    /// </summary>
+    public static ushort GetUInt16Value(IDataObject dataObject, uint tag, ushort defaultValue)
+    {
+      ushort[] values = dataObject == null ? null : dataObject.GetUInt16(tag);
+      return values != null && values.Length > 0 ? values[0] : defaultValue;
     }
 
     /// <summary>
@@ -294,5 +286,141 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       IHierarchicalDataObject hierarchical = dataObject as IHierarchicalDataObject;
       return hierarchical == null ? null : hierarchical.Parent;
     }
-}
+
+    /// <summary>
+    /// The nested data object under the tag, or the first element of a data object array; null
+    /// when there is none.
+    /// </summary>
+    public static IDataObject GetDataObjectValue(IDataObject dataObject, uint tag)
+    {
+      IDataObject[] objects = GetDataObjectArrayValue(dataObject, tag);
+      return objects != null && objects.Length > 0 ? objects[0] : null;
+    }
+
+    /// <summary>The strings under the tag (a string or string array attribute); null when
+    /// there are none.</summary>
+    public static string[] GetStringArrayValue(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IStringArray)
+      {
+        return value.NrOfElements > 0 ? ((IStringArray)value).GetElementsRange(0, value.NrOfElements - 1) : new string[0];
+      }
+      if (value is IString)
+      {
+        return new string[] { ((IString)value).Value };
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// The integer under the tag: the value of an integer attribute or the first element of an
+    /// integer array; 0 when the tag is absent or holds no integer.
+    /// </summary>
+    public static int GetInt32Value(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IInt32)
+      {
+        return ((IInt32)value).Value;
+      }
+      if (value is IInt32Array && value.NrOfElements > 0)
+      {
+        return ((IInt32Array)value).GetElementsRange(0, 0)[0];
+      }
+      if (value is IUInt16)
+      {
+        return ((IUInt16)value).Value;
+      }
+      if (value is IInt16)
+      {
+        return ((IInt16)value).Value;
+      }
+      return 0;
+    }
+
+    /// <summary>
+    /// The first data object that has the tag: the object itself, else the objects nested in
+    /// it (in data object and data object array values, depth first in attribute order); null
+    /// when none has it.
+    /// </summary>
+    public static IDataObject FindFirstTagInNestedDataObjects(IDataObject dataObject, uint tag)
+    {
+      if (dataObject == null)
+      {
+        return null;
+      }
+      if (dataObject.HasAttribute(tag))
+      {
+        return dataObject;
+      }
+      foreach (uint nestedTag in dataObject.AttributeTags)
+      {
+        IDataObject[] nested = GetDataObjectArrayValue(dataObject, nestedTag);
+        if (nested == null)
+        {
+          continue;
+        }
+        foreach (IDataObject child in nested)
+        {
+          IDataObject found = FindFirstTagInNestedDataObjects(child, tag);
+          if (found != null)
+          {
+            return found;
+          }
+        }
+      }
+      return null;
+    }
+
+    /// <summary>The ROIDs under the tag (a ROID or ROID array attribute).</summary>
+    /// <exception cref="NotPresentException">the tag is absent or has no value, or the value
+    /// holds no ROIDs</exception>
+    public static string[] GetDataROIDArrayValue(IDataObject dataObject, uint tag)
+    {
+      IDataAttributeValue value = GetAttributeValue(dataObject, tag);
+      if (value is IDataROIDArray)
+      {
+        return value.NrOfElements > 0 ? ((IDataROIDArray)value).GetElementsRange(0, value.NrOfElements - 1) : new string[0];
+      }
+      if (value is IDataROID)
+      {
+        return new string[] { ((IDataROID)value).Value };
+      }
+      throw new NotPresentException("No ROID value for " + Tag.ToString(tag));
+    }
+
+    /// <summary>
+    /// Adds to found the data object and every data object nested in it (in data object and
+    /// data object array values, at any depth) that has the tag, parents before their
+    /// children.
+    /// </summary>
+    public static void FindTagInNestedDataObjects(IDataObject dataObject, uint tag, IList found)
+    {
+      if (dataObject == null)
+      {
+        return;
+      }
+      if (dataObject.HasAttribute(tag))
+      {
+        found.Add(dataObject);
+      }
+      foreach (uint nestedTag in dataObject.AttributeTags)
+      {
+        IDataAttributeValue value = dataObject.GetAttributeValue(nestedTag);
+        if (value is IDataObject)
+        {
+          FindTagInNestedDataObjects((IDataObject)value, tag, found);
+        }
+        else if (value is IDataObjectArray)
+        {
+          IDataObjectArray array = (IDataObjectArray)value;
+          for (int i = 0; i < array.NrOfElements; i++)
+          {
+            FindTagInNestedDataObjects(array[i] as IDataObject, tag, found);
+          }
+        }
+      }
+    }
+  }
 }

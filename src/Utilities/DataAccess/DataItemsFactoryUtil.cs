@@ -273,5 +273,67 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
       }
       return value;
     }
+
+    /// <summary>Stores the string under the tag (IString, DICOM representation unknown).</summary>
+    public static void SetIString(IDataObjectWriteAccess target, uint tag, string value)
+    {
+      target.SetString(tag, (int)DorlelioRepresentation.ISTRING, -1, new string[] { value });
+    }
+
+    /// <summary>
+    /// A new data attribute (Broker name "IDataAttribute" in the context, "DEFAULT" for null)
+    /// with the tag, the representations and the dictionary; the attribute's definition is looked
+    /// up by tag, so objectType (the type of the object it is for) does not change it.
+    /// </summary>
+    public static IDataAttribute CreateDataAttribute(uint tag, int dorlelioRepresentation, int dicomRepresentation,
+      string objectType, IDataDictionary dictionary, string context)
+    {
+      IDataAttribute attribute = (IDataAttribute)Broker.GetBroker(context ?? Broker.DefaultContext).CreateInstance("IDataAttribute");
+      IPkgDataAttribute init = (IPkgDataAttribute)attribute;
+      init.Init(tag, dictionary);
+      init.DORLELIORepresentation = dorlelioRepresentation;
+      init.DICOMRepresentation = dicomRepresentation;
+      return attribute;
+    }
+
+    /// <summary>A new, empty value of the DORLELIO representation for an attribute with the tag
+    /// (see CreateDataAttribute).</summary>
+    /// <exception cref="BrokerObjectCreationException">no value class for the
+    /// representation</exception>
+    public static IDataAttributeValue CreateDataAttributeValue(int dorlelioRepresentation, uint tag, string objectType,
+      IDataDictionary dictionary, string context)
+    {
+      DataAttribute attribute = CreateDataAttribute(tag, dorlelioRepresentation, -1, objectType, dictionary, context) as DataAttribute;
+      if (attribute == null)
+      {
+        throw new BrokerObjectCreationException("No value for representation " + dorlelioRepresentation + ": IDataAttribute is no DataAttribute");
+      }
+      return attribute.CreateIDataAttributeValue(dorlelioRepresentation);
+    }
+
+    /// <summary>Stores the int under the tag (IInt32, DICOM representation unknown).</summary>
+    public static void SetIInt32(IDataObjectWriteAccess target, uint tag, int value)
+    {
+      target.SetInt32(tag, (int)DorlelioRepresentation.IINT32, -1, new int[] { value });
+    }
+
+    /// <summary>Stores the strings under the tag (IStringArray, DICOM representation
+    /// unknown).</summary>
+    public static void SetIStringArray(IDataObjectWriteAccess target, uint tag, string[] values)
+    {
+      target.SetString(tag, (int)DorlelioRepresentation.ISTRINGARRAY, -1, values);
+    }
+
+    /// <summary>Stores the data object (not a copy) under the tag (IDataObject).</summary>
+    public static void SetIDataObject(IDataObjectWriteAccess target, uint tag, IDataObject value)
+    {
+      target.SetDataObject(tag, (int)DorlelioRepresentation.IDATAOBJECT, -1, new IDataObject[] { value });
+    }
+
+    /// <summary>Stores the data objects (not copies) under the tag (IDataObjectArray).</summary>
+    public static void SetIDataObjectArray(IDataObjectWriteAccess target, uint tag, IDataObject[] values)
+    {
+      target.SetDataObject(tag, (int)DorlelioRepresentation.IDATAOBJECTARRAY, -1, values);
+    }
   }
 }

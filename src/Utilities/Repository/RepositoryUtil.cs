@@ -13,7 +13,8 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Repository
 
         /// <summary>Compares object type names ordinally, ignoring case ("Patient" and "PATIENT").</summary>
         public static readonly StringComparer ObjectTypeComparer = StringComparer.OrdinalIgnoreCase;
-            /// <summary>The hierarchy level of the stored object's type.</summary>
+
+        /// <summary>The hierarchy level of the stored object's type.</summary>
         public static ObjectTypeLevel GetObjectTypeLevel(IPersistentDataObject dataObject)
         {
             return IsKindOfCache.DetermineObjectTypeLevel(dataObject);
