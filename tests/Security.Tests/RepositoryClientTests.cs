@@ -48,6 +48,58 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void OpensTheConfiguredFileRepositoryByIdInATemporaryDirectory()
+    {
+      string dir = System.IO.Directory.CreateTempSubdirectory("RepositoryClientTests").FullName;
+      try
+      {
+        // A repository file holding only the root, written through the file's streamer.
+        IDataObject rootObject = Private.Base.Utilities.DataAccess.DataItemsFactoryUtil.CreateDataObject("Root", Private.Base.DataAccess.InformationModels.DataDictionaryFactory.CreateDataDictionary(null, "FileDataDictionaryIndex.apf"), null);
+        ((IPersistentDataObjectInit) rootObject).ROID = "Root";
+        using (System.IO.FileStream output = System.IO.File.Create(System.IO.Path.Combine(dir, "data.apf")))
+        {
+          ((Public.Interfaces.DataAccess.Streamer.IDataObjectOutputStream) Private.Base.Utilities.Brokering.Broker.GetBroker("STREAMER").CreateInstance("IDataObjectOutputStream")).WritePersistentDataObject(output, (IPersistentDataObject) rootObject);
+        }
+        RepositoryClient client;
+        // The shipped "File" definition, pointed at the temporary directory while the client opens.
+        lock (typeof(FileRepositoryTests))
+        {
+          IDataObject definition = Private.Base.Utilities.Brokering.Factory.ConfigurationAccessLayer.GetRepositoryDefinition("File");
+          string[] home = definition.GetString(0x30011024);
+          try
+          {
+            definition.SetString(0x30011024, VR.String, VR.NONE, new[] { dir });
+            client = (RepositoryClient) new RepositoryClientFactory().GetRepositoryClient("File");
+            System.Exception error;
+            Assert.True(client.Open(out error), error?.ToString());
+          }
+          finally
+          {
+            definition.SetString(0x30011024, VR.String, VR.NONE, home);
+          }
+        }
+        IDataObject patient = client.CreateDataObject("Patient");
+        IHierarchicalDataObjectModify modify = (IHierarchicalDataObjectModify) patient;
+        modify.SetString(0x00100010, VR.String, -1, new[] { "Doe^John" });
+        modify.SetString(0x00100020, VR.String, -1, new[] { "F1" });
+        modify.SetString(0x00100030, VR.String, -1, new[] { "19700101" });
+        modify.SetString(0x00100040, VR.String, -1, new[] { "M" });
+        IPersistentDataObject stored;
+        client.StoreObject(patient, (IPersistentDataObject) client.RepositoryCache.RootObject.OriginalDataObject, out stored);
+
+        IStorableObject cached = client.AccessStorableObjectForROID(stored.ROID);
+        Assert.Same(stored, cached);
+        client.Synchronize(client.RepositoryCache.RootObject);
+        Assert.Contains(cached.Key, client.RepositoryCache.RootObject.ChildKeys.Cast());
+        client.Close();
+      }
+      finally
+      {
+        System.IO.Directory.Delete(dir, true);
+      }
+    }
+
+    [Fact]
     public void StoresAndDeletesThroughTheClientWithTheCacheInStep()
     {
       RepositoryClient client = Open();
