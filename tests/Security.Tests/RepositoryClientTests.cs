@@ -170,7 +170,72 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
-    private static string DAI(IStorableObject o, uint tag)
+    private sealed class PassOnSettings : Private.Interfaces.Config.Setting.ITransferSettings
+    {
+      public bool MustProcessImages() { return false; }
+      public bool GetConvertToProcessedImage() { return false; }
+      public Private.Interfaces.Config.Setting.ProcessingTask ProcessingTask { get { return Private.Interfaces.Config.Setting.ProcessingTask.None; } }
+      public bool ROIDOrderSensitiveProcessing { get { return false; } }
+      public bool SF2MFConversionRequired { get; set; }
+    }
+
+    [Fact]
+    public void PullGivesTheSelectedLeavesWithTheirParentsInTreeOrder()
+    {
+      RepositoryClient client = Open();
+      IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "PULL");
+      IPersistentDataObject study = Store(client, "Study", patient, 0x0020000D, "5.1");
+      IPersistentDataObject series = Store(client, "Series", study, 0x0020000E, "5.1.1");
+      IPersistentDataObject image1 = Store(client, "Image", series, 0x00080018, "5.1.1.1");
+      IPersistentDataObject image2 = Store(client, "Image", series, 0x00080018, "5.1.1.2");
+
+      Private.Interfaces.DataAccess.Repository.Client.IPullClient pull = client.PullClient;
+      pull.InitializePull(new[] { image1.ROID, image2.ROID }, false, new PassOnSettings());
+      var pulled = new System.Collections.Generic.List<string>();
+      int parent = 0, control = 0;
+      bool original = false;
+      IDataObject next;
+      while ((next = pull.PullObject(ref parent, ref control, ref original)) != null)
+      {
+        pulled.Add(next.Type + ":" + parent + ":" + control);
+        Assert.True(original);
+      }
+      // Each object with the sequence number of its parent (the first pulled is 1) and its
+      // transfer control (0 first, 1 next); the end gives null with parent -1 and control 2 (last).
+      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1" }, pulled);
+      Assert.Equal(-1, parent);
+      Assert.Equal(2, control);
+      pull.Close();
+    }
+
+    [Fact]
+    public void StatusTagAnnotationFindsTheLevelAndWritesTheTag()
+    {
+      RepositoryClient client = Open();
+      IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "ANN");
+      IPersistentDataObject study = Store(client, "Study", patient, 0x0020000D, "6.1");
+      IPersistentDataObject series1 = Store(client, "Series", study, 0x0020000E, "6.1.1");
+      IPersistentDataObject series2 = Store(client, "Series", study, 0x0020000E, "6.1.2");
+
+      // The default search starts at Series and goes up: a series tag is found at Series, a
+      // patient tag at Patient, an image tag not at all.
+      Assert.Equal("Series", Private.Base.Repository.Performer.StatusTagAnnotater.GetAnnotationLevel(0x0020000E, client.RepositoryConnection, "InMemory"));
+      Assert.Equal("Patient", Private.Base.Repository.Performer.StatusTagAnnotater.GetAnnotationLevel(0x00100020, client.RepositoryConnection, "InMemory"));
+      Assert.Null(Private.Base.Repository.Performer.StatusTagAnnotater.GetAnnotationLevel(0x00080018, client.RepositoryConnection, "InMemory"));
+
+      Private.Base.Utilities.Collections.Set set = new Private.Base.Utilities.Collections.Set();
+      set.Add(series1);
+      set.Add(((IStorableObject) series2).OriginalDataObject);
+      Assert.True(Private.Base.Repository.Performer.StatusTagAnnotater.AnnotateSet(set, 0x00080060, "SENT"));
+      Assert.Equal("SENT", DAI(client.AccessStorableObjectForROID(series1.ROID).OriginalDataObject, 0x00080060));
+      Assert.Equal("SENT", DAI(client.AccessStorableObjectForROID(series2.ROID).OriginalDataObject, 0x00080060));
+      // An item that is no data object stops the annotation.
+      set.Add("not a data object");
+      Assert.False(Private.Base.Repository.Performer.StatusTagAnnotater.AnnotateSet(set, 0x00080060, "DONE"));
+      client.Close();
+    }
+
+    private static string DAI(IDataObject o, uint tag)
     {
       return Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(o, tag);
     }
