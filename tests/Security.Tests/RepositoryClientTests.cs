@@ -235,6 +235,49 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
+    /// <summary>The in-memory connection, with object-type events raised by the test.</summary>
+    private sealed class EventingConnection : Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection, Public.Interfaces.DataAccess.Repository.IDataAccess, Public.Interfaces.DataAccess.Repository.IDataRepositoryObjectTypeEvents
+    {
+      private readonly Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection inner;
+      private readonly System.Collections.Generic.Dictionary<string, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler> created = new System.Collections.Generic.Dictionary<string, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler>();
+
+      public EventingConnection(Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection inner) { this.inner = inner; }
+      public IHierarchicalDataObject Root { get { return inner.Root; } }
+      public void CloseRepositoryConnection() { inner.CloseRepositoryConnection(); }
+      public IPersistentDataObject AccessObject(string roid) { return ((Public.Interfaces.DataAccess.Repository.IDataAccess) inner).AccessObject(roid); }
+      public IList AccessObjects(IList roids) { return ((Public.Interfaces.DataAccess.Repository.IDataAccess) inner).AccessObjects(roids); }
+      public void AddDataObjectTypeCreatedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { created.TryGetValue(type, out var h); created[type] = h + handler; }
+      public void RemoveDataObjectTypeCreatedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { created.TryGetValue(type, out var h); created[type] = h - handler; }
+      public void AddDataObjectTypeUpdatedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { }
+      public void RemoveDataObjectTypeUpdatedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { }
+      public void AddDataObjectTypeDeletedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { }
+      public void RemoveDataObjectTypeDeletedEventHandler(string type, Public.Interfaces.DataAccess.Repository.DataRepositoryObjectTypeEventHandler handler) { }
+      public void RaiseCreated(string type, string[] roids) { created.TryGetValue(type, out var h); h?.Invoke(type, roids); }
+    }
+
+    [Fact]
+    public void SynchronizedClientForwardsObjectTypeEventsToTheHandlersOfThatType()
+    {
+      RepositoryClient plain = Open();
+      var connection = new EventingConnection(plain.RepositoryConnection);
+      ISynchronizedRepositoryClient client = new RepositoryClientFactory().GetSynchronizedRepositoryClient(connection);
+      Assert.True(client.EventingSupported);
+      var seen = new System.Collections.Concurrent.BlockingCollection<string>();
+      RepositoryClientObjectTypeEventHandler handler = (sender, type, roids) => seen.Add((sender == client) + ":" + type + ":" + string.Join(",", roids));
+      client.AddDataObjectTypeCreatedEventHandler("Patient", handler);
+
+      connection.RaiseCreated("Study", new[] { "STUDY_1" });
+      connection.RaiseCreated("Patient", new[] { "PATIENT_9" });
+      string first;
+      Assert.True(seen.TryTake(out first, 5000));
+      Assert.Equal("True:Patient:PATIENT_9", first);
+
+      client.RemoveDataObjectTypeCreatedEventHandler("Patient", handler);
+      connection.RaiseCreated("Patient", new[] { "PATIENT_10" });
+      Assert.False(seen.TryTake(out first, 200));
+      plain.Close();
+    }
+
     private static string DAI(IDataObject o, uint tag)
     {
       return Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(o, tag);
