@@ -3,8 +3,6 @@ using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 using Zentevik.EvvaVex.Public.Exceptions;
-using Zentevik.EvvaVex.Private.Base.Utilities.Collections;
-using Zentevik.EvvaVex.Private.Interfaces.Utilities;
 using Zentevik.EvvaVex.Private.Base.DataAccess.Repository.Transfer.ObjectProcess;
 using Zentevik.EvvaVex.Private.Interfaces.Process;
 
