@@ -278,6 +278,74 @@ namespace Zentevik.EvvaVex.Tests
       plain.Close();
     }
 
+    /// <summary>A stored object that tells when children are created or deleted under it, as a database's objects do.</summary>
+    private sealed class ChildEventsObject : Private.Base.DataAccess.DataObject.PersistentDataObject, IDataChildrenEvents
+    {
+      public ChildEventsObject(string type, string roid, ChildEventsObject parent)
+      {
+        Init(type, Private.Base.Utilities.DataAccess.DAIDictionaryUtil.PIIMDictionary, roid);
+        if (parent == null) return;
+        Parent = parent;
+        parent.AddChild(this);
+      }
+      public event DataChildrenEventHandler DataChildrenCreated;
+      public event DataChildrenEventHandler DataChildrenDeleted;
+      public event DataChildrenEventHandler DataChildrenUpdated { add { } remove { } }
+      public void RaiseCreated(string childRoid) { DataChildrenCreated(ROID, new[] { childRoid }); }
+      public void RaiseDeleted(string childRoid) { DataChildrenDeleted(ROID, new[] { childRoid }); }
+    }
+
+    /// <summary>A connection over a tree of such objects.</summary>
+    private sealed class TreeConnection : Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection, Public.Interfaces.DataAccess.Repository.IDataAccess
+    {
+      private readonly ChildEventsObject root;
+      public TreeConnection(ChildEventsObject root) { this.root = root; }
+      public IHierarchicalDataObject Root { get { return root; } }
+      public void CloseRepositoryConnection() { }
+      public IPersistentDataObject AccessObject(string roid) { return Find(root, roid); }
+      public IList AccessObjects(IList roids) { var found = new ArrayList(); foreach (string roid in roids) found.Add(Find(root, roid)); return found; }
+      private static IPersistentDataObject Find(IPersistentDataObject o, string roid)
+      {
+        if (o.ROID == roid) return o;
+        foreach (IPersistentDataObject child in ((IHierarchicalDataObject) o).Children)
+        {
+          IPersistentDataObject found = Find(child, roid);
+          if (found != null) return found;
+        }
+        return null;
+      }
+    }
+
+    [Fact]
+    public void SynchronizedObjectsRaiseHierarchyEventsWhenTheirStoredObjectsTellOfChildren()
+    {
+      var root = new ChildEventsObject("Root", "ROOT", null);
+      var patient = new ChildEventsObject("Patient", "PATIENT_1", root);
+      new ChildEventsObject("Study", "STUDY_1", patient);
+      ISynchronizedRepositoryClient client = new RepositoryClientFactory().GetSynchronizedRepositoryClient(new EventingConnection(new TreeConnection(root)));
+      var cachedRoot = (ISynchronizedStorableObject) client.RepositoryCache.RootObject;
+      var cachedPatient = (ISynchronizedStorableObject) client.RepositoryCache.AccessStorableObjectForROID("PATIENT_1");
+      var cachedStudy = (ISynchronizedStorableObject) ((IStorableObjectKey) cachedPatient.ChildKeys[0]).StorableObject;
+      var seen = new System.Collections.Concurrent.BlockingCollection<string>();
+      System.Func<string, StorableObjectHierarchyEventHandler> note = name => (sender, parent, roids) => seen.Add(name + ":" + sender.ROID + ":" + parent.ROID + ":" + string.Join(",", roids));
+      foreach (ISynchronizedStorableObject o in new[] { cachedRoot, cachedPatient, cachedStudy })
+      {
+        o.HierarchyCreated += note("Created");
+        o.HierarchyDeleted += note("Deleted");
+      }
+
+      // A child created under the patient: the patient, then each cached ancestor, with the patient as the parent.
+      patient.RaiseCreated("STUDY_2");
+      // The cached study deleted: the patient and its ancestors, then the study itself, which leaves the cache.
+      patient.RaiseDeleted("STUDY_1");
+      var order = new System.Collections.Generic.List<string>();
+      string next;
+      while (order.Count < 5 && seen.TryTake(out next, 5000)) order.Add(next);
+      Assert.Equal(new[] { "Created:PATIENT_1:PATIENT_1:STUDY_2", "Created:ROOT:PATIENT_1:STUDY_2", "Deleted:PATIENT_1:PATIENT_1:STUDY_1", "Deleted:ROOT:PATIENT_1:STUDY_1", "Deleted:STUDY_1:PATIENT_1:STUDY_1" }, order);
+      Assert.Null(client.RepositoryCache.GetCachedStorableObject("STUDY_1"));
+      client.Close();
+    }
+
     private static string DAI(IDataObject o, uint tag)
     {
       return Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(o, tag);

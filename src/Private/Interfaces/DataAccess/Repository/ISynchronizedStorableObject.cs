@@ -4,5 +4,12 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
     public interface ISynchronizedStorableObject : IStorableObject
     {
         void Refresh();
+
+        /// <summary>Children were created, updated, deleted, annotated or deannotated under this object or below it.</summary>
+        event StorableObjectHierarchyEventHandler HierarchyCreated;
+        event StorableObjectHierarchyEventHandler HierarchyUpdated;
+        event StorableObjectHierarchyEventHandler HierarchyDeleted;
+        event StorableObjectHierarchyEventHandler HierarchyAnnotated;
+        event StorableObjectHierarchyEventHandler HierarchyDeannotated;
     }
 }
