@@ -140,33 +140,41 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
+    /// <summary>A query for the patient with the given id, built through the client that will evaluate it.</summary>
+    private static Public.Interfaces.DataAccess.Query.IDataQuery PatientQuery(RepositoryClient evaluating, RepositoryClient values, string patientId)
+    {
+      IString id = (IString) values.CreateDataAttributeValue(VR.String, 0x00100020, "Patient");
+      id.Value = patientId;
+      Public.Interfaces.DataAccess.Query.IDataQuery query = evaluating.CreateDataQuery();
+      query.ObjectType = "Patient";
+      query.Expression = evaluating.GetDataQueryExpressionFactory().Equals(0x00100020, id);
+      return query;
+    }
+
     [Fact]
     public void QueriesThroughTheClientGiveCachedObjects()
     {
       RepositoryClient client = Open();
       IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "Q-1");
       Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "Q-2");
-      IString id = (IString) client.CreateDataAttributeValue(VR.String, 0x00100020, "Patient");
-      id.Value = "Q-1";
-      Public.Interfaces.DataAccess.Query.IDataQuery query = client.CreateDataQuery();
-      query.ObjectType = "Patient";
-      query.Expression = client.GetDataQueryExpressionFactory().Equals(0x00100020, id);
 
-      IList result = client.Evaluate(query);
-      Assert.Single(result.Cast());
-      Assert.Same(client.AccessStorableObjectForROID(patient.ROID), result[0]);
+      IList result = client.Evaluate(PatientQuery(client, client, "Q-1"));
+      Assert.Same(client.AccessStorableObjectForROID(patient.ROID), Assert.Single(result.Cast()));
 
-      client.StartEvaluate(query);
+      // The in-memory connection evaluates asynchronous queries itself and the client hands its
+      // objects on as they are; over a connection that evaluates no queries, the client's own query
+      // controller evaluates them on the client's cached objects.
+      RepositoryClient accessOnly = (RepositoryClient) new RepositoryClientFactory().GetRepositoryClient(new EventingConnection(client.RepositoryConnection));
+      accessOnly.StartEvaluate(PatientQuery(accessOnly, client, "Q-1"));
       IList partial;
       var found = new System.Collections.Generic.List<object>();
-      while (!client.GetTimedOutQueryResult(1000, out partial))
+      while (!accessOnly.GetTimedOutQueryResult(1000, out partial))
       {
         if (partial != null) found.AddRange(partial.Cast());
       }
       if (partial != null) found.AddRange(partial.Cast());
-      // The asynchronous results come from the connection as they are (the client does not wrap
-      // them); their ROIDs lead to the cached objects.
-      Assert.Equal(patient.ROID, ((IPersistentDataObject) Assert.Single(found)).ROID);
+      Assert.Same(accessOnly.AccessStorableObjectForROID(patient.ROID), Assert.Single(found));
+      accessOnly.Close();
       client.Close();
     }
 
@@ -235,7 +243,7 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
-    /// <summary>The in-memory connection, with object-type events raised by the test.</summary>
+    /// <summary>A connection that gives another connection's objects, and object-type events raised by the test; it evaluates no queries.</summary>
     private sealed class EventingConnection : Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection, Public.Interfaces.DataAccess.Repository.IDataAccess, Public.Interfaces.DataAccess.Repository.IDataRepositoryObjectTypeEvents
     {
       private readonly Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection inner;
