@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job
     /// </summary>
     public interface IGetUserProgress
     {
-        /// <summary>The user progress, from 0 to 1.</summary>
-        float UserProgress { get; }
     }
 }

@@ -5,10 +5,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.Job.Performer
     /// </summary>
     public interface IPerformerTestProgressEvents
     {
-        /// <summary>Raised when InitializeSteps is done.</summary>
-        event PerformanceTestProgressEventHandler InitializeStepsDone;
-
-        /// <summary>Raised when the performer starts to complete.</summary>
-        event PerformanceTestProgressEventHandler CompletionStarted;
     }
 }

@@ -11,9 +11,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Queue
         /// <summary>The job's unique id.</summary>
         string ID { get; }
 
-        /// <summary>The name given at submission.</summary>
-        string JobName { get; }
-
         /// <summary>The job type, which names the performer that does the work.</summary>
         string Type { get; }
 
@@ -29,9 +26,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Queue
         /// <summary>True while the job is disabled.</summary>
         bool IsDisabled { get; }
 
-        /// <summary>True once a cancel has been requested.</summary>
-        bool IsCancelled { get; }
-
         /// <summary>True while the performer reports it is hanging.</summary>
         bool IsHanging { get; }
 
@@ -44,43 +38,13 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Queue
         /// <summary>The priority; higher runs first.</summary>
         int Priority { get; set; }
 
-        /// <summary>Who submitted the job.</summary>
-        string Submitter { get; }
-
         /// <summary>The earliest time the job may start, or null.</summary>
         string EarliestStartTime { get; set; }
-
-        /// <summary>The latest time the job should start, or null.</summary>
-        string LatestStartTime { get; set; }
 
         /// <summary>The queue that holds the job.</summary>
         IJobQueue Queue { get; }
 
         /// <summary>How often the job has been retried.</summary>
         int RetryCount { get; set; }
-
-        /// <summary>Seconds a finished job is kept before it is deleted.</summary>
-        int RetainTime { get; set; }
-
-        /// <summary>When the job was submitted.</summary>
-        string SubmitTime { get; }
-
-        /// <summary>When the job was started, or null.</summary>
-        string StartTime { get; }
-
-        /// <summary>When the job finished, or null.</summary>
-        string StopTime { get; }
-
-        /// <summary>Disables the job.</summary>
-        void DisabledMode();
-
-        /// <summary>Enables the job.</summary>
-        void EnabledMode();
-
-        /// <summary>Same as CancelRequest.</summary>
-        void Cancel();
-
-        /// <summary>Submits a stopped, failed or (where the queue allows) completed job again.</summary>
-        void Redo();
     }
 }

@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Queue
     /// </summary>
     public interface IJobQueueAutoDisable
     {
-        /// <summary>True when a failed job disables the queue.</summary>
-        bool AutoDisabled { get; set; }
     }
 }

@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Scheduler
     /// </summary>
     public interface IJobSchedulerEvents
     {
-        /// <summary>Raised when the scheduler is disabled, enabled or its disabling mode changes.</summary>
-        event JobSchedulerEventHandler JobSchedulerChanged;
     }
 }

@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Service
     /// </summary>
     public interface IServiceStatus
     {
-        /// <summary>The status.</summary>
-        int Status { get; }
     }
 }

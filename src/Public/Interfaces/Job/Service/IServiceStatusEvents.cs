@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Service
     /// </summary>
     public interface IServiceStatusEvents
     {
-        /// <summary>Raised each time the status is set.</summary>
-        event ServiceStatusEventHandler ServiceStatusChanged;
     }
 }

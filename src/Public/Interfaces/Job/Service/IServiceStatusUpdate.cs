@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Job.Service
     /// </summary>
     public interface IServiceStatusUpdate
     {
-        /// <summary>Sets the status and raises ServiceStatusChanged.</summary>
-        int Status { set; }
     }
 }
