@@ -11,9 +11,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
         /// <summary>The bulk's own array; each get adds one reference.</summary>
         byte[] ProcessSharedBulkRef { get; }
 
-        /// <summary>Adds one reference.</summary>
-        void AddProcessSharedBulkRef();
-
         /// <summary>Releases one reference.</summary>
         void ReleaseProcessSharedBulkRef();
     }

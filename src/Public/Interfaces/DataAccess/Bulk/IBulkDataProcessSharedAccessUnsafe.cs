@@ -10,9 +10,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
         /// <summary>Pointer to the bulk's bytes; each get adds one reference.</summary>
         IntPtr ProcessSharedUnsafeBulkRef { get; }
 
-        /// <summary>Adds one reference.</summary>
-        void AddProcessSharedUnsafeBulkRef();
-
         /// <summary>Releases one reference.</summary>
         void ReleaseProcessSharedUnsafeBulkRef();
     }

@@ -10,9 +10,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
         /// <summary>Appends the first size bytes of buffer.</summary>
         void PutBulk(long size, byte[] buffer);
 
-        /// <summary>Number of bytes put so far.</summary>
-        long NrOfBytesPut { get; }
-
         /// <summary>Seals the bulk at the bytes put so far.</summary>
         void FixStream();
 

@@ -10,9 +10,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
         /// <summary>Pointer to the bulk's shared memory; each get adds one reference.</summary>
         IntPtr SystemSharedUnsafeBulkRef { get; }
 
-        /// <summary>Adds one reference.</summary>
-        void AddSystemSharedUnsafeBulkRef();
-
         /// <summary>Releases one reference.</summary>
         void ReleaseSystemSharedUnsafeBulkRef();
     }

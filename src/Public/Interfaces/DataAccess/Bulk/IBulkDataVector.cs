@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
 {
@@ -8,7 +7,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
     /// </summary>
     public interface IBulkDataVector : IBulkData
     {
-        /// <summary>The bulks (IBulkData) in order.</summary>
-        ArrayList BulkObjects { get; }
     }
 }

@@ -5,19 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
     /// </summary>
     public interface IDataObjectCreate
     {
-        /// <summary>Creates a persistent data object.</summary>
-        IPersistentDataObject CreateIPersistentDataObject();
-
-        /// <summary>Creates a hierarchical data object.</summary>
-        IHierarchicalDataObject CreateIHierarchicalDataObject();
-
-        /// <summary>Creates a modifiable hierarchical data object.</summary>
-        IHierarchicalDataObjectModify CreateIHierarchicalDataObjectModify();
-
-        /// <summary>Creates a data object.</summary>
-        IDataObject CreateIDataObject();
-
-        /// <summary>Creates a data attribute.</summary>
-        IDataAttribute CreateIDataAttribute();
     }
 }

@@ -9,10 +9,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
     /// </summary>
     public interface IDataObjectVersion : IPkgDataObject
     {
-        /// <summary>Counts the changes of the attributes.</summary>
-        uint DataObjectVersion { get; }
-
-        /// <summary>Counts the transient changes of the attributes.</summary>
-        uint DataObjectTransientVersion { get; }
     }
 }

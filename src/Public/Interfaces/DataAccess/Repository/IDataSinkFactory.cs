@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
     /// </summary>
     public interface IDataSinkFactory
     {
-        /// <summary>Creates and initializes the sink configured under the id.</summary>
-        IDataSink CreateDataSink(string repositoryId);
     }
 }

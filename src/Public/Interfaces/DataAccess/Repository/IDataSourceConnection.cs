@@ -1,4 +1,3 @@
-using System.Collections;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
@@ -10,7 +9,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
     public interface IDataSourceConnection
     {
         IDataObject PullObject(out int parentSequenceNumber, out int transferControl);
-        IList PullObjects(out int parentSequenceNumber, out int transferControl);
-        void CloseSourceConnection();
     }
 }

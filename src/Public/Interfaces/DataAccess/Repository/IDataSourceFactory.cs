@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository
     /// </summary>
     public interface IDataSourceFactory
     {
-        /// <summary>Creates and initializes the source configured under the id.</summary>
-        IDataSource CreateDataSource(string repositoryId);
     }
 }

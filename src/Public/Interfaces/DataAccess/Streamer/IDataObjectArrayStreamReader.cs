@@ -1,6 +1,3 @@
-using System.IO;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer
 {
     /// <summary>
@@ -8,10 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer
     /// </summary>
     public interface IDataObjectArrayStreamReader
     {
-        /// <summary>Reads a data object array from a stream.</summary>
-        IDataObjectArray ReadDataObjectArray(Stream input);
-
-        /// <summary>Reads a data object array from a text reader.</summary>
-        IDataObjectArray ReadDataObjectArray(TextReader reader);
     }
 }

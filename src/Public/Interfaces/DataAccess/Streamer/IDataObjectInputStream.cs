@@ -8,12 +8,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer
     /// </summary>
     public interface IDataObjectInputStream
     {
-        /// <summary>Reads a plain data object.</summary>
-        IDataObject ReadDataObject(Stream stream);
-
-        /// <summary>Reads a hierarchical data object with its children.</summary>
-        IHierarchicalDataObject ReadHierarchicalDataObject(Stream stream);
-
         /// <summary>Reads a persistent data object with its ROID and children.</summary>
         IPersistentDataObject ReadPersistentDataObject(Stream stream);
     }

@@ -1,6 +1,3 @@
-using System.IO;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-
 namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer
 {
     /// <summary>
@@ -8,13 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Streamer
     /// </summary>
     public interface IDataObjectInputTextReader
     {
-        /// <summary>Reads a plain data object.</summary>
-        IDataObject ReadDataObject(TextReader reader);
-
-        /// <summary>Reads a hierarchical data object with its children.</summary>
-        IHierarchicalDataObject ReadHierarchicalDataObject(TextReader reader);
-
-        /// <summary>Reads a persistent data object with its ROID and children.</summary>
-        IPersistentDataObject ReadPersistentDataObject(TextReader reader);
     }
 }

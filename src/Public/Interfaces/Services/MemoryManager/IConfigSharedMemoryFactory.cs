@@ -5,7 +5,5 @@ namespace Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager
     /// </summary>
     public interface IConfigSharedMemoryFactory
     {
-        /// <summary>The shared memory factory used.</summary>
-        ISharedMemoryFactory SharedMemoryFactory { get; set; }
     }
 }
