@@ -1,6 +1,4 @@
 using System;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 
 namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
 {
@@ -9,7 +7,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
     /// </summary>
     public interface IBulkDataFactory
     {
-        /// <summary>Allocates an unsealed bulk of size bytes for attribute tag of objectBeingFilled.</summary>
-        IBulkData AllocBulkData(IDataObject objectBeingFilled, uint tag, long size);
     }
 }

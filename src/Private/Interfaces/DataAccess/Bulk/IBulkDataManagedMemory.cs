@@ -1,7 +1,6 @@
 using System;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 
 namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
 {
@@ -12,7 +11,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
         IBulkDataRandomAccessUnsafe, IBulkDataProcessSharedAccess, IBulkDataProcessSharedAccessUnsafe,
         IBulkDataProcessSharedPut, IBulkDataProcessSharedPutUnsafe, IBulkDataStreamPutUnsafe, IDisposable
     {
-        /// <summary>The primitive array holding the bulk.</summary>
-        IPrimitiveArray UnderlyingBulkMemory { get; set; }
     }
 }

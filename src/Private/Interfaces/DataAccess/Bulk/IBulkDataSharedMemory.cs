@@ -1,6 +1,5 @@
 using System;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
-using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 
 namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
 {
@@ -10,7 +9,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
     public interface IBulkDataSharedMemory : IBulkDataStreamAccessUnsafe, IBulkDataRandomAccessUnsafe,
         IBulkDataSystemSharedAccessUnsafe, IBulkDataSystemSharedPutUnsafe, IBulkDataStreamPutUnsafe, IBulkDataIdent, IDisposable
     {
-        /// <summary>The shared memory block holding the bulk.</summary>
-        ISharedMemory UnderlyingBulkMemory { get; set; }
     }
 }

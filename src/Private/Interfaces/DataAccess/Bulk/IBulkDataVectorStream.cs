@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk;
 
 namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
@@ -9,7 +8,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
     /// </summary>
     public interface IBulkDataVectorStream : IBulkDataStreamAccess
     {
-        /// <summary>The bulks (IBulkData) in order.</summary>
-        ArrayList BulkObjects { get; }
     }
 }

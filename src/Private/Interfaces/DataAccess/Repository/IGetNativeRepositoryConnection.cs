@@ -1,10 +1,7 @@
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
-
 namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
 {
     /// <summary>A connection wrapper that gives the native connection it wraps.</summary>
     public interface IGetNativeRepositoryConnection
     {
-        IDataRepositoryConnection NativeRepositoryConnection { get; }
     }
 }

@@ -13,11 +13,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
     {
         IDataObject CreateDataObject(string type);
         bool LinkChildToParent(IDataObject parentAsDataObject, IDataObject childAsDataObject);
-        bool LinkParentChild(IDataObject parentAsDataObject, IDataObject childAsDataObject, bool sameType);
-        void Discard(IStorableObject inMemoryObject);
-        void DiscardHierarchy(IStorableObject inMemoryObject);
-        IRepositoryClient Client { get; }
-        bool CanAnnotate { get; }
-        bool CanDelete { get; }
     }
 }

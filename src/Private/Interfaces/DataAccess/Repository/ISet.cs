@@ -8,9 +8,6 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
         /// <summary>Adds o; false when it was there already.</summary>
         bool Add(object o);
         void AddAll(ICollection other);
-        bool Contains(object o);
-        bool Remove(object o);
-        void Clear();
         /// <summary>True when the set holds nothing.</summary>
         bool Empty { get; }
     }

@@ -10,9 +10,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
         void MarkDeleted(string roid);
         void AddDataObjectTypeCreatedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
         void RemoveDataObjectTypeCreatedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
-        void AddDataObjectTypeUpdatedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
-        void RemoveDataObjectTypeUpdatedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
-        void AddDataObjectTypeDeletedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
-        void RemoveDataObjectTypeDeletedEventHandler(string objectType, RepositoryClientObjectTypeEventHandler eventHandler);
     }
 }

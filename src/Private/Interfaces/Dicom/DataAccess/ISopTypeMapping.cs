@@ -7,8 +7,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.Dicom.DataAccess
     {
         /// <summary>The object type for a SOP Class UID, or null when none is mapped.</summary>
         string SopClassUIDToDataObjectType(string sopClassUID);
-
-        /// <summary>The SOP Class UIDs mapped to an object type, or null when none.</summary>
-        string[] DataObjectTypeToSopClassUID(string dataObjectType);
     }
 }

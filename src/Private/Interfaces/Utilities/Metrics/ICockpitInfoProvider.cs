@@ -4,6 +4,5 @@ namespace Zentevik.EvvaVex.Private.Interfaces.Utilities.Metrics
     public interface ICockpitInfoProvider
     {
         string ShortName { get; }
-        string Info(bool details);
     }
 }

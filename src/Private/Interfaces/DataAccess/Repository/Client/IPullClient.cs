@@ -12,7 +12,6 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository.Client
     {
         void InitializePull(string[] selectedROIDs, bool allowFrameSelection, ITransferSettings theTransferSettings);
         IDataObject PullObject(ref int parentSequenceNumber, ref int transferControl, ref bool isOriginalObject);
-        void ResetPull();
         void Close();
     }
 }
