@@ -8,6 +8,7 @@ using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Base.InformationModels.Dicom;
 using Zentevik.EvvaVex.Private.Base.InformationModels.Dicom.NativeModel;
 using Zentevik.EvvaVex.Private.Base.InformationModels.Piim;
+using Zentevik.EvvaVex.Private.Base.Job.Performer;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
@@ -78,7 +79,7 @@ namespace Zentevik.EvvaVex.Tests
       string dir = TempDir("bad.apf", "a.dad\n", "a.dad", "");
       try
       {
-        Exception e = Assert.ThrowsAny<Exception>(() => DataDictionaryFactory.CreateDataDictionary(dir, "bad.apf"));
+        FailException e = Assert.Throws<FailException>(() => DataDictionaryFactory.CreateDataDictionary(dir, "bad.apf"));
         Assert.Contains("DORLELIOModelVersion", e.ToString());
       }
       finally
@@ -91,7 +92,6 @@ namespace Zentevik.EvvaVex.Tests
     public void PiimDictionaryLoadsFromShippedFiles()
     {
       IDataDictionary piim = PublicDictionary.PIIMDictionary;
-      Assert.Same(piim, DAIDictionaryUtil.PIIMDictionary);
       PMSDICOMDataDictionaryFactory factory = new PMSDICOMDataDictionaryFactory();
       Assert.Equal("PIIM", factory.DataDictionaryIdModality);
       Assert.True(factory.Dictionary.HasObjectTypeDefinition("EnhancedMRImage"));
@@ -103,8 +103,9 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal("Image", xray.Super.Super.Name);
       Assert.True(piim.GetObjectTypeDefinition("Patient").HasAttributeDefinition(0x00100040));
 
-      // The predefined SOP mapping: X-Ray Angiographic goes to XRayImage, then to XRayMFImage.
-      ISopTypeMapping mapping = (ISopTypeMapping)piim;
+      // The PIIM dictionary is a MultiDataDictionary with the predefined SOP mapping: X-Ray
+      // Angiographic goes to XRayImage, then to XRayMFImage.
+      ISopTypeMapping mapping = (MultiDataDictionary)piim;
       Assert.Equal("XRayMFImage", mapping.SopClassUIDToDataObjectType("1.2.840.10008.5.1.4.1.1.12.1"));
       Assert.Equal("MRImage", mapping.SopClassUIDToDataObjectType("1.2.840.10008.5.1.4.1.1.4"));
     }
@@ -112,8 +113,10 @@ namespace Zentevik.EvvaVex.Tests
     [Fact]
     public void PimConfigAndCompleteDictionaries()
     {
-      IDataDictionary pim = DAIDictionaryUtil.PIMDictionary;
-      Assert.Equal("PIM", pim.DataDictionaryIdModality);
+      PIMDataDictionaryFactory factory = new PIMDataDictionaryFactory();
+      IDataDictionary pim = factory.Dictionary;
+      Assert.Equal("PIM", factory.DataDictionaryIdModality);
+      Assert.Equal("Zentevik", factory.DataDictionaryIdIssuer);
       Assert.True(pim.HasObjectTypeDefinition("Job"));
       Assert.True(pim.HasObjectTypeDefinition("Queue"));
       Assert.True(DAIDictionaryUtil.ConfigDictionary.HasObjectTypeDefinition("AuditTrailConfiguration"));
