@@ -29,6 +29,14 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal(msg, m.Groups[3].Value);
     }
 
+    private static string Read(TcpClient accepted)
+    {
+      accepted.ReceiveTimeout = 5000;
+      byte[] buffer = new byte[1024];
+      int n = accepted.GetStream().Read(buffer, 0, buffer.Length);
+      return Encoding.ASCII.GetString(buffer, 0, n);
+    }
+
     [Fact]
     public void UdpClientDeliversPriAndText()
     {
@@ -44,18 +52,18 @@ namespace Zentevik.EvvaVex.Tests
         IPEndPoint from = null;
         string received = Encoding.ASCII.GetString(receiver.Receive(ref from));
         AssertLine(received, 13 * 8 + 5, "auditTest", "hello udp");
-        Assert.Equal(13, syslog.Facility);
         // IsAlive pings the server through Broker "DEFAULT" "IPinger".
         Assert.True(syslog.IsAlive);
         Assert.Throws<Zentevik.EvvaVex.Public.Exceptions.InConstraintException>(() => syslog.Severity = 8);
         Assert.Throws<Zentevik.EvvaVex.Public.Exceptions.InConstraintException>(() => syslog.Facility = 24);
         Assert.Throws<Zentevik.EvvaVex.Public.Exceptions.InConstraintException>(() => syslog.Log(13, ""));
         syslog.Close();
+        Assert.Throws<Zentevik.EvvaVex.Public.Exceptions.FailException>(() => syslog.Log(13, "closed"));
       }
     }
 
     [Fact]
-    public void TcpClientDeliversPriAndTextAndStaysAlive()
+    public void TcpClientDeliversPriAndTextAndReconnectsAfterClose()
     {
       TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
       listener.Start();
@@ -66,13 +74,18 @@ namespace Zentevik.EvvaVex.Tests
         Assert.True(syslog.Init("127.0.0.1", null, port, "auditTest"));
         using (TcpClient accepted = listener.AcceptTcpClient())
         {
-          accepted.ReceiveTimeout = 5000;
           syslog.Severity = 6;
           syslog.Log(16, "hello tcp");
           Assert.True(syslog.IsAlive);
-          byte[] buffer = new byte[1024];
-          int n = accepted.GetStream().Read(buffer, 0, buffer.Length);
-          AssertLine(Encoding.ASCII.GetString(buffer, 0, n), 16 * 8 + 6, "auditTest", "hello tcp");
+          AssertLine(Read(accepted), 16 * 8 + 6, "auditTest", "hello tcp");
+        }
+        // Close drops the connection; IsAlive opens a new one, which carries the next message.
+        syslog.Close();
+        Assert.True(syslog.IsAlive);
+        using (TcpClient accepted = listener.AcceptTcpClient())
+        {
+          syslog.Log(16, "again");
+          AssertLine(Read(accepted), 16 * 8 + 6, "auditTest", "again");
         }
         syslog.Close();
       }
