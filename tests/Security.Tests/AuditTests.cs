@@ -250,7 +250,7 @@ namespace Zentevik.EvvaVex.Tests
 
         trail.Audit(InstancesStored(trail));
         XElement stored = Xml(ReceiveUdp(receiver)).Element("InstancesStored");
-        Assert.NotNull(stored);
+        Assert.Equal("PID0", (string)stored.Element("InstanceActionDescription").Element("Patient").Element("PatientID"));
       }
     }
 
@@ -282,9 +282,10 @@ namespace Zentevik.EvvaVex.Tests
     {
       IAuditTrail trail = Configure("UDP", FreePort(), TempDir(), "ATNA");
       IDataObject other = ((IDataObjectFactory)trail).CreateDataObject("UserAuthenticatedObject");
-      Assert.Throws<InConstraintException>(() => trail.Audit(other));
+      Assert.Contains("invalid", Assert.Throws<InConstraintException>(() => trail.Audit(other)).Message);
 
-      Assert.Throws<InConstraintException>(() => trail.Audit(UserAuthenticated(trail, new string('x', 40000), "Login")));
+      IDataObject overlong = UserAuthenticated(trail, new string('x', 40000), "Login");
+      Assert.Contains("exceeds 32KB", Assert.Throws<InConstraintException>(() => trail.Audit(overlong)).Message);
     }
   }
 }
