@@ -124,12 +124,15 @@ namespace Zentevik.EvvaVex.Tests
       IDataRepositoryConnection connection = Open("data.xml");
       StorePatient(connection, "Doe^John", "1");
       ((ISaveCache)connection).SaveCache();
+      StorePatient(connection, "Roe^Jane", "2");
+      ((ISaveCache)connection).SaveCache();
       File.WriteAllText(Path.Combine(dir, "data.xml"), "<Array><HierarchicalDataObject");
 
       Assert.Throws<FailException>(() => Open("data.xml", 0));
       Assert.True(File.Exists(Path.Combine(dir, "data.xml.bak")));
+      // The backup is the file as the first save left it.
       IDataRepositoryConnection restored = Open("data.xml");
-      Assert.Empty(restored.Root.Children);
+      Assert.Equal("Doe^John", ((IDataObject)restored.Root.Children.Cast<object>().Single()).GetString(PatientName)[0]);
       Assert.True(File.Exists(Path.Combine(dir, "data.xml.corrupt")));
     }
   }
