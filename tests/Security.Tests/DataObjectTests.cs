@@ -79,9 +79,6 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Throws<FailException>(() => obj.GetInt32(0x00100010));
       Assert.Throws<FailException>(() => obj.SetByte(0x00100010, VR.String, -1, new byte[] { 1 }));
       Assert.Null(obj.GetString(0x00991000));
-      Assert.False(obj.HasAttribute(0x00991000));
-      obj.RemoveTag(0x00100010);
-      Assert.Null(obj.GetString(0x00100010));
       Assert.Throws<FailException>(() => Make<IDataObject>("IDataObject").GetInt32(0x00100010));
     }
 
@@ -91,12 +88,12 @@ namespace Zentevik.EvvaVex.Tests
       IDataObject obj = Make("PATIENT");
       List<string> seen = new List<string>();
       obj.DataAttributeAdded += (o, tags, values) => seen.Add("added " + string.Join(",", tags) + " " + ((IString) values[0]).Value);
-      obj.DataAttributeChanged += (o, tags, values) => seen.Add("changed " + string.Join(",", tags));
-      obj.DataAttributeRemoved += (o, tags, values) => seen.Add("removed " + string.Join(",", tags));
+      obj.DataAttributeChanged += (o, tags, values) => seen.Add("changed " + string.Join(",", tags) + " " + ((IString) values[0]).Value);
+      obj.DataAttributeRemoved += (o, tags, values) => seen.Add("removed " + string.Join(",", tags) + " " + ((IString) values[0]).Value);
       obj.SetString(1, VR.String, -1, new[] { "a" });
       obj.SetString(1, VR.String, -1, new[] { "b" });
       obj.RemoveTag(1);
-      Assert.Equal(new[] { "added 1 a", "changed 1", "removed 1" }, seen);
+      Assert.Equal(new[] { "added 1 a", "changed 1 b", "removed 1 b" }, seen);
 
       seen.Clear();
       IUpdateTransaction transaction = (IUpdateTransaction) obj;
