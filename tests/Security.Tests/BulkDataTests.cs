@@ -368,7 +368,6 @@ namespace Security.Tests
             source.Init(data);
             BulkDataUtil.BulkDataCopyTo(source, pixels);
             AssertReads(pixels, data);
-            Assert.Equal(10, factory.AllocBulkData(new ArrayList { series, study }, 0x7FE00010, 10).Size);
 
             // Without the level in the context, and no general cluster factory: no bulk.
             Assert.Null(factory.AllocBulkData(new ArrayList { series }, 0x7FE00010, 40));

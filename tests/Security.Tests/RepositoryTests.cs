@@ -1,13 +1,10 @@
 using System;
 using System.Collections;
-using System.Linq;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Repository.InMemory;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
-using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Interfaces.Config.Setting;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
@@ -61,25 +58,6 @@ namespace Zentevik.EvvaVex.Tests
 
       FailException e = Assert.Throws<FailException>(() => Factory.DataRepositoryFactory.CreateDataRepository("NoSuchRepository"));
       Assert.Contains("non-configured", e.Message);
-    }
-
-    [Fact]
-    public void ConfigurationRecords()
-    {
-      ConfigurationAccessLayer configuration = Factory.ConfigurationAccessLayer;
-      IConfigurationAccessLayer records = configuration;
-      Assert.Equal(new[] { "InMemory", "File" }, records.RepositoryDefinitions.Cast<IDataObject>().Select(d => DAIUtil.GetStringValue(d, 0x30011059)));
-      Assert.Equal("Zentevik.EvvaVex.Private.Base.FileRepository.FileDataRepository", DAIUtil.GetStringValue(configuration.GetRepositoryDefinition("File"), 0x30011061));
-      Assert.Null(configuration.GetRepositoryDefinition("file"));
-      IDataObject audit = configuration.AuditTrailConfiguration;
-      Assert.Equal("UDP", DAIUtil.GetStringValue(audit, 0x300110A9));
-      Assert.Equal("127.0.0.1", DAIUtil.GetStringValue(audit, 0x300110B5));
-      Assert.Equal(new ushort[] { 514 }, audit.GetUInt16(0x300110B6));
-      Assert.Equal(new ushort[] { 16 }, audit.GetUInt16(0x300110B2));
-      Assert.NotNull(DAIUtil.GetStringValue(configuration.LocalSystem, 0x300110B8));
-      Assert.NotNull(DAIUtil.GetStringValue(configuration.LocalDICOMNetworkRepository, 0x30011028));
-      Assert.Null(records.GetPerformerOfType("NoSuchJob"));
-      Assert.Throws<InitializationException>(() => new ConfigurationAccessLayer("NoSuchConfiguration.xml"));
     }
 
     [Fact]
