@@ -193,13 +193,13 @@ namespace Security.Tests
             try
             {
                 string plain = Path.Combine(dir, "plain"), raw = Path.Combine(dir, "raw"), encap = Path.Combine(dir, "encap");
-                File.WriteAllBytes(plain, data);
                 File.WriteAllBytes(raw, data.Take(10).Concat(rle1).ToArray());
                 File.WriteAllBytes(encap, data.Take(20).Concat(encapsulated).ToArray());
 
-                // A region of a file, opened on first read.
+                // A region of a file, opened on first read (the file is written after Init).
                 IBulkDataRandom region = (IBulkDataRandom)Broker.CreateInstance("IBulkDataRandom", "DEFAULT");
                 ((BulkDataRandom)region).Init(100, 50, null, plain);
+                File.WriteAllBytes(plain, data);
                 AssertReads(region, Sub(data, 100, 50));
                 // The same region loaded into managed memory in the background first.
                 BulkDataRandom loaded = new BulkDataRandom();
