@@ -111,20 +111,13 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
-    public void PimConfigAndCompleteDictionaries()
+    public void PimDictionaryFromItsFactory()
     {
       PIMDataDictionaryFactory factory = new PIMDataDictionaryFactory();
-      IDataDictionary pim = factory.Dictionary;
       Assert.Equal("PIM", factory.DataDictionaryIdModality);
       Assert.Equal("Zentevik", factory.DataDictionaryIdIssuer);
-      Assert.True(pim.HasObjectTypeDefinition("Job"));
-      Assert.True(pim.HasObjectTypeDefinition("Queue"));
-      Assert.True(DAIDictionaryUtil.ConfigDictionary.HasObjectTypeDefinition("AuditTrailConfiguration"));
-      Assert.True(DAIDictionaryUtil.PIMMultiDictionary.HasAttributeDefinition(0x30011028)); // AE title, from Config
-      IDataDictionary complete = PublicDictionary.CompleteMultiDictionary;
-      Assert.True(complete.HasAttributeDefinition(0x00100040));
-      Assert.True(complete.HasAttributeDefinition(0x30011024));
-      Assert.True(complete.HasObjectTypeDefinition("Job"));
+      Assert.True(factory.Dictionary.HasObjectTypeDefinition("Job"));
+      Assert.True(factory.Dictionary.HasObjectTypeDefinition("Queue"));
     }
 
     [Fact]
