@@ -57,7 +57,7 @@ namespace Zentevik.EvvaVex.Tests
         Assert.Equal("Patient", dd.GetObjectTypeDefinition("Sub").Super.Name);
         Assert.Equal("Patient", dd.GetObjectTypeDefinition("Comment").Parent.Name);
 
-        Assert.Same(DataDictionaryFactory.GetCachedDataDictionary(dir, "idx.apf", null), DataDictionaryFactory.GetCachedDataDictionary(dir, "idx.apf", null));
+        Assert.Same(dd, DataDictionaryFactory.CreateDataDictionary(dir, "idx.apf"));
         IDataDictionaryModify copy = ((IDataDictionaryModify)dd).Copy();
         Assert.Equal("PatientName", ((IDataDictionary)copy)[0x00100010].Name);
 
