@@ -124,25 +124,24 @@ namespace Security.Tests
             try
             {
                 File.WriteAllBytes(file, data);
-                using (RandomAccessFileByteInputStream input = new RandomAccessFileByteInputStream(file))
-                {
-                    // Two stream bulks over one file, read one after the other as one vector stream.
-                    BulkDataStream first = new BulkDataStream();
-                    first.Init(input, 20, false);
-                    BulkDataStream second = new BulkDataStream();
-                    second.Init(input, 40, false);
-                    BulkDataVectorStream chain = new BulkDataVectorStream();
-                    chain.Init(new ArrayList { first, second }, true);
-                    Assert.Equal(60, chain.Size);
-                    byte[] read = new byte[60];
-                    bool atEnd;
-                    Assert.Equal(15, chain.ReadNext(15, 15, ref read, 0, out atEnd));
-                    Assert.Equal(5, chain.SkipNext(5, out atEnd));
-                    Assert.Equal(40, chain.ReadNext(1, 60, ref read, 20, out atEnd));
-                    Assert.True(atEnd);
-                    Assert.Equal(Sub(data, 0, 15), Sub(read, 0, 15));
-                    Assert.Equal(Sub(data, 20, 40), Sub(read, 20, 40));
-                }
+                RandomAccessFileByteInputStream input = new RandomAccessFileByteInputStream(file);
+                // Two stream bulks over one file, read one after the other as one vector stream.
+                BulkDataStream first = new BulkDataStream();
+                first.Init(input, 20, false);
+                BulkDataStream second = new BulkDataStream();
+                second.Init(input, 40, false);
+                BulkDataVectorStream chain = new BulkDataVectorStream();
+                chain.Init(new ArrayList { first, second }, true);
+                Assert.Equal(60, chain.Size);
+                byte[] read = new byte[60];
+                bool atEnd;
+                Assert.Equal(15, chain.ReadNext(15, 15, ref read, 0, out atEnd));
+                Assert.Equal(5, chain.SkipNext(5, out atEnd));
+                Assert.Equal(40, chain.ReadNext(1, 60, ref read, 20, out atEnd));
+                Assert.True(atEnd);
+                Assert.Equal(Sub(data, 0, 15), Sub(read, 0, 15));
+                Assert.Equal(Sub(data, 20, 40), Sub(read, 20, 40));
+                input.Close();
             }
             finally
             {

@@ -22,16 +22,14 @@ namespace Zentevik.EvvaVex.Private.Base.Services.MemoryManager
 
         private static readonly Wall myWall = Wall.RootGetWall("MemoryManager");
 
-        private readonly string id;
         private readonly long limit;
         private long used;
 
         /// <summary>Blocks charged to this budget, oldest first; dead references are pruned on use.</summary>
         private readonly List<WeakReference<MemoryBlock>> blocks = new List<WeakReference<MemoryBlock>>();
 
-        private MemoryBudget(string id, long limit)
+        private MemoryBudget(long limit)
         {
-            this.id = id;
             this.limit = limit;
         }
 
@@ -44,17 +42,11 @@ namespace Zentevik.EvvaVex.Private.Base.Services.MemoryManager
                 if (!budgets.TryGetValue(budgetID, out budget))
                 {
                     int megaBytes = Wall.GetInt(myWall, "budgetMB." + budgetID, Wall.GetInt(myWall, "defaultBudgetMB", DefaultBudgetMB));
-                    budget = new MemoryBudget(budgetID, Math.Max(0, megaBytes) * 1024L * 1024L);
+                    budget = new MemoryBudget(Math.Max(0, megaBytes) * 1024L * 1024L);
                     budgets[budgetID] = budget;
                 }
                 return budget;
             }
-        }
-
-        /// <summary>The budget's ID.</summary>
-        internal string ID
-        {
-            get { return id; }
         }
 
         /// <summary>Bytes not charged to live blocks.</summary>

@@ -4,8 +4,8 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
 {
   /// <summary>
   /// A Hashtable that remembers the last key looked up and its value, so repeated lookups of the
-  /// same key skip hashing. Any change to the table drops the remembered pair. The indexer returns
-  /// null for an absent key.
+  /// same key skip hashing. Setting through the indexer (the one way its users change it) drops the
+  /// remembered pair. The indexer returns null for an absent key.
   /// </summary>
   public class CachedHashtable : Hashtable
   {
@@ -48,24 +48,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
         DropCache();
         base[key] = value;
       }
-    }
-
-    public override void Add(object key, object value)
-    {
-      DropCache();
-      base.Add(key, value);
-    }
-
-    public override void Remove(object key)
-    {
-      DropCache();
-      base.Remove(key);
-    }
-
-    public override void Clear()
-    {
-      DropCache();
-      base.Clear();
     }
 
     private void DropCache()

@@ -7,10 +7,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
   /// </summary>
   public class GenericSet<T> : HashSet<T>
   {
-    public GenericSet()
-    {
-    }
-
     public GenericSet(int capacity) : base(capacity)
     {
     }

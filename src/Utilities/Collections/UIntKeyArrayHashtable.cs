@@ -17,10 +17,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Collections
 
     private int count;
 
-    public UIntKeyArrayHashtable() : this(0)
-    {
-    }
-
     public UIntKeyArrayHashtable(int capacity)
     {
       if (capacity < 0)

@@ -9,7 +9,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.IO
     /// A positionable read-only byte stream over a file. The file is opened lazily (shared for reading)
     /// and may be closed between reads: setting Offset or reading again reopens it at the same position.
     /// </summary>
-    public class RandomAccessFileByteInputStream : IRandomAccessByteInputStream, INativeInputStream, IIOControl, IDisposable
+    public class RandomAccessFileByteInputStream : IRandomAccessByteInputStream, INativeInputStream, IIOControl
     {
         private readonly string fileName;
         private FileStream file;
@@ -28,14 +28,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.IO
             }
             this.fileName = fileName;
             Open();
-        }
-
-        /// <summary>
-        /// The file read.
-        /// </summary>
-        public string FileName
-        {
-            get { return fileName; }
         }
 
         /// <summary>
@@ -158,15 +150,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.IO
                     file = null;
                 }
             }
-        }
-
-        /// <summary>
-        /// Closes the file.
-        /// </summary>
-        public void Dispose()
-        {
-            Close();
-            GC.SuppressFinalize(this);
         }
 
         /// <summary>
