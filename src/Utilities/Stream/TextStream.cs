@@ -28,7 +28,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Stream
         private bool peeked;
         private Kind kind;
         private string token;
-        private int tokenStart;
         private int tokenEnd;
         private int tokenLine;
         private int lineAfterToken;
@@ -175,7 +174,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Stream
                 }
                 p++;
             }
-            tokenStart = p;
             tokenLine = l;
             if (p >= text.Length)
             {

@@ -12,7 +12,7 @@ namespace Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess
     /// value.</summary>
     public static IDataAttributeValue GetAttributeValue(IDataObject dataObject, uint tag)
     {
-      return dataObject == null ? null : dataObject.GetAttributeValue(tag);
+      return DAIUtil.GetAttributeValue(dataObject, tag);
     }
 
     /// <summary>The string under the tag (first element of an array), or null.</summary>
