@@ -4,6 +4,7 @@ using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.InformationModels;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.InformationModels;
+using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.InformationModels.Dicom;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels;
 
@@ -214,7 +215,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
         /// </summary>
         public static string GetTagName(uint tag, IDataDictionary dictionary)
         {
-            string tagString = String.Format("({0:X4},{1:X4})", tag >> 16, tag & 0xFFFFu);
+            string tagString = Tag.ToString(tag);
             IDataAttributeDefinition definition = GetAttributeDefinition(tag, dictionary);
             if (definition != null && definition.Name != null)
             {
