@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Zentevik.EvvaVex.Public.InformationModels.Audit
 {
     /// <summary>
-    /// EventActionCode of each ATNA message type whose action is fixed (PS3.15 A.5.3). Types
-    /// whose action varies (e.g. DICOM Instances Accessed) are absent; the message then takes the
+    /// EventActionCode of each ATNA message type that ATNAMessageFactory builds and whose action
+    /// is fixed (PS3.15 A.5.3). Types whose action varies (e.g. DICOM Instances Accessed) are absent; the message then takes the
     /// action from the IHE object's EventType.
     /// </summary>
     public static class ATNAEventActionCodeMap
@@ -12,13 +12,11 @@ namespace Zentevik.EvvaVex.Public.InformationModels.Audit
         public static readonly IReadOnlyDictionary<string, string> ATNAMsgToEventActionCodeMap = new Dictionary<string, string>
         {
             { "Application Activity", "E" },
-            { "Audit Log Used", "R" },
             { "Begin Transferring DICOM Instances", "E" },
             { "DICOM Instances Transferred", "R" },
             { "DICOM Study Deleted", "D" },
             { "Export", "R" },
             { "Import", "C" },
-            { "Network Entry", "E" },
             { "Query", "E" },
             { "Security Alert", "E" },
             { "User Authentication", "E" },
