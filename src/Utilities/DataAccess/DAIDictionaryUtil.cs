@@ -26,17 +26,19 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
         /// </summary>
         public static IDataDictionary PIIMDictionary
         {
-            get
+            get { return FromFactory(ref piimDictionary, "PIIMDataDictionaryFactory"); }
+        }
+
+        /// <summary>The dictionary of the factory Broker "DEFAULT" gives for the name, made once and kept in field.</summary>
+        private static IDataDictionary FromFactory(ref IDataDictionary field, string factoryName)
+        {
+            lock (piimLock)
             {
-                lock (piimLock)
+                if (field == null)
                 {
-                    if (piimDictionary == null)
-                    {
-                        IGetDataDictionary factory = (IGetDataDictionary) Broker.GetBroker(Broker.DefaultContext).CreateInstance("PIIMDataDictionaryFactory");
-                        piimDictionary = factory.Dictionary;
-                    }
-                    return piimDictionary;
+                    field = ((IGetDataDictionary) Broker.GetBroker(Broker.DefaultContext).CreateInstance(factoryName)).Dictionary;
                 }
+                return field;
             }
         }
 
@@ -138,8 +140,6 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
             return (IDataDictionary)multi;
         }
 
-        private static readonly object auditLock = new object();
-
         private static IDataDictionary auditDictionary;
 
         /// <summary>
@@ -148,18 +148,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
         /// </summary>
         public static IDataDictionary AuditDictionary
         {
-            get
-            {
-                lock (auditLock)
-                {
-                    if (auditDictionary == null)
-                    {
-                        IGetDataDictionary factory = (IGetDataDictionary) Broker.GetBroker(Broker.DefaultContext).CreateInstance("AuditDataDictionaryFactory");
-                        auditDictionary = factory.Dictionary;
-                    }
-                    return auditDictionary;
-                }
-            }
+            get { return FromFactory(ref auditDictionary, "AuditDataDictionaryFactory"); }
         }
 
         /// <summary>The attribute definition of the tag in the dictionary, or null (also for a null dictionary).</summary>
