@@ -65,8 +65,8 @@ namespace Security.Tests
                 Assert.Equal(5, ((IBulkDataRandomAccessUnsafe)bulk).GetBulkSegmentUnsafe(2, 5, native, 0));
                 Marshal.Copy(native, back, 0, 5);
                 Assert.Equal(Sub(expected, 2, 5), Sub(back, 0, 5));
-                Assert.Equal(4, ((IBulkDataStreamAccessUnsafe)bulk).ReadNextUnsafe(4, 4, native, 0, out atEnd));
-                Marshal.Copy(native, back, 0, 4);
+                Assert.Equal(4, ((IBulkDataStreamAccessUnsafe)bulk).ReadNextUnsafe(4, 4, native, 3, out atEnd));
+                Marshal.Copy(native + 3, back, 0, 4);
                 Assert.Equal(Sub(expected, 11, 4), Sub(back, 0, 4));
             }
             finally
@@ -136,12 +136,23 @@ namespace Security.Tests
                 byte[] read = new byte[60];
                 bool atEnd;
                 Assert.Equal(15, chain.ReadNext(15, 15, ref read, 0, out atEnd));
+                Assert.Equal(15, chain.NrOfBytesRead);
                 Assert.Equal(5, chain.SkipNext(5, out atEnd));
                 Assert.Equal(40, chain.ReadNext(1, 60, ref read, 20, out atEnd));
                 Assert.True(atEnd);
                 Assert.Equal(Sub(data, 0, 15), Sub(read, 0, 15));
                 Assert.Equal(Sub(data, 20, 40), Sub(read, 20, 40));
                 input.Close();
+
+                // A stream bulk read into native memory at an offset.
+                BulkDataStream third = new BulkDataStream();
+                third.Init(new RandomAccessFileByteInputStream(file), 60, true);
+                IntPtr native = Marshal.AllocHGlobal(20);
+                byte[] back = new byte[10];
+                Assert.Equal(10, third.ReadNextUnsafe(10, 10, native, 10, out atEnd));
+                Marshal.Copy(native + 10, back, 0, 10);
+                Marshal.FreeHGlobal(native);
+                Assert.Equal(Sub(data, 0, 10), back);
             }
             finally
             {
@@ -199,6 +210,10 @@ namespace Security.Tests
                 IBulkDataRandom region = (IBulkDataRandom)Broker.CreateInstance("IBulkDataRandom", "DEFAULT");
                 ((BulkDataRandom)region).Init(100, 50, null, plain);
                 File.WriteAllBytes(plain, data);
+                // The first read, a segment smaller than the region, opens the whole region.
+                byte[] first = new byte[10];
+                Assert.Equal(10, region.GetBulkSegment(30, 10, ref first, 0));
+                Assert.Equal(Sub(data, 130, 10), first);
                 AssertReads(region, Sub(data, 100, 50));
                 // The same region loaded into managed memory in the background first.
                 BulkDataRandom loaded = new BulkDataRandom();

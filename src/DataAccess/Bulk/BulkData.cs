@@ -470,13 +470,11 @@ public class BulkData : IBulkDataMemory, IPkgDataAttributeValue, IBulkDataAccess
       // The temporary array has exactly MaxToRead bytes, and the checked cast throws above
       // int.MaxValue.
       byte[] b = Zentevik.EvvaVex.Private.Base.Utilities.Collections.ByteArrayCacheExactSize.Cache.Alloc(checked((int) MaxToRead));
-      // offset is the position inside the temporary array, but the bytes are written to buffer
-      // starting at byte 0.
-      long TheRead = ReadNext(MinToRead, MaxToRead, ref b, offset, out atEnd);
+      long TheRead = ReadNext(MinToRead, MaxToRead, ref b, 0, out atEnd);
       for (int i = 0; i < TheRead; i++)
       {
-        // Copies one byte at a time into unmanaged memory, starting at buffer.
-        System.Runtime.InteropServices.Marshal.WriteByte(buffer, i, b[i]);
+        // Copies one byte at a time into unmanaged memory, starting at buffer + offset.
+        System.Runtime.InteropServices.Marshal.WriteByte(buffer, checked((int) offset) + i, b[i]);
       }
       // The temporary array goes back to the cache when the read returns normally.
       Zentevik.EvvaVex.Private.Base.Utilities.Collections.ByteArrayCacheExactSize.Cache.Free(ref b);

@@ -1700,7 +1700,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
                             = new RandomAccessFileByteInputStream(fileName) ;
 
                         // make sure we only read our bulk data, even if there are other items following
-                        Init(bulkOffset, (length > 0) ? length : realStream.Length, realStream);
+                        Init(bulkOffset, (this.length > 0) ? this.length : realStream.Length, realStream, fileName);
                     }
                     catch (System.IO.IOException exc)
                     {

@@ -293,13 +293,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
         /// <returns>Actual number of bytes read (<c>0</c> means eof).</returns>
         public virtual long ReadNextUnsafe(long MinToRead, long MaxToRead, IntPtr buffer, long offset, out bool atEnd)
         {
-            // The native pointer is filled through a managed scratch buffer; offset is ignored and
-            // writes always start at buffer[0].
+            // The native pointer is filled through a managed scratch buffer, from buffer + offset on.
             byte[] fallBackBuffer = ByteArrayCacheLargeEnough.Cache.Alloc((int) MaxToRead);
             long result = ReadNext(MaxToRead, MaxToRead, ref fallBackBuffer, 0, out atEnd);
             for (int i = 0; i < result; i++)
             {
-                System.Runtime.InteropServices.Marshal.WriteByte(buffer, i, fallBackBuffer[i]);
+                System.Runtime.InteropServices.Marshal.WriteByte(buffer, checked((int) offset) + i, fallBackBuffer[i]);
             }
 
             ByteArrayCacheLargeEnough.Cache.Free(ref fallBackBuffer);

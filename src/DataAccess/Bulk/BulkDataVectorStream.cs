@@ -22,6 +22,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 		// indicates how many bytes have not been read/written from/to
 		// the current bulk
 		private long                          leftover = 0;
+		// bytes read or skipped so far, counted from the vector start
+		private long                          streamReadPosition = 0;
 
 		// flag: this explicitly requests the stream to Close after all bytes have been
 		// read/written.
@@ -501,14 +503,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 		}
 
 		/// <summary>
-		/// Property: total size minus the bytes left in the current element.
+		/// Property: the bytes read or skipped so far.
 		/// </summary>
 		/// <returns>NrOfBytesRead</returns>
 		public virtual long NrOfBytesRead
 		{
 			get      
 			{ 
-				return bulkSize-leftover;
+				return streamReadPosition;
 			}
 		}
 		#endregion
@@ -608,6 +610,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 				}
 				totalBytesRead += nrOfBytes;
 				leftover -= nrOfBytes;
+				streamReadPosition += nrOfBytes;
 
 				// detect next vector index
 				if (leftover == 0)
