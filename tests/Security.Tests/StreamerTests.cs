@@ -53,6 +53,12 @@ namespace Zentevik.EvvaVex.Tests
       IHierarchicalDataObject back = new BinaryToDataObjectStreamer().ReadHierarchicalDataObject(stream);
       AssertSameTree(tree, back);
       Assert.Equal(new byte[] { 1, 2, 3, 4 }, Bytes(back));
+
+      // The tree read back holds persistent objects without ROIDs; written as persistent, it reads back the same.
+      stream = new MemoryStream();
+      new DataObjectToBinaryStreamer().WritePersistentDataObject(stream, (IPersistentDataObject) back);
+      stream.Position = 0;
+      AssertSameTree(tree, (IHierarchicalDataObject) new BinaryToDataObjectStreamer().ReadPersistentDataObject(stream));
     }
 
     [Fact]
@@ -73,6 +79,10 @@ namespace Zentevik.EvvaVex.Tests
       DataObjectToXMLStreamer xml = new DataObjectToXMLStreamer();
       xml.WriteBulkValues(true);
       xml.WriteHierarchicalDataObject(writer, tree);
+      // A second write reads the bulk from its start again.
+      StringWriter again = new StringWriter();
+      xml.WriteHierarchicalDataObject(again, tree);
+      Assert.Equal(writer.ToString(), again.ToString());
       IHierarchicalDataObject back = new XMLToDataObjectStreamer().ReadHierarchicalDataObject(new StringReader(writer.ToString()));
       AssertSameTree(tree, back);
       Assert.Equal(new byte[] { 1, 2, 3, 4 }, Bytes(back));

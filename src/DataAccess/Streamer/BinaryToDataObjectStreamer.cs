@@ -253,8 +253,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
                 else
                 {
                     spareObject.roid = GetStringValue(buffer, ref localOffSet, roidOffset);
-                    localOffSet += StreamerConstants.int64Size;       // placeholder for roid
                 }
+                localOffSet += StreamerConstants.int64Size;       // placeholder for roid
 			}
 
             spareObject.startOffset = offset;

@@ -894,9 +894,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
         private void WriteIBulkDataAsFile(IBulkData bulkData, FileStream fileStream)
         {
             IBulkDataStreamAccess bulkDataAccess = null;
-            // Bulk data that cannot be read sequentially is wrapped in an IBulkDataWindow covering
-            // offsets 0 to Size.
-            if (bulkData is IBulkDataStreamAccess)
+            // Bulk data with random access, or that cannot be read sequentially, is read through a
+            // new IBulkDataWindow covering offsets 0 to Size, so each write reads it from its start.
+            if (bulkData is IBulkDataStreamAccess && !(bulkData is IBulkDataRandomAccess))
             {
                 bulkDataAccess = (IBulkDataStreamAccess)bulkData;
             }
@@ -931,7 +931,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
         private void WriteIBulkDataAsStream(IBulkData bulkData)
         {
             IBulkDataStreamAccess bulkDataAccess = null;
-            if (bulkData is IBulkDataStreamAccess)
+            if (bulkData is IBulkDataStreamAccess && !(bulkData is IBulkDataRandomAccess))
             {
                 bulkDataAccess = (IBulkDataStreamAccess)bulkData;
             }
