@@ -128,6 +128,8 @@ namespace Zentevik.EvvaVex.Tests
       network.SupportedSOPs = new ArrayList { "1.2.840.10008.5.1.4.1.2.2.1" };
       Assert.True(network.Dictionary.HasObjectTypeDefinition("FindStudyRoot_STUDY"));
       Assert.True(network.DICOMDictionary.HasObjectTypeDefinition("MppsCreate"));
+      // The dictionary's own SOP mapping, for a SOP class with one object type.
+      Assert.Equal("FindWorklist", ((ISopTypeMapping)network.Dictionary).SopClassUIDToDataObjectType("1.2.840.10008.5.1.4.31"));
 
       DICOMDataDictionaryFactory media = new DICOMDataDictionaryFactory();
       media.InitMedia(null, null);
@@ -144,6 +146,8 @@ namespace Zentevik.EvvaVex.Tests
         new string[] { "Dicom/DICOMServiceSessionRecognitionCodes.apf", "Dicom/DICOMRecognitionCodeDefinition.apf" }, null, null);
       Assert.Equal(0x10, dicom.GetReallocationElement(0x7053, 0x1000, "Zentevik PET Private Group"));
       Assert.Equal(-1, dicom.GetReallocationElement(0x7053, 0x1000, "Unknown Creator"));
+      // A group without definitions: the element comes from the reservation's code string.
+      Assert.Equal(0x12, dicom.GetReallocationElement(0x2005, 0x1000, "Zentevik MR Imaging DD 003"));
       Assert.Throws<InitializationException>(() => ((IDICOMDataDictionaryModify)dicom).Init(null, "x.apf", false));
     }
 
@@ -174,6 +178,12 @@ namespace Zentevik.EvvaVex.Tests
       DAIUtil.SetStringValue(patient, 0x00100030, "19700101");
       DAIUtil.SetStringValue(patient, 0x00100040, "F");
       Assert.True(verifier.VerifyDataObject(patient));
+      // At attribute log level an unknown tag fails verification with its message.
+      DAIUtil.SetStringValue(patient, 0x00191001, "unknown");
+      ((DataObjectVerifier)verifier).ErrorMessagesToString = true;
+      Assert.False(verifier.VerifyDataObject(patient));
+      Assert.Contains("0019,1001", ((DataObjectVerifier)verifier).ErrorMessages);
+      patient.RemoveTag(0x00191001);
 
       DAIUtil.SetStringValue(patient, 0x00100040, "X");
       List<IDataAttributeDefinition> invalid = new List<IDataAttributeDefinition>();

@@ -650,7 +650,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
                         if (((ICollection)objTypeCollection).Count != 1) {
                             retvalPrimaryIsMultiple = true;
                         } else {
-                            retVal = (string) ((IList)objTypeCollection)[0];
+                            retVal = ((IString) ((IList)objTypeCollection)[0]).Value;
                         }
                     }
                 }

@@ -384,13 +384,13 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Dicom
 
 		private int GetReallocationElementFromReservation(string recognitionCodeString, int group, int element)
 		{
-			// A code that is not a "p..." code returns the caller's element unchanged, not -1.
+			// A code whose first letter starts neither name tested below gives -1.
 			if (recognitionCodeString.Length < 3)
 			{
 				return -1;
 			}
 			char first = recognitionCodeString[0];
-			if (first != 'p' && first != 'P')
+			if (first != 'z' && first != 'Z' && first != 'd' && first != 'D')
 			{
 				return -1;
 			}

@@ -10,8 +10,8 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Logging
   {
     /// <summary>The data-object verifier's log levels: nothing, per object, per attribute.</summary>
     public const int NONE = 0;
-    public const int OBJECT = 1;
-    public const int ATTRIBUTE = 2;
+    public const int OBJECT = 2;
+    public const int ATTRIBUTE = 3;
 
     private static readonly object writeLock = new object();
 

@@ -4,6 +4,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
   public static class DataObjectVerificationLogLevels
   {
     /// <summary>One line per invalid object.</summary>
-    public const int Brief = 1;
+    public const int Brief = 2;
   }
 }

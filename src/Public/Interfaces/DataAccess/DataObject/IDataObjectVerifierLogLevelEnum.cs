@@ -4,6 +4,6 @@ namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
     public static class IDataObjectVerifierLogLevelEnum
     {
         /// <summary>Failures are logged per attribute, with the information lines (Log.ATTRIBUTE).</summary>
-        public const int warningsLogged_infoLogged = 2;
+        public const int warningsLogged_infoLogged = 3;
     }
 }
