@@ -32,7 +32,8 @@ namespace Zentevik.EvvaVex.Tests
     {
       RepositoryClient client = Open();
       IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "P1");
-      Store(client, "Study", patient, 0x0020000D, "1.2");
+      IPersistentDataObject study = Store(client, "Study", patient, 0x0020000D, "1.2");
+      IPersistentDataObject series = Store(client, "Series", study, 0x0020000E, "1.2.1");
 
       IStorableObject root = client.RepositoryCache.RootObject;
       IStorableObject cachedPatient = client.AccessStorableObjectForROID(patient.ROID);
@@ -44,6 +45,14 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Same(cachedPatient, studyKey.StorableObject.ParentKey.StorableObject);
       client.Synchronize(cachedPatient);
       Assert.Equal(1, cachedPatient.NumberOfChildKeys);
+
+      // Each cached object's level comes from its type; a clear keeps the levels down to the one given.
+      Assert.Equal(ObjectTypeLevel.Patient, cachedPatient.ObjectTypeLevel);
+      Assert.Equal(ObjectTypeLevel.Study, ((IStorableObject) study).ObjectTypeLevel);
+      Assert.Equal(ObjectTypeLevel.Series, ((IStorableObject) series).ObjectTypeLevel);
+      client.RepositoryCache.Clear(null, ObjectTypeLevel.Patient);
+      Assert.Same(cachedPatient, client.RepositoryCache.GetCachedStorableObject(patient.ROID));
+      Assert.Null(client.RepositoryCache.GetCachedStorableObject(study.ROID));
       client.Close();
     }
 

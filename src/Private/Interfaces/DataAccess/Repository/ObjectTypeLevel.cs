@@ -23,8 +23,8 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository
         THREE_D = 7,
         /// <summary>Groups of series, kept whatever the level.</summary>
         SERIES_GROUP = 8,
-        /// <summary>Not yet determined.</summary>
-        Unknown = 254,
+        /// <summary>Not yet determined (0, the default of a level field).</summary>
+        Unknown = 0,
         /// <summary>Undefined level (255): every level is kept.</summary>
         UNDEF = 255
     }
