@@ -189,7 +189,8 @@ namespace Zentevik.EvvaVex.Tests
 
     private sealed class PassOnSettings : Private.Interfaces.Config.Setting.ITransferSettings
     {
-      public bool MustProcessImages() { return false; }
+      public bool ProcessImages;
+      public bool MustProcessImages() { return ProcessImages; }
       public bool GetConvertToProcessedImage() { return false; }
       public Private.Interfaces.Config.Setting.ProcessingTask ProcessingTask { get { return Private.Interfaces.Config.Setting.ProcessingTask.None; } }
       public bool ROIDOrderSensitiveProcessing { get { return false; } }
@@ -205,6 +206,8 @@ namespace Zentevik.EvvaVex.Tests
       IPersistentDataObject series = Store(client, "Series", study, 0x0020000E, "5.1.1");
       IPersistentDataObject image1 = Store(client, "Image", series, 0x00080018, "5.1.1.1");
       IPersistentDataObject image2 = Store(client, "Image", series, 0x00080018, "5.1.1.2");
+      Store(client, "Image", series, 0x00080018, "5.1.1.3");
+      IPersistentDataObject image3 = Store(client, "Image", Store(client, "Series", study, 0x0020000E, "5.1.2"), 0x00080018, "5.1.2.1");
 
       Private.Interfaces.DataAccess.Repository.Client.IPullClient pull = client.PullClient;
       pull.InitializePull(new[] { image1.ROID, image2.ROID }, false, new PassOnSettings());
@@ -222,6 +225,19 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1" }, pulled);
       Assert.Equal(-1, parent);
       Assert.Equal(2, control);
+
+      // On the image path the objects come through the processor, which counts the tree's
+      // per-series leaves: 3 images of 2 series selected.
+      pull = client.PullClient;
+      pull.InitializePull(new[] { image1.ROID, image2.ROID, image3.ROID }, false, new PassOnSettings { ProcessImages = true });
+      pulled.Clear();
+      while ((next = pull.PullObject(ref parent, ref control, ref original)) != null)
+      {
+        pulled.Add(next.Type + ":" + parent + ":" + control);
+      }
+      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1", "Series:2:1", "Image:6:1" }, pulled);
+      Assert.Equal(3, ((PullClient) pull).NrOfLeaves);
+      Assert.Equal(3, ((PullClient) pull).ProgressUnitCount);
       pull.Close();
     }
 

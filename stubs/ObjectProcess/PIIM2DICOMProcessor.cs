@@ -1,3 +1,6 @@
+// Stand-in for the platform's PIIM to DICOM object conversion (not part of this library): objects
+// of the pull tree pass through unconverted.
+using System.Collections;
 using Zentevik.EvvaVex.Private.Interfaces.Config.Setting;
 using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository.Client;
 using Zentevik.EvvaVex.Private.Interfaces.Process;
@@ -8,7 +11,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Repository.Transfer.ObjectPro
 {
     /// <summary>
     /// The export-side processor over a pull tree: it gives the tree's objects in tree order with
-    /// their parent sequence numbers and transfer-control values, and the tree's leaf counts.
+    /// their parent sequence numbers and transfer-control values, and counts the leaves of the
+    /// tree's per-series lists (one progress unit a leaf, as no image is processed).
     /// </summary>
     public class PIIM2DICOMProcessor : IPIIM2DICOMProcessor
     {
@@ -30,12 +34,23 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Repository.Transfer.ObjectPro
 
         public int NrOfLeaves
         {
-            get { return pullClient == null ? 0 : pullClient.NrOfLeaves; }
+            get
+            {
+                int nrOfLeaves = 0;
+                if (pullClient != null && pullClient.Leaves != null)
+                {
+                    foreach (IList leafList in pullClient.Leaves)
+                    {
+                        nrOfLeaves += leafList.Count;
+                    }
+                }
+                return nrOfLeaves;
+            }
         }
 
         public int ProgressUnitCount
         {
-            get { return pullClient == null ? 0 : pullClient.ProgressUnitCount; }
+            get { return NrOfLeaves; }
         }
 
         /// <summary>Nothing to take up: objects are read from the tree as they are pulled, so added leaves come with them.</summary>

@@ -1,3 +1,5 @@
+// Stand-in for the platform's DICOM to PIIM object conversion (not part of this library): objects
+// of the source pass through unconverted.
 using Zentevik.EvvaVex.Private.Interfaces.Config.Setting;
 using Zentevik.EvvaVex.Private.Interfaces.Process;
 using Zentevik.EvvaVex.Public.Exceptions;
