@@ -33,15 +33,22 @@ namespace Zentevik.EvvaVex.Tests
       Directory.Delete(dir, true);
     }
 
-    /// <summary>Writes a repository file holding only the root, through the file's streamer.</summary>
+    /// <summary>
+    /// Lays the home out with a repository file holding only the root: the shipped data.apf, or for
+    /// the XML form one written through the XML streamer.
+    /// </summary>
     private void WriteRootFile(string file)
     {
+      if (file.EndsWith(".apf"))
+      {
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "data.apf"), Path.Combine(dir, file));
+        return;
+      }
       IDataObject root = DataItemsFactoryUtil.CreateDataObject("Root", DataDictionaryFactory.CreateDataDictionary(null, "FileDataDictionaryIndex.apf"), null);
       ((IPersistentDataObjectInit)root).ROID = "Root";
-      string context = file.EndsWith(".apf") ? "STREAMER" : "XML_STREAMER";
       using (FileStream output = File.Create(Path.Combine(dir, file)))
       {
-        ((IDataObjectOutputStream)Broker.GetBroker(context).CreateInstance("IDataObjectOutputStream")).WritePersistentDataObject(output, (IPersistentDataObject)root);
+        ((IDataObjectOutputStream)Broker.GetBroker("XML_STREAMER").CreateInstance("IDataObjectOutputStream")).WritePersistentDataObject(output, (IPersistentDataObject)root);
       }
     }
 

@@ -62,13 +62,8 @@ namespace Zentevik.EvvaVex.Tests
       string dir = System.IO.Directory.CreateTempSubdirectory("RepositoryClientTests").FullName;
       try
       {
-        // A repository file holding only the root, written through the file's streamer.
-        IDataObject rootObject = Private.Base.Utilities.DataAccess.DataItemsFactoryUtil.CreateDataObject("Root", Private.Base.DataAccess.InformationModels.DataDictionaryFactory.CreateDataDictionary(null, "FileDataDictionaryIndex.apf"), null);
-        ((IPersistentDataObjectInit) rootObject).ROID = "Root";
-        using (System.IO.FileStream output = System.IO.File.Create(System.IO.Path.Combine(dir, "data.apf")))
-        {
-          ((Public.Interfaces.DataAccess.Streamer.IDataObjectOutputStream) Private.Base.Utilities.Brokering.Broker.GetBroker("STREAMER").CreateInstance("IDataObjectOutputStream")).WritePersistentDataObject(output, (IPersistentDataObject) rootObject);
-        }
+        // The home laid out as the README says: the shipped root-only repository file.
+        System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data.apf"), System.IO.Path.Combine(dir, "data.apf"));
         RepositoryClient client;
         // The shipped "File" definition, pointed at the temporary directory while the client opens.
         lock (typeof(FileRepositoryTests))
