@@ -328,11 +328,12 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             {
                 Directory.CreateDirectory(dirPath);
             }
-            // Directory.GetFiles gives no ordering guarantee, so files found at start-up are not
-            // necessarily drained oldest first.
+            // Directory.GetFiles gives no ordering guarantee, so the files found at start-up are
+            // sorted to be drained oldest first.
             string[] existingFiles = Directory.GetFiles(dirPath, "LB_*");
             if (existingFiles != null)
             {
+                Array.Sort(existingFiles, (left, right) => File.GetCreationTimeUtc(left).CompareTo(File.GetCreationTimeUtc(right)));
                 CollectionsUtil.AddAll(localBufferFileNames, existingFiles);
             }
         }

@@ -192,6 +192,7 @@ namespace Zentevik.EvvaVex.Tests
       // Nobody listens: the records go to the local buffer, one per line, facility appended.
       trail.Audit(UserAuthenticated(trail, "u1", "Login"));
       trail.Audit(UserAuthenticated(trail, "u2", "Logout"));
+      Thread.Sleep(50);   // a new file: its creation time gives the files' order
       trail.Audit(UserAuthenticated(trail, "u3", "Failure"));
       string[] files = Directory.GetFiles(bufferDir, "LB_*.TMP");
       Assert.NotEmpty(files);
@@ -201,6 +202,13 @@ namespace Zentevik.EvvaVex.Tests
       string[] lines = files.SelectMany(f => { try { return File.ReadAllLines(f); } catch (IOException) { return new string[0]; } }).ToArray();
       Assert.Equal(2, lines.Length);
       Assert.All(lines, l => Assert.EndsWith(">16", l));
+      // Five more records fill four files, which the component set up again (a restart) finds.
+      for (int i = 4; i <= 8; i++)
+      {
+        if (i % 2 == 1) Thread.Sleep(50);
+        trail.Audit(UserAuthenticated(trail, "u" + i, "Login"));
+      }
+      trail = Configure("TCP", port, bufferDir, "ATNA");
 
       // The repository comes back: the connection thread sees it, the read thread forwards the
       // buffered records once, in order, and removes the files; new records go straight out.
@@ -212,17 +220,17 @@ namespace Zentevik.EvvaVex.Tests
         {
           accepted.ReceiveTimeout = 20000;
           NetworkStream stream = accepted.GetStream();
-          List<string> forwarded = ReceiveTcp(stream, 3);
-          Assert.Equal(new[] { "u1", "u2", "Failure : u3" }, forwarded.Select(m => (string)Xml(m).Element("ActiveParticipant").Attribute("UserID")));
+          List<string> forwarded = ReceiveTcp(stream, 8);
+          Assert.Equal(new[] { "u1", "u2", "Failure : u3", "u4", "u5", "u6", "u7", "u8" }, forwarded.Select(m => (string)Xml(m).Element("ActiveParticipant").Attribute("UserID")));
           for (int i = 0; i < 50 && Directory.GetFiles(bufferDir, "LB_*").Length > 0; i++)
           {
             Thread.Sleep(100);
           }
           Assert.Empty(Directory.GetFiles(bufferDir, "LB_*"));
 
-          trail.Audit(UserAuthenticated(trail, "u4", "Login"));
+          trail.Audit(UserAuthenticated(trail, "u9", "Login"));
           string direct = ReceiveTcp(stream, 1).Single();
-          Assert.Equal("u4", (string)Xml(direct).Element("ActiveParticipant").Attribute("UserID"));
+          Assert.Equal("u9", (string)Xml(direct).Element("ActiveParticipant").Attribute("UserID"));
         }
       }
       finally
