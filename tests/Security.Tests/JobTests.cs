@@ -165,6 +165,7 @@ namespace Zentevik.EvvaVex.Tests
       lock (progress) Assert.Contains(3, progress);
       Assert.Equal(0, scheduler.Performers.Count);
       scheduler.Shutdown();
+      Assert.Throws<FailException>(() => new JobScheduler().Init(-5, 1));
     }
 
     [Fact]

@@ -1568,7 +1568,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Scheduler
         {
             lock (this)
             {
-                Assertion.Assert((maxConcurrency >= -1), "Invalid maxConcurrency");
+                Assertion.Assert((maxConcurrencyIn >= -1), "Invalid maxConcurrency");
                 maxConcurrency = maxConcurrencyIn;
                 maxRetryCount = maxRetryCountIn;
             }
