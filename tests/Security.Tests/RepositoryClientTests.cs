@@ -206,18 +206,22 @@ namespace Zentevik.EvvaVex.Tests
 
       Private.Interfaces.DataAccess.Repository.Client.IPullClient pull = client.PullClient;
       pull.InitializePull(new[] { image1.ROID, image2.ROID }, false, new PassOnSettings());
-      var pulled = new System.Collections.Generic.List<string>();
       int parent = 0, control = 0;
       bool original = false;
-      IDataObject next;
-      while ((next = pull.PullObject(ref parent, ref control, ref original)) != null)
+      System.Collections.Generic.List<string> PullAll()
       {
-        pulled.Add(next.Type + ":" + parent + ":" + control);
-        Assert.True(original);
+        var pulled = new System.Collections.Generic.List<string>();
+        IDataObject next;
+        while ((next = pull.PullObject(ref parent, ref control, ref original)) != null)
+        {
+          pulled.Add(next.Type + ":" + parent + ":" + control);
+          Assert.True(original);
+        }
+        return pulled;
       }
       // Each object with the sequence number of its parent (the first pulled is 1) and its
       // transfer control (0 first, 1 next); the end gives null with parent -1 and control 2 (last).
-      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1" }, pulled);
+      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1" }, PullAll());
       Assert.Equal(-1, parent);
       Assert.Equal(2, control);
 
@@ -225,12 +229,7 @@ namespace Zentevik.EvvaVex.Tests
       // per-series leaves: 3 images of 2 series selected.
       pull = client.PullClient;
       pull.InitializePull(new[] { image1.ROID, image2.ROID, image3.ROID }, false, new PassOnSettings { ProcessImages = true });
-      pulled.Clear();
-      while ((next = pull.PullObject(ref parent, ref control, ref original)) != null)
-      {
-        pulled.Add(next.Type + ":" + parent + ":" + control);
-      }
-      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1", "Series:2:1", "Image:6:1" }, pulled);
+      Assert.Equal(new[] { "Patient:0:0", "Study:1:1", "Series:2:1", "Image:3:1", "Image:3:1", "Series:2:1", "Image:6:1" }, PullAll());
       Assert.Equal(3, ((PullClient) pull).NrOfLeaves);
       Assert.Equal(3, ((PullClient) pull).ProgressUnitCount);
       pull.Close();
