@@ -736,6 +736,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
 
                 for (int i = 0; i < nrOfElements; i++)
                 {
+                    tempStrArray = null;
                     //Get DeleteTrailAttributes.StudyInstanceUIDs
                     if (patientArray[i].HasAttribute(DeleteTrailAttributes.DeletedStudyUIDs))
                     {
@@ -1018,6 +1019,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
 
                 for (int i = 0; i < nrOfElements;i++)
                 {
+                    tempStrArray = null;
                     //Get DeleteTrailAttributes.StudyInstanceUIDs
                     if (patientArray[i].HasAttribute(DeleteTrailAttributes.DeletedStudyUIDs))
                     {
@@ -1360,7 +1362,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                 {
                     if (localobject.Type == "InstancesSentObject")
                     {
-                        eventActionCode = "E";
+                        eventActionCode = "R";
                     }
                     else if (localobject.Type == "InstancesStoredObject")
                     {
