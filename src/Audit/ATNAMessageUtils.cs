@@ -29,7 +29,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             IDataObject auditTrailRecType = DAIUtil.GetDataObjectValue(auditTrailRecord, tag);
 
             IDataObject aDO = null;
-            if ((String.Compare(auditTrailRecType.Type, "Export", true) != 0) || (String.Compare(auditTrailRecType.Type, "Import", true) != 0))
+            if ((String.Compare(auditTrailRecType.Type, "Export", true) != 0) && (String.Compare(auditTrailRecType.Type, "Import", true) != 0))
             {
                 // This covers IPT for both source and destination and also covers
                 // DICOM Export for the source only
@@ -70,7 +70,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
 
             if (!isSource)
             {
-                if (!auditTrailRecType.Type.Equals("Export", StringComparison.InvariantCultureIgnoreCase) ||
+                if (!auditTrailRecType.Type.Equals("Export", StringComparison.InvariantCultureIgnoreCase) &&
                     !auditTrailRecType.Type.Equals("Import", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // This covers the IPT transaction also and DICOM Export
