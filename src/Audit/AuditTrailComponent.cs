@@ -138,6 +138,10 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             {
                 InitializeAuditTrailComponent();
             }
+            if (initialised)
+            {
+                facility = AuditTrailUtil.GetIntValue(auditTrailConfig, auditTrailFacilityTag, DAIDictionaryUtil.AuditDictionary, defaultFacility);
+            }
         }
         #endregion
 
@@ -371,6 +375,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
         /// </summary>
         private void InitializeAuditTrailComponent()
         {
+            lock (threadLock)
             if (!initialised)
             {
                 // Read the configuration Settings 
