@@ -65,6 +65,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             private System.Threading.Thread localBufferReadThread;
             private SafeFileHandle fileHandle;
             private bool endOfFile;
+            private byte[] pendingLine;
 
             public ReadThread(LocalBufferAdministration localBufferAdministration)
             {
@@ -136,7 +137,8 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                         {
                             while (!endOfFile)
                             {
-                                byte[] lineStream = LocalBufferFile.ReadLine(fileHandle);
+                                byte[] lineStream = pendingLine ?? LocalBufferFile.ReadLine(fileHandle);
+                                pendingLine = null;
 
                                 // ReadLine also returns null for an empty line, so a blank line
                                 // ends the file here and the remaining records in it are deleted
@@ -151,11 +153,14 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                                         File.Delete(file.FullName);
                                     }
                                     // Drops the just-deleted file from the front of the queue.
-                                    // This runs outside lockObject while the writer may be
+                                    // This runs under lockObject as the writer may be
                                     // appending to the same list.
-                                    localBufferAdministration.localBufferFileNames.RemoveAt(0);
-                                    if (localBufferAdministration.localBufferFileNames.Count == 0)
-                                        localBufferAdministration.numOfRecordsStored = 0;
+                                    lock (localBufferAdministration.lockObject)
+                                    {
+                                        localBufferAdministration.localBufferFileNames.RemoveAt(0);
+                                        if (localBufferAdministration.localBufferFileNames.Count == 0)
+                                            localBufferAdministration.numOfRecordsStored = 0;
+                                    }
                                 }
                                 else
                                 {
@@ -172,6 +177,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                                                 // stops the drain; the handle stays open, so the
                                                 // rest of the file is sent on recovery.
                                                 localBufferAdministration.CentralRepStatus = flushStatus;
+                                                pendingLine = lineStream;
                                                 break;
                                             }
                                         }
@@ -200,7 +206,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                     {
                         try
                         {
-                            lock (localBufferAdministration.lockObject) { System.Threading.Monitor.Wait(localBufferAdministration.lockObject); }
+                            lock (localBufferAdministration.lockObject) { if (!localBufferAdministration.centralAuditRepAvailable && localBufferAdministration.readThreadActive) System.Threading.Monitor.Wait(localBufferAdministration.lockObject); }
                         }
                         catch (System.Threading.ThreadInterruptedException e)
                         {
@@ -269,7 +275,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                         Log.LogInfo(LogEvent.localBuffer, "Writing the Audit Trail Record into the Local buffer");
                     }
                     // The facility number is appended directly after the record text.
-                    // SendAuditRecord later splits it off after the last '>'. For example,
+                    // SendAuditRecord later splits off the trailing digits. For example,
                     // "...>msg" with facility 13 is stored as "...>msg13".
                     WriteToLocalBuffer(auditRecord + facility);
                 }
@@ -390,14 +396,14 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
         private bool SendAuditRecord(string syslogMessage)
         {
             bool success = false;
-            lock (this)
+            lock (lockObject)
             {
                 string message = syslogMessage;
                 int facility = 16;
-                // Everything after the last '>' is taken as the facility. If there is no '>',
-                // facIndex is 0, the whole line is parsed as the facility, and message becomes
-                // empty.
-                int facIndex = syslogMessage.LastIndexOf(">") + 1;
+                // The trailing digits appended by StoreAuditTrailRecord are taken as the facility.
+                int facIndex = syslogMessage.Length;
+                while (facIndex > 0 && syslogMessage[facIndex - 1] >= '0' && syslogMessage[facIndex - 1] <= '9')
+                    facIndex--;
                 if (facIndex <= syslogMessage.Length)
                 {
                     string facString = syslogMessage.Substring(facIndex, syslogMessage.Length - facIndex);
