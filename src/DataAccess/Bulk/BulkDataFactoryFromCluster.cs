@@ -679,7 +679,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 						// The question should be asked why there is 2% aspect here at all and if this is the most sensible place...
 						freeOnDisk = ((100 - defaultStreamReservePercentage) * freeOnDisk) / 100;
 						
-						int reduceFactor = (int)(freeOnDisk / basicSize);
+						long reduceFactor = freeOnDisk / basicSize;
 						// Rounds down to a whole multiple of the basic size that fits on disk. For
 						// example, 980000 free with a basic size of 3000 gives 978000. If that is
 						// larger than the failed size, only the basic size is tried.
