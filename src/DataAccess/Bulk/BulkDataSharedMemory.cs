@@ -440,11 +440,16 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
             {
                 lock (lockObject)
                 {
-                    // Each getter call raises the count and also takes an address from the block;
-                    // the address is handed back only when the count drops back to 0.
+                    // Each getter call raises the count; only the first reference keeps an address
+                    // taken from the block, which is handed back when the count drops back to 0.
+                    IntPtr address = bulk.ObtainAddress();
+                    if (shareCount > 0)
+                    {
+                        bulk.ReleaseAddress();
+                    }
                     ++shareCount;
+                    return address;
                 }
-                return bulk.ObtainAddress();
             }
         }
 
@@ -474,9 +479,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
                     --shareCount;
                     if (shareCount == 0)
                     {
-                        // This runs once, when the last reference goes, so n getter calls take n
-                        // addresses but give back only one.
-                        bulk.ReleaseAddress();
+                        // This runs once, when the last reference goes, and gives back the single
+                        // address kept for all references.
+                        ISharedMemory shared = detachedBulk ?? bulk;
+                        shared.ReleaseAddress();
+                        if (detachedBulk != null)
+                        {
+                            detachedBulk.Destroy();
+                            detachedBulk = null;
+                        }
                     }
                 }
             }
@@ -693,10 +704,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
             lock (lockObject)
             {
                 // While native code holds a shared address the block is not destroyed, only
-                // detached from this instance.
-                if (bulk != null && shareCount <= 0)
+                // detached and destroyed when the last shared reference is released.
+                if (bulk != null)
                 {
-                    bulk.Destroy();
+                    if (shareCount <= 0)
+                    {
+                        bulk.Destroy();
+                    }
+                    else
+                    {
+                        detachedBulk = bulk;
+                    }
                 }
 
                 bulk = null;
@@ -825,6 +843,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 
         private ISharedMemory bulk;
         // the allocated memory block
+        private ISharedMemory detachedBulk;
+        // block detached by Dispose while shared references are outstanding
         private long streamReadPosition;
         // index of next unread byte in Buffer
         private long streamWritePosition;
