@@ -524,10 +524,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
                 // the shortfall.
                 while (cnt < sourceLength && !empty)
                 {
-                    // The request is always a full chunk even on the last pass, so the source
-                    // decides how many bytes remain. A source returning more than is left would
-                    // write past sourceLength at targetPtr.
-                    segmentLength = randomSource.GetBulkSegment(cnt, bulkDataChunkSize, ref buf, 0);
+                    // The request is at most one chunk and never more than the bytes left, so
+                    // nothing is written past sourceLength at targetPtr.
+                    segmentLength = randomSource.GetBulkSegment(cnt, Math.Min((long)bulkDataChunkSize, sourceLength - cnt), ref buf, 0);
                     if (segmentLength > 0)
                     {
                         CopyHelper(buf, 0, targetPtr, cnt, segmentLength);
