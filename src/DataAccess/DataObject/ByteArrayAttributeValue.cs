@@ -62,7 +62,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 byte[] compareBytes = new byte[polledNrOfElements];
                 if (polledNrOfElements > 0)
                     compareBytes = compareArray.GetElementsRange(0, polledNrOfElements - 1);
-                return CompareUtil.Compare(this.elementData, compareBytes);
+                byte[] ownBytes = this.elementData;
+                if (ownBytes != null && ownBytes.Length != this.nrOfElements)
+                {
+                    ownBytes = new byte[this.nrOfElements];
+                    Array.Copy(this.elementData, ownBytes, this.nrOfElements);
+                }
+                return CompareUtil.Compare(ownBytes, compareBytes);
             }
             catch (InvalidCastException castException) { throw new FailException("Unequal compare types", castException); }
         }
@@ -88,9 +94,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 this.nrOfElements = dataAttributeValue.NrOfElements;
                 if (this.nrOfElements > 0)
                 {
-                    // The capacity-sized buffer is replaced by the copied range. For example,
-                    // capacity 10 with 4 elements leaves a buffer of length 4.
-                    this.elementData = valueString.GetElementsRange(0, this.nrOfElements - 1);
+                    // The copied range fills the start of the capacity-sized buffer. For example,
+                    // capacity 10 with 4 elements leaves a buffer of length 10.
+                    Array.Copy(valueString.GetElementsRange(0, this.nrOfElements - 1), this.elementData, this.nrOfElements);
                 }
             }
             catch (InvalidCastException castException)
@@ -123,7 +129,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 {
                     throw new FailException("Array is not yet initialized");
                 }
-                return this.elementData.Length;
+                return (this.elementData == null) ? 0 : this.elementData.Length;
             }
         }
         #region IByteArray Members
