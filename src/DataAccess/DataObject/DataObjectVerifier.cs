@@ -109,7 +109,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			set { errorMessagesToString = value; }
 		}
 		/// <summary>
-		/// Throws until a VerifyDataObject call has run with error collection on.
+		/// Throws until a call has run with error collection on.
 		/// </summary>
 		public String ErrorMessages { get { return errorMessages.ToString(); } }
 
@@ -290,8 +290,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			{
 				this.invalidDataAttributes = theInvalidDataAttributes;
 			}
-			// The caller's list, when given, replaces the shared one for this call, and either
-			// list is cleared before use; the list in place before the call is put back at the
+			else
+			{
+				this.invalidDataAttributes = new List<IDataAttributeDefinition>();
+			}
+			// The caller's list, when given, replaces the shared one for this call, otherwise a
+			// new list is used, and the list is cleared before use; the list in place before the call is put back at the
 			// end, so nested verification of sequence items does not leave its entries in the
 			// parent's list.
 			this.invalidDataAttributes.Clear();
@@ -661,8 +665,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 						int mult2 = attributeDefinition.MaxMultiplicity;
 						bool repaired = false;
 						// With repair off, an empty attribute with a DICOM representation of 17
-						// whose mandatoriness is 4 ends verification of the whole object as valid
-						// at once, and the attributes after it are not checked.
+						// whose mandatoriness is 4 is accepted, and checking goes on with the
+						// next attribute.
 						if (!repairInvalidObjects && nrOfElements == 0 && dicomRep == 17)
 						{
 							IDataObjectTypeDefinition verifyObjectDefn = GetObjectTypeDefn(verifyObject);
@@ -670,7 +674,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 							if (definedMandatoriness == 4)
 							{
 								//empty sequences are valid for non verified data objects (type 2 optional sequence)
-								return true;
+								continue;
 							}
 						}
 						// A maximum multiplicity of -1 means no upper bound; only the minimum is
@@ -696,7 +700,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 								{
 									((IDataObjectAttributeModify)verifyObject).SetAttributeNoValue(tag,
 																												   dorlelioRep,
-																												   attributeDefinition.Representation);
+																												   dicomRep);
 									repaired = true;
 								}
 							}
@@ -950,8 +954,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 
 						if (nestedObjectIsNestedObject && IsOfType(nestedObjectTypeDefinitions, nestedObjectType))
 						{
-							// The recursive call passes null, so it uses the shared
-							// invalid-attribute list and clears it; VerifyDataObjectInternal puts
+							// The recursive call passes null, so it uses a new
+							// invalid-attribute list; VerifyDataObjectInternal puts
 							// the outer list back when it returns.
 							result &= VerifyDataObjectInternal(
 											nestedObject,
@@ -1363,10 +1367,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 
 		private void LogError(String message)
 		{
-			// errorMessages is created only by VerifyDataObject when collection is on; setting the
-			// flag alone before that call leaves it null.
+			// errorMessages is created by VerifyDataObject when collection is on, or here when
+			// an error is logged before that call.
 			if (errorMessagesToString)
 			{
+				if (errorMessages == null)
+				{
+					errorMessages = new StringBuilder();
+				}
 				errorMessages.Append(message);
 				errorMessages.Append('\n');
 			}
