@@ -33,8 +33,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					{
 						// Init and InitFrom assign the storage before setting this, so this branch
 						// is reached only by InitFrom with a null source. The array then becomes
-						// initialized with null storage, and Capacity would then fail on the null
-						// array.
+						// initialized with null storage, and Capacity is then 0.
 						elementData = null;
 					}
 				}
@@ -86,7 +85,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					throw new FailException("Array is not yet initialized");
 				}
 
-				return elementData.Length;
+				return (elementData == null) ? 0 : elementData.Length;
 			}
 		}
 
@@ -193,9 +192,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					otherElements = argDataROIDArray.GetElementsRange(0, otherNumberOfElements - 1);
 				}
-				// The whole storage array is compared, including unused slots past NrOfElements.
-				// The other side supplies only its used elements.
-				return CompareUtil.Compare(elementData, otherElements);
+				// Only the used elements are compared, on both sides.
+				string[] ownElements = elementData;
+				if (elementData != null)
+				{
+					ownElements = new string[nrOfElements];
+					System.Array.Copy(elementData, ownElements, nrOfElements);
+				}
+				return CompareUtil.Compare(ownElements, otherElements);
 			}
 			catch (System.InvalidCastException exc)
 			{
@@ -228,14 +232,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			{
 				IDataROIDArray argDataROIDArray = (IDataROIDArray)dataAttributeValue;
 				int arrayCapacity = argDataROIDArray.Capacity;
-				// This allocation keeps the source capacity only when the source is empty. When it
-				// has elements it is replaced below by an array sized to the element count, so
-				// capacity shrinks to NrOfElements.
+				// This allocation keeps the source capacity; the used elements are copied into it.
 				elementData = new string[arrayCapacity];
 				nrOfElements = dataAttributeValue.NrOfElements;
 				if (nrOfElements > 0)
 				{
-					elementData = argDataROIDArray.GetElementsRange(0, nrOfElements - 1);
+					System.Array.Copy(argDataROIDArray.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
 				}
 			}
 			catch (System.InvalidCastException exc)
@@ -307,12 +309,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				}
 
 				int size = 0;
-				// Counts characters, not bytes. A null element inside the used range throws
-				// NullReferenceException here.
+				// Counts characters, not bytes. A null element inside the used range counts as zero.
 				for (int index = 0; index < this.NrOfElements; index++)
 				{
 					string val = elementData[index];
-					size += val.Length;
+					if (val != null)
+					{
+						size += val.Length;
+					}
 				}
 				return size;
 			}
