@@ -31,7 +31,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					if (elementData == dummyElementData)
 					{
 						// Reached only through InitFrom(null). The array is then initialized with
-						// null storage, and Capacity and indexing would fail on it.
+						// null storage, and Capacity is then 0.
 						elementData = null;
 					}
 				}
@@ -81,7 +81,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					throw new FailException("Array is not yet initialized");
 				}
 
-				return elementData.Length;
+				return (elementData == null) ? 0 : elementData.Length;
 			}
 		}
 
@@ -185,8 +185,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					otherElements = argDoubleArray.GetElementsRange(0, otherNumberOfElements - 1);
 				}
-				// The whole storage array is compared, including unused slots beyond NrOfElements.
-				return CompareUtil.Compare(elementData, otherElements);
+				// Only the used slots up to NrOfElements are compared.
+				double[] ownElements = elementData;
+				if (ownElements != null && ownElements.Length > nrOfElements)
+				{
+					ownElements = new double[nrOfElements];
+					System.Array.Copy(elementData, ownElements, nrOfElements);
+				}
+				return CompareUtil.Compare(ownElements, otherElements);
 			}
 			catch (System.InvalidCastException exc)
 			{
@@ -218,13 +224,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			{
 				IDoubleArray argDoubleArray = (IDoubleArray)dataAttributeValue;
 				int arrayCapacity = argDoubleArray.Capacity;
-				// When the source has elements, this array is replaced below by one sized to the
-				// count, so the copy's capacity equals its element count.
+				// The used elements are copied into storage of the source's capacity, so the
+				// copy keeps the source's capacity.
 				elementData = new double[arrayCapacity];
 				nrOfElements = dataAttributeValue.NrOfElements;
 				if (nrOfElements > 0)
 				{
-					elementData = argDoubleArray.GetElementsRange(0, nrOfElements - 1);
+					System.Array.Copy(argDoubleArray.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
 				}
 			}
 			catch (System.InvalidCastException exc)
