@@ -31,7 +31,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					if (elementData == dummyElementData)
 					{
 						// Reached only through InitFrom(null). The array is then initialized with
-						// null storage, and Capacity or indexing would fail.
+						// null storage, and Capacity is then 0.
 						elementData = null;
 					}
 				}
@@ -82,7 +82,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 					throw new FailException("Array is not yet initialized");
 				}
 
-				return elementData.Length;
+				return (elementData == null) ? 0 : elementData.Length;
 			}
 		}
 
@@ -186,8 +186,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					otherElements = argInt16Array.GetElementsRange(0, otherNumberOfElements - 1);
 				}
-				// The whole storage array is compared, including unused slots past NrOfElements.
-				return CompareUtil.Compare(elementData, otherElements);
+				// Only the used slots up to NrOfElements are compared.
+				short[] ownElements = elementData;
+				if (elementData != null && nrOfElements < elementData.Length)
+				{
+					ownElements = new short[nrOfElements];
+					System.Array.Copy(elementData, ownElements, nrOfElements);
+				}
+				return CompareUtil.Compare(ownElements, otherElements);
 			}
 			catch (System.InvalidCastException exc)
 			{
@@ -220,13 +226,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			{
 				IInt16Array argInt16Array = (IInt16Array)dataAttributeValue;
 				int arrayCapacity = argInt16Array.Capacity;
-				// When the source has elements, this array is replaced below by one sized to the
-				// count, so the copy's capacity shrinks to NrOfElements.
+				// The source's used elements are copied into storage of the source's capacity.
 				elementData = new short[arrayCapacity];
 				nrOfElements = dataAttributeValue.NrOfElements;
 				if (nrOfElements > 0)
 				{
-					elementData = argInt16Array.GetElementsRange(0, nrOfElements - 1);
+					System.Array.Copy(argInt16Array.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
 				}
 			}
 			catch (System.InvalidCastException exc)
