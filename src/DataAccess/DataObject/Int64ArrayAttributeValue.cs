@@ -105,7 +105,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             {
                secondValues = secondVal.GetElementsRange(0, length - 1);
             }
-            return CompareUtil.Compare(elementData, secondValues);
+            Int64[] firstValues = (elementData == null) ? null : new Int64[nrOfElements];
+            if (firstValues != null)
+            {
+               Array.Copy(elementData, firstValues, nrOfElements);
+            }
+            return CompareUtil.Compare(firstValues, secondValues);
          }
          catch (InvalidCastException wfbmException)
          {
@@ -138,16 +143,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
          {
             IInt64Array secondVal = (IInt64Array)dataAttributeValue;
             int length = secondVal.Capacity;
-            // This sized array is kept only when the source has no elements. Otherwise it is
-            // replaced by the copied range, whose length equals the source element count. For
-            // example, capacity 10 with 3 elements gives capacity 3 here.
+            // This sized array keeps the source capacity, and the copied range fills its start.
+            // For example, capacity 10 with 3 elements gives capacity 10 here.
             elementData = new Int64[length];
 
             nrOfElements = dataAttributeValue.NrOfElements;
             // leave 'elementData' empty if no elements to copy
             if (nrOfElements > 0)
             {
-               elementData = secondVal.GetElementsRange(0, nrOfElements - 1);
+               Array.Copy(secondVal.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
             }
          }
          catch (InvalidCastException wfbmException)
@@ -191,7 +195,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             {
                throw new FailException("Array is not yet initialized");
             }
-            return elementData.Length;
+            return (elementData == null) ? 0 : elementData.Length;
          }
       }
 
