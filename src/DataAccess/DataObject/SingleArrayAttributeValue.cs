@@ -53,7 +53,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 						// capacity.
 						compareAllData = arrayValue.GetElementsRange(0, nrOfElements-1);
 					}
-					return CompareUtil.Compare(this.elementData, compareAllData);
+					float[] thisAllData = this.elementData;
+					if (thisAllData != null && thisAllData.Length > this.nrOfElements)
+					{
+						thisAllData = new float[this.nrOfElements];
+						Array.Copy(this.elementData, thisAllData, this.nrOfElements);
+					}
+					return CompareUtil.Compare(thisAllData, compareAllData);
 
 				}
 				catch(InvalidCastException e)
@@ -78,14 +84,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			{
 				ISingleArray arrayValue = (ISingleArray) dataAttributeValue;
 				int arrayLength = arrayValue.Capacity;
-				// Sets capacity first, but a non-empty source replaces it with an array of exactly
-				// nrOfElements, so the copy's capacity shrinks to the filled count.
+				// Sets capacity first, then copies the filled elements of a non-empty source into
+				// it, so the copy keeps the source's capacity.
 				this.elementData = new float[arrayLength];
 
 				this.nrOfElements = dataAttributeValue.NrOfElements;
 				if (this.nrOfElements > 0)
 				{
-					this.elementData = arrayValue.GetElementsRange(0, this.nrOfElements-1);
+					Array.Copy(arrayValue.GetElementsRange(0, this.nrOfElements-1), this.elementData, this.nrOfElements);
 				}
 			}
 			catch(InvalidCastException e)
@@ -116,7 +122,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					throw new FailException("Array is not yet initialized");
 				}
-				return this.elementData.Length;
+				return (this.elementData == null) ? 0 : this.elementData.Length;
 			}
 		}
 		#endregion
