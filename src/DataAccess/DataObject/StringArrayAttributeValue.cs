@@ -49,7 +49,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 						// Only the filled part of the other array takes part in the comparison.
 						compareAllData = arrayValue.GetElementsRange(0, nrOfElements-1);
 					}
-					return CompareUtil.Compare(this.elementData, compareAllData);
+					string[] thisAllData = this.elementData;
+					if (thisAllData != null && thisAllData.Length > this.nrOfElements)
+					{
+						thisAllData = new string[this.nrOfElements];
+						Array.Copy(this.elementData, thisAllData, this.nrOfElements);
+					}
+					return CompareUtil.Compare(thisAllData, compareAllData);
 				}
 				catch(InvalidCastException e)
 				{
@@ -80,9 +86,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				this.nrOfElements = dataAttributeValue.NrOfElements;
 				if (this.nrOfElements > 0)
 				{
-					// A non-empty source leaves capacity equal to its filled count, not its own
-					// capacity.
-					this.elementData = arrayValue.GetElementsRange(0, this.nrOfElements-1);
+					// The filled elements of a non-empty source are copied into it, so the copy
+					// keeps the source's capacity.
+					Array.Copy(arrayValue.GetElementsRange(0, this.nrOfElements-1), this.elementData, this.nrOfElements);
 				}
 			}
 			catch(InvalidCastException e)
@@ -111,7 +117,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					throw new FailException("Array is not yet initialized");
 				}
-				return this.elementData.Length;
+				return (this.elementData == null) ? 0 : this.elementData.Length;
 			}
 		}
 		#endregion
@@ -206,12 +212,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				else
 				{
 					// Size is the total character count of the filled elements, e.g. "AB","C"
-					// gives 3; a null element throws NullReferenceException.
+					// gives 3; a null element adds nothing.
 					int size = 0;
 					for (int i = 0; i < this.nrOfElements; i++)
 					{
 						string s = this.elementData[i];
-						size += s.Length;
+						if (s != null)
+						{
+							size += s.Length;
+						}
 					}
 					return size;
 				}
