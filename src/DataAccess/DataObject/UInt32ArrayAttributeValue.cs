@@ -35,7 +35,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                if (elementData == dummyElementData)
                {
                   // Swapping the dummy for null is what flips the state when no buffer was
-                  // assigned, as after InitFrom(null); Capacity then throws on the null array.
+                  // assigned, as after InitFrom(null); Capacity is then 0.
                   elementData = null;
                }
             }
@@ -61,7 +61,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
          nrOfElements = 0;
       }
       /// <summary>
-      /// A null argument ranks this value lessThen once initialized, since elementData is then no
+      /// A null argument ranks this value greaterThan once initialized, since elementData is then no
       /// longer null only if a buffer was set.
       /// </summary>
       public virtual CompareResult Compare( IDataAttributeValue compareValue)
@@ -69,7 +69,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
          if ( compareValue == null)
          {
             if (elementData != null)
-               return CompareResult.lessThen;
+               return CompareResult.greaterThan;
             else
                return CompareResult.equal;
          }
@@ -86,9 +86,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                {
                   compareElements = compare.GetElementsRange(0, compareNrOfElements-1);
                }
-               // This compares the whole buffer, capacity included, not just the first
-               // nrOfElements entries.
-               return CompareUtil.Compare(elementData, compareElements);
+               // Only the first nrOfElements entries are compared, not the spare capacity.
+               System.UInt32[] ownElements = elementData;
+               if (elementData != null && elementData.Length != nrOfElements)
+               {
+                  ownElements = new System.UInt32[nrOfElements];
+                  Array.Copy(elementData, ownElements, nrOfElements);
+               }
+               return CompareUtil.Compare(ownElements, compareElements);
             }
             catch ( System.InvalidCastException e)
             {
@@ -115,14 +120,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             {
                IUInt32Array uInt32ArrayAttributeValue = ( IUInt32Array)dataAttributeValue;
                int capacity = uInt32ArrayAttributeValue.Capacity;
-               // GetElementsRange below replaces this buffer with one of exactly nrOfElements
-               // entries, so the source capacity survives only when it has no elements; a source
-               // with capacity 10 holding 3 yields capacity 3.
+               // The used elements are copied into a buffer of the source capacity; a source
+               // with capacity 10 holding 3 yields capacity 10.
                elementData = new System.UInt32[capacity];
                nrOfElements = dataAttributeValue.NrOfElements;
                if (nrOfElements > 0)
                {
-                  elementData = uInt32ArrayAttributeValue.GetElementsRange(0, nrOfElements - 1);
+                  Array.Copy(uInt32ArrayAttributeValue.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
                }
             }
             catch ( InvalidCastException e)
@@ -156,7 +160,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             {
                throw new FailException("Array is not yet initialized");
             }
-            return elementData.Length;
+            return (elementData == null) ? 0 : elementData.Length;
          }
       }
 
@@ -233,7 +237,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             throw new FailException("Array is not yet initialized");
          }
          // The copy is made through the runtime type so subclasses copy as themselves; its
-         // capacity follows InitFrom, not this buffer.
+         // capacity follows InitFrom.
          IDataAttributeValue theCopy = DataItemsFactoryUtil.CopyHelper<UInt32ArrayAttributeValue>(this.GetType());
          theCopy.InitFrom(this);
          return theCopy;
