@@ -966,13 +966,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 			get
 			{
 				OrderedCollection privAttrs = new OrderedCollection();
-				// This relies on the snapshot that exists only after Fixate (or after
-				// AllAttributeDefinitions is read once fixated). Before that, dataAttrDefCltn is
-				// null.
-				int nrOfAttributes = dataAttrDefCltn.Count;
+				// This uses AllAttributeDefinitions, which returns the cached snapshot once fixated
+				// and a freshly built list before that.
+				IList attrDefs = this.AllAttributeDefinitions;
+				int nrOfAttributes = attrDefs.Count;
 				for ( int i = 0; i < nrOfAttributes; i++ )
 				{
-					IDataAttributeDefinition attrDef = dataAttrDefCltn[i] as IDataAttributeDefinition ;
+					IDataAttributeDefinition attrDef = attrDefs[i] as IDataAttributeDefinition ;
 					uint tag = attrDef.Tag;
 					if ( IsPrivateAttribute ( tag ) )
 					{
@@ -1027,14 +1027,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
             catch (System.Exception e)
             {
                 string msg = "Error reading Version info from dictionary apf file: " + indexFileName + ".";
-                // The wrapped exception is thrown only when the log flag is on. With the flag off,
-                // the error is swallowed and the outputs carry whatever was read so far, possibly
-                // null.
+                // The error is logged only when the log flag is on; the wrapped exception is
+                // thrown either way.
                 if (LogEvent.dataDictionary.isOn)
                 {
                     Log.LogNonRecoverableError(LogEvent.dataDictionary, msg, e);
-                    throw new System.Exception(msg,e);    
                 }
+                throw new System.Exception(msg,e);    
             }
             finally
             {
