@@ -102,9 +102,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 
                 if (baselocations != null)
                 {
-                    // New locations come first, then the base locations, so a dictionary built on
-                    // top of this one re-reads base files after the new ones in this order.
-                    resultDictionary.FileLocations = resourceLocationToAdd.Concat(baselocations).ToArray();
+                    // Base locations come first, then the new locations, so a dictionary built on
+                    // top of this one re-reads base files before the new ones in this order.
+                    resultDictionary.FileLocations = baselocations.Concat(resourceLocationToAdd).ToArray();
                 }
                 else
                 {
