@@ -82,6 +82,10 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 			/// </summary>
 			int parentParse;
 			/// <summary>
+			/// Number of Class elements currently open inside a top-level Class.
+			/// </summary>
+			int nestedClassDepth;
+			/// <summary>
 			/// Set instead of throwing, so parsing goes on and reports every bad entry in one run.
 			/// </summary>
 			bool failed;
@@ -460,6 +464,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 					}
 					else if (elmClassInClass.Equals(localName)) 
 					{
+						nestedClassDepth++;
 						string name = null; 
 						string usage = null;
 						attrEnumerator.Reset();
@@ -556,7 +561,11 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 
 				// Only the closing tag of the current top-level element resets the level. Nested
 				// end tags leave the state unchanged.
-				if (parentParse == levelClass && elmClass.Equals(localName)) 
+				if (parentParse == levelClass && elmClassInClass.Equals(localName) && nestedClassDepth > 0)
+				{
+					nestedClassDepth--;
+				}
+				else if (parentParse == levelClass && elmClass.Equals(localName)) 
 				{
 					parentParse = levelDictionary;
 					unfinishedDotd = null;
