@@ -114,7 +114,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 				IDataAttributeDefinition newAd = dictionary.AttributeDefinition[ad.Tag];
 				if (newAd != null) 
 				{
-					atd = new DataAttributeTypeDefinition(newAd, atd.Mandatoriness, atd.Queryable).CreateSharedInstance();
+					((IList) attributeTypeDefinitions)[j] = new DataAttributeTypeDefinition(newAd, atd.Mandatoriness, atd.Queryable).CreateSharedInstance();
 				}
 				else
 				{
