@@ -42,6 +42,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
         private IDictionary primaryPredefinedMappings; /* DICOM SOP Class UID --> data object type */
         
         private bool usePrimary = true;
+        private readonly object usePrimaryToggleLock = new object();
         
         /// <summary>
         /// Read once per process from the root configuration and shared by all instances, with a
@@ -553,6 +554,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
                         if (all != null) { arrays[j++] = all; }                        
                     }
                     for (int i = 0; (i < actualNrSecondaries) ; i++) {
+                        all = null;
                         if (secondaryDictionaries[i] is IGetNestedObjectTypeDefinition) {
                             IGetNestedObjectTypeDefinition secDic = (IGetNestedObjectTypeDefinition) secondaryDictionaries[i];
                             all = (IOrderedCollection) secDic.AllNestedObjectTypeDefinitions;
@@ -658,7 +660,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
             
             // Remember the caller's UsePrimary, because the type checks below change it
             // temporarily on this shared instance.
+            lock (usePrimaryToggleLock) {
             bool oldUsePrimary = UsePrimary;
+            try {
             if (UseSecondary && (secondaryDictionaries != null)) {
                 UsePrimary = false; // don't tolerate any non-specific match here (!!!)
             }
@@ -677,7 +681,10 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
                 } 
             } 
             
-            UsePrimary = oldUsePrimary;
+            } finally {
+                UsePrimary = oldUsePrimary;
+            }
+            }
 
             // An ambiguous primary result becomes an error only if neither the secondary mapping
             // nor the substitutions above produced a type. A unique match from any source wins
@@ -1037,7 +1044,10 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
         /// </summary>
         public IDataObject ConfigurationData {
             get { return this.configurationData; }
-            set { this.configurationData = value; }
+            set {
+                this.configurationData = value;
+                primaryMappingInitialized = false;
+            }
         }
         /// <summary>
         /// Returns the data attribute definition (v4.0.0.0, explicit interface property impl.)
