@@ -485,6 +485,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
 					break;
                 case 3:
                 case 4:
+                case 1001:
+                case 1002:
 					if (multiplicity >= 0)
 					{
 						CheckCount(byteStream, offset, multiplicity, StreamerConstants.int16Size);
@@ -724,6 +726,11 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
                     }
 
                     childList.Add(childObj);
+                }
+                else
+                {
+                    stream.Position += StreamerConstants.int64Size;
+                    streamOffset += StreamerConstants.int64Size;
                 }
 			}
 			return childList;
