@@ -615,8 +615,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
 		private static BufferedWriterOutputStreamer u00 = new BufferedWriterOutputStreamer("\\u00", false);
 		private static BufferedWriterOutputStreamer u0 = new BufferedWriterOutputStreamer("\\u0", false);
 		private static BufferedWriterOutputStreamer u = new BufferedWriterOutputStreamer("\\u", false);
-		private static BufferedWriterOutputStreamer o00 = new BufferedWriterOutputStreamer("\\x0000", false);
-		private static BufferedWriterOutputStreamer o0 = new BufferedWriterOutputStreamer("\\x0000", false);
+		private static BufferedWriterOutputStreamer o00 = new BufferedWriterOutputStreamer("\\00", false);
+		private static BufferedWriterOutputStreamer o0 = new BufferedWriterOutputStreamer("\\0", false);
 
 		/// <summary>
 		/// These are the entity forms for the five characters XML reserves.
