@@ -112,15 +112,16 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
 
     		// A null object has size 0 and only the 12-byte prefix: a 4-byte version and an 8-byte
     		// zero size. The version is written only while streamOffset is 0, so later null
-    		// children fill only the first 8 bytes.
+    		// children take only the 8-byte zero size.
     		if (objectInfo.objectSize == 0)
     		{
-				bufSize = 12;
+				bufSize = streamOffset == 0 ? 12 : 8;
 				byte[] nullBuffer = new byte[bufSize];
 				long nullOffset = 0;
 
 				WriteObjectToByteStream(objectInfo, nullBuffer, nullOffset);
                 stream.Write(nullBuffer, 0, nullBuffer.Length);
+				streamOffset += nullBuffer.Length;
 
 				return;
     		}
@@ -279,9 +280,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
     		
 			objectInfo.objectType = dataObject.Type;
 
-    		if (streamChildren)
+    		if (streamChildren && dataObject is IHierarchicalDataObject)
     		{
-				if (streamRoid)
+				if (streamRoid && dataObject is IPersistentDataObject)
 				{
 					objectInfo.type = (int)ObjectInfoType.PersistentDataObject;
 				}
