@@ -978,10 +978,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
                 {                    
                     bool endOfBulk = false;
                     // Bytes are consumed sequentially. The loop ends once the running total
-                    // reaches the declared size, and endOfBulk is not consulted.
+                    // reaches the declared size, or when endOfBulk is reported.
                     long localBytesRead = sequentialAccess.ReadNext(1, buffer.Length, ref buffer, 0, out endOfBulk);
                     this.WriteByteArray(buffer, (int)localBytesRead);
                     totalReadBytes += localBytesRead;
+                    if (endOfBulk)
+                    {
+                        break;
+                    }
                 }
             }
             else if (bulkData is IBulkDataAccess)
