@@ -821,10 +821,10 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
             StringBuilder stringbuilder = new StringBuilder(strLen);
             // The bytes are written as rows of up to 16 values, each row indented and ending with
             // eol.
-            for (int i = 0; i < max - 1; i += 16)
+            for (int i = 0; i < max; i += 16)
             {
                 WriteIndentation();
-                int numBytes = (i + 16 < (max - 1)) ? 16 : max - i;
+                int numBytes = (i + 16 < max) ? 16 : max - i;
                 for (Int32 j = 0; j < numBytes - 1; j++)
                 {
                     Zentevik.EvvaVex.Private.Base.Utilities.Convert.ByteToString(bytes[i + j], writeHex, stringbuilder);
