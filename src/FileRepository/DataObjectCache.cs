@@ -124,8 +124,16 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
         /// <returns>true if roid found else false</returns>
         public virtual bool HasROID(string roid)
         {
-            // This lookup takes no lock, so it can race with concurrent writes.
-            return roidTable.ContainsKey(roid);
+            // The lookup runs inside the read region, so it cannot overlap a write.
+            BeginRead();
+            try
+            {
+                return roidTable.ContainsKey(roid);
+            }
+            finally
+            {
+                EndRead();
+            }
         }
 
         //Close
@@ -709,17 +717,46 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
                 }
 
                 IHierarchicalDataObjectModify parent = (IHierarchicalDataObjectModify)parentDataObject;
+                IHierarchicalDataObject previousParent = ((IHierarchicalDataObject)dataObject).Parent;
                 // The child is linked in both directions: the parent's Children list, and the
                 // child's Parent reference on the next line.
                 parent.AddChild((IHierarchicalDataObject)dataObject);
                 ((IHierarchicalDataObjectModify)dataObject).Parent = (IHierarchicalDataObject)parentDataObject;
                 // The ROIDs of the new object and any subtree it already carries are registered. A
                 // ROID clash throws FailException.
-                GenerateROIDTable((IPersistentDataObject)dataObject);
+                try
+                {
+                    GenerateROIDTable((IPersistentDataObject)dataObject);
+                }
+                catch (FailException)
+                {
+                    RemoveOwnROIDEntries((IPersistentDataObject)dataObject);
+                    parent.RemoveChild((IPersistentDataObject)dataObject);
+                    ((IHierarchicalDataObjectModify)dataObject).Parent = previousParent;
+                    throw;
+                }
             }
             // The same instance that was passed in is returned, cast to the persistent interface.
             persistentDataObject = (IPersistentDataObject)dataObject;
         }
+        private void RemoveOwnROIDEntries(IPersistentDataObject dataObject)
+        {
+            if (dataObject == null)
+            {
+                return;
+            }
+            IPersistentDataObject existing;
+            if (roidTable.TryGetValue(dataObject.ROID, out existing) && ReferenceEquals(existing, dataObject))
+            {
+                roidTable.Remove(dataObject.ROID);
+            }
+            IList children = ((IHierarchicalDataObject)dataObject).Children;
+            for (int count = 0; count < children.Count; count++)
+            {
+                RemoveOwnROIDEntries((IPersistentDataObject)children[count]);
+            }
+        }
+
         /// <summary>
         /// Create/store a dataobject API. This synchronized READ/WRITE apis takes care of actual creation/storing the dataobjects.
         /// </summary>
@@ -898,8 +935,12 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
                 while (i < childList.Count)
                 {
                     //Filter the current branch of the data object tree
+                    int countBefore = childList.Count;
                     FilterDataObject((IHierarchicalDataObject)childList[i], dataObject);
-                    i++;
+                    if (childList.Count == countBefore)
+                    {
+                        i++;
+                    }
                 }
 
 
