@@ -717,13 +717,21 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 					{
 						Log.LogInfo(LogEvent.fileAccess , "Resource : " + this.fileName + " not found, now starting search in 'RESOURCE_PATH", fNFEEx);
 					}
-					inputStream = ResourceUtil.GetResourceAsStream(this.fileName, System.Reflection.Assembly.GetExecutingAssembly());
+					Zentevik.EvvaVex.Private.Base.Utilities.Stream.ResourceBaseLocation found = null;
+					inputStream = ResourceUtil.GetResourceAsStream(this.fileName, System.Reflection.Assembly.GetExecutingAssembly(), ref found);
 
 					if (inputStream != null)
 					{
-				        // Any non-null value marks the resource as found. The stream's text form
-				        // is all that is stored.
-				        this.fileLocation = inputStream.ToString();
+				        // Any non-null value marks the resource as found. A resource found in a
+				        // directory stores its full path; otherwise the stream's text form is stored.
+				        if (found is ResourceBaseDir)
+				        {
+				            this.fileLocation = System.IO.Path.Combine(found.Path, this.fileName);
+				        }
+				        else
+				        {
+				            this.fileLocation = inputStream.ToString();
+				        }
 					}
 				}
 				catch (Exception exception1)
