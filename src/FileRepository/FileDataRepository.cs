@@ -463,9 +463,14 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 						"Loading the contents of file temporary file "
 						+ tempFile + " failed. Hence trying to load from the normal file "
 						+ originalFile);
-					// If this rename fails, the temp file stays and the recursive call in the
-					// catch below starts from this same branch again.
-					MoveFile(tempFile, tempFile + ".corrupt");
+					// If this rename fails, recovery stops here, since a retry would meet the
+					// same temp file again.
+					if (!MoveFile(tempFile, tempFile + ".corrupt"))
+					{
+						Log.LogWarning(LogEvent.repository,
+							"Unable to rename the file " + tempFile + " to " + tempFile + ".corrupt");
+						return false;
+					}
 
 					// The administrator from the failed attempt is closed and cleared, since
 					// SetupAdministrator throws when one still exists.
