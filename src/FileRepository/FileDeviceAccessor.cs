@@ -24,7 +24,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
         [DllImport("Zentevik.EvvaVex.Private.Connectivity.Native.FileDeviceAccessorImpl.dll")]
         private static extern bool DismountDevice(IntPtr handle);
         [DllImport("Zentevik.EvvaVex.Private.Connectivity.Native.FileDeviceAccessorImpl.dll", CharSet = CharSet.Auto)]
-        private static extern bool DriveToPhysicalDiskString([MarshalAs(UnmanagedType.LPStr)] string drive, [MarshalAs(UnmanagedType.LPStr)] out StringBuilder physicalDiskStr, long physicalDiskStrLen);
+        private static extern bool DriveToPhysicalDiskString([MarshalAs(UnmanagedType.LPStr)] string drive, [MarshalAs(UnmanagedType.LPStr)] StringBuilder physicalDiskStr, long physicalDiskStrLen);
         [DllImport("Zentevik.EvvaVex.Private.Connectivity.Native.FileDeviceAccessorImpl.dll", CharSet = CharSet.Auto)]
         private static extern int FormatDeviceNative([MarshalAs(UnmanagedType.LPStr)] string driveRoot, [MarshalAs(UnmanagedType.LPStr)] string label, int FS, bool quickFormat, long clusterSize);
         [DllImport("Zentevik.EvvaVex.Private.Connectivity.Native.FileDeviceAccessorImpl.dll")]
@@ -165,9 +165,9 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
             
             int driveLength = 260;
             StringBuilder driveString = new StringBuilder(driveLength);
-            // The out StringBuilder replaces the one allocated above, and one character is held
+            // The StringBuilder allocated above is filled in place, and one character is held
             // back from the 260 passed, leaving room for the terminator.
-            bool result = DriveToPhysicalDiskString(drive, out driveString, driveLength-1);
+            bool result = DriveToPhysicalDiskString(drive, driveString, driveLength-1);
             if (result != true)
             {
                 long errorCode = GetLastError();

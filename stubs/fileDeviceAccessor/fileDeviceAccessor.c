@@ -106,9 +106,9 @@ int AutoLoadDevice(intptr_t handle)
     return 0;
 }
 
-int DriveToPhysicalDiskString(const char *drive, char **physicalDiskStr, int64_t physicalDiskStrLen)
+int DriveToPhysicalDiskString(const char *drive, char *physicalDiskStr, int64_t physicalDiskStrLen)
 {
-    *physicalDiskStr = NULL;
+    physicalDiskStr[0] = '\0';
     return 0;
 }
 
