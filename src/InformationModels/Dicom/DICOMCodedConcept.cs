@@ -240,11 +240,11 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Dicom
         /// </summary>
         public override int GetHashCode()
         {
-            // A null value, designator or version throws here; the first constructor stores its
-            // arguments as given.
+            // A null value or designator throws here; the first constructor stores its
+            // arguments as given. A null version hashes as zero.
             return this.value.GetHashCode() ^ 
                 this.designator.GetHashCode() ^ 
-                this.version.GetHashCode();
+                (this.version == null ? 0 : this.version.GetHashCode());
         }
 
         private string GetMeaning(CultureInfo culture)
