@@ -40,8 +40,9 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Dicom
             }
 
             var strGroup = stream.StringValue;
-            // The group is parsed as hex. A token like "4283/0x10CB" is not valid hex, and Convert
-            // throws a FormatException here rather than returning false.
+            // The group is parsed as hex. For a token like "4283/0x10CB" the hex part after '/' is used.
+            if (strGroup != null)
+                strGroup = strGroup.Substring(strGroup.IndexOf('/') + 1);
             group = System.Convert.ToUInt32(strGroup, 16);
             // not an even group?
             if (!IsRecognitionCodeGroup)
