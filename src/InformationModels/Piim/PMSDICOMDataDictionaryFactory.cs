@@ -61,6 +61,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 					Monitor.Exit(typeof(PMSDICOMDataDictionaryFactory));
 				}
 			}
+			piimDictionary = defaultPiimDictionary;
 		}
 
 		/// <summary>
@@ -125,8 +126,8 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 		}
 
         /// <summary>
-        /// Copies whatever the static holds when the object is created, which is null before the
-        /// first load finishes.
+        /// The constructor sets it again after the first load, so an instance created while that
+        /// load ran does not keep the still-null default.
         /// </summary>
         IDataDictionary piimDictionary = defaultPiimDictionary; // this will be replaced if an alternative dictionary is to be used
 
