@@ -237,7 +237,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Performer
 
             // Every failure path ends here, so callers get either an object or a JobException and
             // never null.
-            if (performerObject == null)
+            if (performerObject == null || performerCreationFailureReason != null)
             {
                 string message = "Unable to create performer for PerformerType " +
                     performerType;
