@@ -133,7 +133,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
             int nrOfElements = 0;
             if (dataTypesArray != null)
             {
-                nrOfElements = dataTypesArray.Capacity;
+                nrOfElements = dataTypesArray.NrOfElements;
             }
             dataTypes = new ArrayList(nrOfElements);
             for (int i = 0; i < nrOfElements; i++)
