@@ -234,6 +234,8 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                 catch (Exception t)
                 {
                     LogError("Error in saving Job.inParameters", t);
+                    inParametersFileName = null;
+                    inParameters = copyInParameters;
                 }
             }
             else
@@ -676,9 +678,14 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                         currentList.Insert(j, currentDataObjectInRoidQueryPairList);
                     }
 
-                    // Query-pair entries are handled by recursing with the whole lockedROIDs
-                    // array, and this branch does not advance currentArrayIndex.
-                    AddOriginalSelectedROIDsAttribute(lockedROIDs, currentList, lockedROIDsTag, originalROIDsTag);
+                    // Query-pair entries are handled by recursing with this object's share of the
+                    // lockedROIDs array, and currentArrayIndex is advanced past that share.
+                    String[] pairROIDs = GetROIDsFromDataObjects(currentList, (Int32)lockedROIDsTag);
+                    int pairROIDCount = (pairROIDs != null) ? pairROIDs.Length : 0;
+                    String[] pairArray = new String[pairROIDCount];
+                    Array.Copy(lockedROIDs, currentArrayIndex, pairArray, 0, pairROIDCount);
+                    AddOriginalSelectedROIDsAttribute(pairArray, currentList, lockedROIDsTag, originalROIDsTag);
+                    currentArrayIndex += pairROIDCount;
                 }
             }
         }
@@ -761,6 +768,10 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                             // can happen when the server is not available
                         }
                         // check whether for all roids to be locked, locking succeeded
+                        if (ancestorOutROIDs == null)
+                        {
+                            ancestorOutROIDs = new String[0];
+                        }
                         outROIDCount = ancestorOutROIDs.Length;
                         // Every requested ancestor must come back locked. If not, the partial
                         // locks are released and the plain path is used.
