@@ -648,7 +648,10 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
         {
           this.LogError("Invalid JobStatus: " + status, null);
         }
-        SaveJob(job);
+        if (allJobs.Contains(job))
+        {
+          SaveJob(job);
+        }
       }
     }
     private void AddAllJob(Job job)
