@@ -574,6 +574,10 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Scheduler
                     {
                         // The queue's entry is reset so the next pass rereads it. After starting
                         // the higher-priority job, the same waiting job is re-examined (index--).
+                        if (eligibleJob == null)
+                        {
+                            eligibleJob = ((IJobQueue)queues[quix]).EligibleJob;
+                        }
                         eligibleQues[quix] = -1;
                         ExecutePerformer(eligibleJob);
                         index--;
