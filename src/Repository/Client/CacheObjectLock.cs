@@ -242,13 +242,22 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         }
 
         /// <summary>
-        /// Runs only once, because storableObject is set to null at the end. The node detaches from
-        /// its parent before unlocking, so the unlocks no longer reach the old parent.
+        /// Runs only once, because storableObject is set to null at the end. The node first takes
+        /// its own lock and its locked descendants off the parent's count, then detaches before
+        /// unlocking itself.
         /// </summary>
         public void Dispose()
         {
             if (this.storableObject != null)
             {
+                if (this.parent != null && this.lockCount > 0)
+                {
+                    this.parent.ChildUnlocked();
+                }
+                if (this.parent != null && this.childLockCount > 0)
+                {
+                    this.parent.ChildUnlocked();
+                }
                 this.Parent = null;
                 while (this.lockCount > 0)
                 {
