@@ -344,9 +344,14 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 CreateSelectionProcessingMap();
             }
 
+            if (seriesToImageLuts == null)
+            {
+                seriesToImageLuts = new Dictionary<string, IList<IDataObject>>();
+            }
+
             // The image list must be filled before it is read. A null entry in the map means the
             // whole series was selected, and its images are then listed from the series children.
-            PopulateImageInfo(seriesUID, false);
+            PopulateImageInfo(seriesUID, !seriesToImageLuts.ContainsKey(seriesUID));
 
             IList<string[]> imageInfo;
             seriesToSelectedImages.TryGetValue(seriesUID, out imageInfo);
@@ -569,14 +574,19 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         }
 
         /// <summary>
-        /// This overload calls itself with the same argument types. As the code stands, every call
-        /// recurses until the stack overflows.
+        /// Pulls the next object and returns it in a list. The list is empty when nothing is left
+        /// to pull.
         /// </summary>
         public virtual IList PullObjects(out int parentSequenceNumber, out int transferControl)
         {
             int pulledParentSequenceNumber;
             int pulledTransferControl;
-            IList pulledObjects = PullObjects(out pulledParentSequenceNumber, out pulledTransferControl);
+            IDataObject pulledObject = PullObject(out pulledParentSequenceNumber, out pulledTransferControl);
+            IList pulledObjects = new ArrayList();
+            if (pulledObject != null)
+            {
+                pulledObjects.Add(pulledObject);
+            }
             parentSequenceNumber = pulledParentSequenceNumber;
             transferControl = pulledTransferControl;
             return pulledObjects;
@@ -1643,8 +1653,11 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                     {
                         selectedObjectsInfo = new List<string[]>();
                     }
-                    selectedObjectsInfo.Add(new string[] { imageType, sopInstanceUID });
-                    this.seriesToSelectedImages[seriesUIDForImage] = selectedObjectsInfo;
+                    if (selectedObjectsInfo != null)
+                    {
+                        selectedObjectsInfo.Add(new string[] { imageType, sopInstanceUID });
+                        this.seriesToSelectedImages[seriesUIDForImage] = selectedObjectsInfo;
+                    }
                 }
             }
 
