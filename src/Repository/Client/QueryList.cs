@@ -369,7 +369,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 			// results, skipping its storable-object enumerator.
 			QueryList innerQueryList = innerList as QueryList;
 			if (innerQueryList != null)
-				return new QueryWrapperEnumerator(innerQueryList.InnerList.GetEnumerator(), synchObject);
+				return new QueryWrapperEnumerator(innerQueryList.InnerList != null ? innerQueryList.InnerList.GetEnumerator() : null, synchObject);
 			
 			IEnumerator listEnumerator = innerList != null ? innerList.GetEnumerator() : null;
 			return new QueryWrapperEnumerator(listEnumerator, synchObject);
