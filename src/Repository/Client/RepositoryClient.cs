@@ -427,6 +427,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 connection = null;
             }
             dictionary = null;
+            createPersistent = null;
             dataRepository = null;
             queryController = null;
             IDisposable disposableBulkService = bulkDataService as IDisposable;
