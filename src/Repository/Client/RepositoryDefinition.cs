@@ -294,8 +294,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             dy2.ObjectType = "Patient";
             string[] st1 = new string[2] { "DICOM_PATIENT_NAME", "DICOM_PATIENT_ID" };
             dy2.ColumnTags = st1;
-            // Patient lists Series, not Study, as its row type.
-            string[] st2 = new string[1] { "Series" };
+            // Patient lists Study as its row type.
+            string[] st2 = new string[1] { "Study" };
             dy2.RowTypes = st2;
             return dy2;
         }
