@@ -371,12 +371,13 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
         private ISet GetDescendantObjectTypes(string objectType, ISet result)
         {
-            ISet children = this.GetChildObjectTypes(objectType, result);
+            ISet children = this.GetChildObjectTypes(objectType, null);
             if (children != null)
             {
+                result = this.GetChildObjectTypes(objectType, result);
                 foreach (string child in children)
                 {
-                    children = this.GetDescendantObjectTypes(child, children);
+                    result = this.GetDescendantObjectTypes(child, result);
                 }
             }
 
