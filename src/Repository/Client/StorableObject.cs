@@ -2415,7 +2415,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 try
                 {
 			        // Bug 6211, we need estimates
-			        if (!IsKindOfObjectType("Image") || !MultiFrameUtils.IsVolumeSet(dataObject.Type, (IDataDictionary) null))
+			        if (!IsKindOfObjectType("Image") && !MultiFrameUtils.IsVolumeSet(dataObject.Type, (IDataDictionary) null))
 			        {
 			            // regular, no images
 				        return HEADER_SIZE;
