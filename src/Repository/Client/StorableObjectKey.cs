@@ -66,9 +66,12 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                     // The cached object is moved from the old ROID to the new one before roid
                     // changes, because Remove must still see the old key. Setting the same ROID
                     // again leaves the cache untouched.
-                    IStorableObject storableObject =
-                                 cache.Remove(roid);
-                    cache.Put(value, storableObject);
+                    if (cache != null)
+                    {
+                        IStorableObject storableObject =
+                                     cache.Remove(roid);
+                        if (storableObject != null) cache.Put(value, storableObject);
+                    }
                 }
                 roid = value;
             }
