@@ -300,6 +300,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             // Catch OutAlreadyPresent and force discard of children.
             // Other exceptions may require this as well in the future.
             var mustDiscard = false;
+            var alreadyPresent = false;
             IPersistentDataObject stored = null;
             try
             {
@@ -318,6 +319,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             catch(OutAlreadyPresentException)
             {
                 mustDiscard = true;
+                alreadyPresent = true;
                 throw;
             }
             finally
@@ -344,8 +346,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                             parentAsStorable.ChildKeys = null;
                         }
                         // After OutAlreadyPresentException, stored is still null. The else branch
-                        // then throws a FailException from inside finally, and that replaces the
-                        // OutAlreadyPresentException being rethrown.
+                        // then returns null and lets the OutAlreadyPresentException propagate.
                         if(stored != null)
                         {   // Condition: Replace weak object with valid one in cache
                             // A stored object without a ROID cannot be keyed in the cache, so it
@@ -362,7 +363,10 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                         else
                         {   // Unspecified exception
                             storedObject = null;
-                            throw new FailException("Stored object is null without a relevant exception");
+                            if(!alreadyPresent)
+                            {
+                                throw new FailException("Stored object is null without a relevant exception");
+                            }
                         }
                     }
                 }
