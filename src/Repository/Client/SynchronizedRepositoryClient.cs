@@ -272,9 +272,6 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             //and never removed. This is to be practically sure that there was no recursion of event 
             //subscriptions anymore and definitely only on connection level from now on.
 
-            if (cache == null)
-                return;
-               
             // This takes the same guard as Subscribe and Unsubscribe, so no subscription can be
             // added while the adapters are being detached. Once the delegates are nulled, later
             // Subscribe and Unsubscribe calls return at once until the next open sets them again.
@@ -443,18 +440,24 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             // The lock count goes up only when the cache reports that the lock took effect, so
             // calls for a roid the cache did not lock do not keep the repository open. This
-            // counter is changed outside openCloseGuard.
-            if (cache != null && cache.LockROID(roid)) implicitRefCount++;
+            // counter is changed inside openCloseGuard.
+            lock (openCloseGuard)
+            {
+                if (cache != null && cache.LockROID(roid)) implicitRefCount++;
+            }
         }
 
         public void UnlockRoidInCache(string roid)
         {
-            if (cache != null && cache.UnlockROID(roid)) 
+            lock (openCloseGuard)
             {
-                // The lock count is kept from going negative if unlocks come in without matching
-                // locks.
-                if (implicitRefCount > 0)
-                    implicitRefCount--;
+                if (cache != null && cache.UnlockROID(roid)) 
+                {
+                    // The lock count is kept from going negative if unlocks come in without matching
+                    // locks.
+                    if (implicitRefCount > 0)
+                        implicitRefCount--;
+                }
             }
         }
 
