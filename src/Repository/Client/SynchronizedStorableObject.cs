@@ -399,8 +399,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 				if( LogEvent.notification.isOn )
 					LogReceived( "Annotated", parentroid, childRoidCltn );
 
-				// Unlike the other handlers, annotation notices go only to cached children;
-				// nothing is raised on this object or its ancestors.
+				// Cached children are told first, each with its own ROID, then the whole batch
+				// travels up the parents.
 				var children = cacheObjectLock.Children;
 				if( children != null )
 				{
@@ -414,6 +414,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 					}
 				}
 
+				RaiseAnnotated( this, childRoidCltn );
 			}
 		}
 
