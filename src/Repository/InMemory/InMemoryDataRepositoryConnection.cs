@@ -483,10 +483,11 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.InMemory
                         // controller another thread already made.
                         if (queryController == null)
                         {
-                            // Init runs before the field is seen through this path by the thread
-                            // that builds it.
-                            queryController = new QueryController();
-                            queryController.Init(this, true);
+                            // Init runs before the field is set, so no thread sees the controller
+                            // before it is initialised.
+                            var controller = new QueryController();
+                            controller.Init(this, true);
+                            queryController = controller;
                         }
                     }
                 }
