@@ -108,13 +108,16 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.InMemory
 
 		}
 		/// <summary>
-		/// Runs without taking the lock, and does nothing once Dispose has cleared the list.
+		/// Runs under the lock, and does nothing once Dispose has cleared the list.
 		/// </summary>
 		internal  void RemoveBulk(InMemoryBulkData inMemoryBulkData)
 		{
-			if (contextualBulks != null)
+			lock (this)
 			{
-				contextualBulks.Remove(inMemoryBulkData);
+				if (contextualBulks != null)
+				{
+					contextualBulks.Remove(inMemoryBulkData);
+				}
 			}
 		}
 
