@@ -356,18 +356,30 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
             {
                 InternalEvaluate(dataQuery, domain);
                 result = GetQueryResult();
-                status = QUERY_IDLE;
+                lock (this)
+                {
+                    status = QUERY_IDLE;
+                    Monitor.PulseAll(this);
+                }
                 ClearEvaluate();
             }
             catch (System.ApplicationException)
             {
-                status = QUERY_IDLE;
+                lock (this)
+                {
+                    status = QUERY_IDLE;
+                    Monitor.PulseAll(this);
+                }
                 ClearEvaluate();
                 throw;
             }
             catch (System.Exception e)
             {
-                status = QUERY_IDLE;
+                lock (this)
+                {
+                    status = QUERY_IDLE;
+                    Monitor.PulseAll(this);
+                }
                 ClearEvaluate();
                 throw new FailException(e.Message, e);
             }
@@ -467,6 +479,14 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 // WaitForCancel would wait for a status change that never comes.
                 if (status == (QUERY_IDLE))
                 { // #25135 do nothing
+                    return;
+                }
+                // A failed worker that left partial results has already exited, so nothing would
+                // reset the status; the pending results are discarded here instead.
+                if (status == (QUERY_PENDING) && !queryThreadStarted)
+                {
+                    runtimeException = null;
+                    Reset();
                     return;
                 }
                 status = (QUERY_CANCEL_PENDING);
