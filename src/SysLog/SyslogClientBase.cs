@@ -58,6 +58,7 @@ namespace Zentevik.EvvaVex.Private.Base.SysLog
           string log = "Could not initiate a connection to host:'" + (String.IsNullOrEmpty(hostName) ? "<empty>" : hostName) + "' and IPAddress '" + (String.IsNullOrEmpty(ipAddress) ? "<empty>" : ipAddress) + e.Message;
           LogUtil.LogInfo(LogEvent.syslogClient, log, e);
         }
+        return rtnVal;
       }
 
       // Settings are stored only once an address resolves, so a failed Init leaves the earlier
