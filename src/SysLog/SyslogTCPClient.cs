@@ -47,6 +47,8 @@ namespace Zentevik.EvvaVex.Private.Base.SysLog
 
 				if (connected)
 					stream = tcpSocket.GetStream();
+				else
+					tcpSocket = null;
 			}
 			catch(Exception tcpClientEx)
 			{
@@ -89,8 +91,7 @@ namespace Zentevik.EvvaVex.Private.Base.SysLog
 				if (!asyncResult.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(2), false)) // boolean flag means don't release lock before returning
 				{
 					// On timeout the client is closed to abandon the pending connect; Init then
-					// still holds the closed object, so only the caller's null checks decide
-					// whether it is rebuilt.
+					// drops the closed object, so that a later IsAlive call rebuilds it.
 					tcp.Close();
 					return false;
 				}
