@@ -44,6 +44,18 @@ namespace Zentevik.EvvaVex.Tests
     }
   }
 
+  public class JobBadInitPerformer : Performer
+  {
+    public override void Init(IDataObject configurationData)
+    {
+      throw new InvalidOperationException("bad configuration");
+    }
+
+    protected override void ExecuteStep()
+    {
+    }
+  }
+
   public class JobAskPerformer : InteractivePerformer
   {
     private readonly Dictionary<string, IDataObject> data = new Dictionary<string, IDataObject>();
@@ -143,6 +155,18 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void ZeroRetentionDropsFinishedJobAtOnce()
+    {
+      string dir = TempDir();
+      JobQueue queue = new JobQueue();
+      queue.Init("zero", 5, 0, 5, dir, true);
+      IJob job = queue.SubmitJob("z", Steps, Params("1"), 50, "me", null, null, 60);
+      ((IJobUpdate)job).Stop();
+      Assert.Empty(queue.AllJobs);
+      Assert.Empty(Directory.GetFiles(dir, "*" + job.ID + "*"));
+    }
+
+    [Fact]
     public void SchedulerRunsJobToCompletedWithEvents()
     {
       JobQueue queue = new JobQueue();
@@ -177,6 +201,9 @@ namespace Zentevik.EvvaVex.Tests
       IJob failing = queue.SubmitJob("f", Steps, Params("fail"), 50, "me", null, null, 60);
       WaitFor(() => failing.Status == JobStatus.Failed, "failure");
       Assert.Equal(1, DAIUtil.GetInt32Value(failing.OutParameters, 0x30012015));
+      IJob badInit = queue.SubmitJob("i", "Zentevik.EvvaVex.Tests.JobBadInit", Params("1"), 50, "me", null, null, 60);
+      WaitFor(() => badInit.Status == JobStatus.Failed || badInit.Status == JobStatus.Completed, "bad init");
+      Assert.Equal(JobStatus.Failed, badInit.Status);
 
       // A job saved while Running comes back without a performer: retried while RetryCount is
       // below the scheduler's retry count, failed after.
