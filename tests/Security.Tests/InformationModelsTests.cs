@@ -74,6 +74,37 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void NestedXmlClassAndTwoLevelExtension()
+    {
+      // A Class nested in a Class keeps the outer class open for the Module after it; a
+      // dictionary extending an extension replays the base files before the extension's.
+      string dir = TempDir(
+        "idx.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = T\nc.xml\n",
+        "c.xml", "<Dictionary><Attribute Name=\"Note\" Tag=\"0x00204000\" DICOMVR=\"LT\" Multiplicity=\"1\" MaxMultiplicity=\"1\"/>"
+          + "<Module Name=\"M2\"><Attribute Name=\"Note\" Mandatoriness=\"3\" Queryable=\"0\"/></Module>"
+          + "<Class Name=\"Item\"/>"
+          + "<Class Name=\"Report\"><Class Name=\"Item\" Usage=\"M\"/><Module Name=\"M2\" Usage=\"M\"/></Class></Dictionary>",
+        "e1.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = E1\ne1.dad\n",
+        "e1.dad", "Note { 0020,4000 dicomVR = LT dicomVM = 1-n }\n",
+        "e2.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = E2\ne2.dad\n",
+        "e2.dad", "Extra { 0013,1010 dicomVR = LO dicomVM = 1 }\n");
+      try
+      {
+        IDataDictionary dd = DataDictionaryFactory.CreateDataDictionary(dir, "idx.apf");
+        Assert.True(dd.GetObjectTypeDefinition("Report").HasAttributeDefinition(0x00204000));
+        IDataDictionary e1 = DataDictionaryFactory.CreateExtendedDataDictionary(dd, dir, "e1.apf");
+        IDataDictionary e2 = DataDictionaryFactory.CreateExtendedDataDictionary(e1, dir, "e2.apf");
+        Assert.Equal(-1, ((IDataAttributeDefinitionModify)e1[0x00204000]).MaxMultiplicity);
+        Assert.Equal(-1, ((IDataAttributeDefinitionModify)e2[0x00204000]).MaxMultiplicity);
+        Assert.Equal("Extra", e2[0x00131010].Name);
+      }
+      finally
+      {
+        Directory.Delete(dir, true);
+      }
+    }
+
+    [Fact]
     public void IndexWithoutHeaderFails()
     {
       string dir = TempDir("bad.apf", "a.dad\n", "a.dad", "");
