@@ -391,13 +391,18 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 			get
 			{
 				// The count must rise before the array is handed out so a concurrent release
-				// cannot hand it back in between.
+				// cannot hand it back in between; only the first reference keeps the array
+				// obtained, which is handed back when the count drops back to 0.
 				lock(lockObject)
 				{
 					shareCountArray++;
+					byte[] array = (byte[]) bulk.ObtainArray ();
+					if (shareCountArray > 1)
+					{
+						bulk.ReleaseArray ();
+					}
+					return array;
 				}
-				
-				return (byte[]) bulk.ObtainArray ();
 			}
 		}
 
