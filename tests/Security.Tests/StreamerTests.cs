@@ -62,6 +62,41 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void BinaryStreamersSkipANullChildAndWriteAHierarchicalChildOfAPersistentTree()
+    {
+      // A null child first: the children after it, with nested objects at absolute offsets, still read back.
+      IHierarchicalDataObjectModify tree = Tree();
+      IHierarchicalDataObjectModify sample = Node(null);
+      ((IDataObject) sample).InitFrom(DataObjectTests.Sample());
+      tree.AddChild(sample);
+      tree.Children.Insert(0, null);
+      MemoryStream stream = new MemoryStream();
+      new DataObjectToBinaryStreamer().WriteHierarchicalDataObject(stream, tree);
+      tree.Children.RemoveAt(0);
+      stream.Position = 0;
+      IHierarchicalDataObjectModify back = (IHierarchicalDataObjectModify) new BinaryToDataObjectStreamer().ReadHierarchicalDataObject(stream);
+      AssertSameTree(tree, back);
+
+      // A persistent tree with a hierarchical, not persistent, child.
+      back.AddChild(Node("SERIES"));
+      tree.AddChild(Node("SERIES"));
+      stream = new MemoryStream();
+      new DataObjectToBinaryStreamer().WritePersistentDataObject(stream, (IPersistentDataObject) back);
+      stream.Position = 0;
+      AssertSameTree(tree, (IHierarchicalDataObject) new BinaryToDataObjectStreamer().ReadPersistentDataObject(stream));
+    }
+
+    [Fact]
+    public void XmlStreamersRoundTripOneByte()
+    {
+      IDataObject obj = DataObjectTests.Sample();
+      obj.SetByte(0x00111005, VR.Byte, -1, new byte[] { 42 });
+      StringWriter writer = new StringWriter();
+      new DataObjectToXMLStreamer().WriteDataObject(writer, obj);
+      Assert.Equal(new byte[] { 42 }, new XMLToDataObjectStreamer().ReadDataObject(new StringReader(writer.ToString())).GetByte(0x00111005));
+    }
+
+    [Fact]
     public void BinaryReaderRejectsAnotherVersion()
     {
       MemoryStream stream = new MemoryStream();
