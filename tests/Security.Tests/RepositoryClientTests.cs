@@ -144,6 +144,39 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
+    [Fact]
+    public void EstimatesAnImageByItsPixelsAndOtherObjectsByTheHeader()
+    {
+      RepositoryClient client = Open();
+      IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "SIZE");
+      IPersistentDataObject series = Store(client, "Series", Store(client, "Study", patient, 0x0020000D, "7.1"), 0x0020000E, "7.1.1");
+      IDataObject image = client.CreateDataObject("Image");
+      // Rows 4, columns 3, 16 bits allocated, 1 sample: 24 bytes of pixels besides the 4096-byte header.
+      uint[] tags = { 0x00280010, 0x00280011, 0x00280100, 0x00280002 };
+      ushort[] values = { 4, 3, 16, 1 };
+      for (int i = 0; i < tags.Length; i++) image.SetUInt16(tags[i], VR.UInt16, VR.NONE, new[] { values[i] });
+      IPersistentDataObject stored;
+      client.StoreObject(image, (IPersistentDataObject) ((IStorableObject) series).OriginalDataObject, out stored);
+
+      Assert.Equal(4096 + 24, client.AccessStorableObjectForROID(stored.ROID).EstimatedSize);
+      Assert.Equal(4096, ((IStorableObject) patient).EstimatedSize);
+      client.Close();
+    }
+
+    [Fact]
+    public void DescendantTypesAreTheChildTypesDownToTheLeaves()
+    {
+      RepositoryClient client = Open();
+      var dictionary = (RepositoryDictionary) client.RepositoryDictionary;
+      var study = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<string>(dictionary.GetDescendantObjectTypes("Study")));
+      // Series, the kinds of object under a series (Image, MFImage, VolumeSet, ...) and theirs (Frame, VolumeDefinition).
+      Assert.Equal(12, study.Count);
+      Assert.Contains("Series", study);
+      Assert.Contains("Frame", study);
+      Assert.Contains("VolumeDefinition", study);
+      client.Close();
+    }
+
     /// <summary>A query for the patient with the given id, built through the client that will evaluate it.</summary>
     private static Public.Interfaces.DataAccess.Query.IDataQuery PatientQuery(RepositoryClient evaluating, RepositoryClient values, string patientId)
     {
