@@ -733,12 +733,13 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
 			{
 				// The broker key "queryController" differs from the interface name; it must match
 				// what the EVDB broker registers.
-				queryController = (IQueryController)Broker.GetBroker("EVDB")
+				IQueryController controller = (IQueryController)Broker.GetBroker("EVDB")
 					.CreateInstance("queryController");
 
 				// The connection passes itself, so queries run against this connection's
 				// administrator and dictionary.
-				queryController.Init((IDataRepositoryConnection)this, true);
+				controller.Init((IDataRepositoryConnection)this, true);
+				queryController = controller;
 			}
 		}
 
