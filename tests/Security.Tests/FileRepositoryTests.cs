@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels;
@@ -111,6 +112,22 @@ namespace Zentevik.EvvaVex.Tests
       query.Expression = ((IGetDataQueryExpressionFactory)reopened).DataQueryExpressionFactory.Matches(PatientName, "D*");
       IList matches = ((IDataQueryEvaluate)reopened).Evaluate(query);
       Assert.Equal(new[] { doe.ROID }, matches.Cast<IPersistentDataObject>().Select(p => p.ROID));
+    }
+
+    [Fact]
+    public void AdjacentObjectsOfUnknownTypeAreDroppedOnLoad()
+    {
+      WriteRootFile("data.xml");
+      IDataRepositoryConnection connection = Open("data.xml");
+      StorePatient(connection, "Doe^John", "1");
+      StorePatient(connection, "Roe^Jane", "2");
+      StorePatient(connection, "Poe^Ann", "3");
+      ((ISaveCache)connection).SaveCache();
+      string file = Path.Combine(dir, "data.xml");
+      File.WriteAllText(file, new Regex("ObjectType=\"Patient\"").Replace(File.ReadAllText(file), "ObjectType=\"Gadget\"", 2));
+
+      IDataRepositoryConnection reopened = Open("data.xml");
+      Assert.Equal("Poe^Ann", ((IDataObject)reopened.Root.Children.Cast<object>().Single()).GetString(PatientName)[0]);
     }
 
     [Fact]

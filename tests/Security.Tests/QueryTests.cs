@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Repository.Query;
@@ -105,6 +107,19 @@ namespace Zentevik.EvvaVex.Tests
       } while (!finished);
       Assert.Equal(new[] { 256, 512, 1024 }, rows.Cast<int>());
       Assert.Equal(new[] { 128 }, ImageRows(f.Less(Rows, Value(200))));
+    }
+
+    [Fact]
+    public void StopAfterAFailedAsynchronousQueryReturns()
+    {
+      // Doe's images match first; the one whose rows are text then fails the comparison.
+      Store(connection, Store(connection, Store(connection, Store(connection, (IPersistentDataObject)connection.Root, "Patient", PatientName, "Poe^Ann"), "Study"), "Series"), "Image", Rows, "tall");
+      IDataQuery query = Query("Image", f.Greater(Rows, Value(200)), Rows, 0);
+      controller.StartEvaluate(query);
+      Assert.True(SpinWait.SpinUntil(() => Assert.Throws<FailException>(() => controller.Evaluate(query)).Message.EndsWith("QUERY_PENDING"), 5000));
+
+      Assert.True(Task.Run(controller.StopEvaluate).Wait(5000));
+      Assert.Single(controller.Evaluate(Query("Patient", f.Matches(PatientName, "Roe*"), PatientName, 0)));
     }
 
     [Fact]
