@@ -326,7 +326,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 				{
 					throw new FailException("Object is not yet initialized");
 				}
-				return elementData.Length;
+				return (elementData == null) ? 0 : elementData.Length;
 			}
 		}
 
