@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Xunit;
+using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
 using Zentevik.EvvaVex.Public.Exceptions;
@@ -70,6 +71,40 @@ namespace Zentevik.EvvaVex.Tests
       copy.SetInt32(0x00111001, VR.Int32, -1, new[] { 256 });
       Assert.NotEqual(CompareResult.Equal, Compare(obj, copy));
       Assert.Equal(new[] { 512 }, obj.GetInt32(0x00111001));
+    }
+
+    [Fact]
+    public void ArrayValuesWithSpareCapacityCopyWholeAndCompareEqual()
+    {
+      IDoubleArray doubles = new DoubleArrayAttributeValue();
+      doubles.Init(3);
+      doubles.SetElementsRange(0, 1, new[] { 1.5, -2.25 });
+      IStringArray strings = new StringArrayAttributeValue();
+      strings.Init(2);
+      strings[0] = "CT";
+      IUInt16Array ushorts = new UInt16ArrayAttributeValue();
+      ushorts.Init(2);
+      ushorts[0] = 7;
+      IUInt32Array uints = new UInt32ArrayAttributeValue();
+      uints.Init(2);
+      uints[0] = 7;
+      IInt64Array longs = new Int64ArrayAttributeValue();
+      longs.Init(2);
+      IDataObject obj = Make("PATIENT");
+      obj.SetAttributeValue(0x00111002, VR.DoubleArray, -1, doubles);
+      obj.SetAttributeValue(0x00111003, VR.StringArray, -1, strings);
+      obj.SetAttributeValue(0x00111005, VR.UInt16Array, -1, ushorts);
+      obj.SetAttributeValue(0x00111006, VR.UInt32Array, -1, uints);
+      obj.SetAttributeValue(0x00111007, VR.Int64Array, -1, longs);
+      foreach (uint tag in obj.AttributeTags)
+      {
+        Assert.Equal(CompareResult.Greater, obj.GetAttributeValue(tag).Compare(null));
+      }
+      IDataObject copy = Make<IDataObject>("IDataObject");
+      copy.InitFrom(obj);
+      Assert.Equal(CompareResult.Equal, Compare(obj, copy));
+      ((IDoubleArray) copy.GetAttributeValue(0x00111002))[2] = 4.0;
+      Assert.Equal(CompareResult.Less, Compare(obj, copy));
     }
 
     [Fact]
