@@ -30,8 +30,8 @@ namespace Zentevik.EvvaVex.Tests
   /// </summary>
   public class AuditTests
   {
-    private const uint ProtocolTag = 0x300110A9, PortTag = 0x300110B6, IPTag = 0x300110B5, BufferDirTag = 0x300110B1, AuditTypeTag = 0x300110B3;
-    private const uint UserAuthenticatedTag = 0x30016058, InstancesStoredTag = 0x30016051;
+    private const uint ProtocolTag = 0x300110A9, PortTag = 0x300110B6, IPTag = 0x300110B5, BufferDirTag = 0x300110B1, AuditTypeTag = 0x300110B3, FacilityTag = 0x300110B2;
+    private const uint UserAuthenticatedTag = 0x30016058, InstancesStoredTag = 0x30016051, ExportTag = 0x30016048;
 
     // <PRI>MMM dd HH:mm:ss host message; the message runs to the next such header (TCP has no framing).
     private static readonly Regex syslogLine = new Regex(@"<(\d+)>[A-Z][a-z]{2} [ \d]\d \d\d:\d\d:\d\d \S+ (.*?)(?=<\d+>[A-Z][a-z]{2} [ \d]\d \d\d:|$)", RegexOptions.Singleline);
@@ -40,7 +40,7 @@ namespace Zentevik.EvvaVex.Tests
     /// Points the audit configuration at the receiver and has the component set up again on its
     /// next construction.
     /// </summary>
-    private static IAuditTrail Configure(string protocol, int port, string bufferDir, string auditType)
+    private static IAuditTrail Configure(string protocol, int port, string bufferDir, string auditType, int facility = 16)
     {
       // A copy of the shipped record, so the configuration other tests read stays as shipped.
       IDataObject config = DataItemsFactoryUtil.CopyDataObject(Factory.ConfigurationAccessLayer.AuditTrailConfiguration, DAIDictionaryUtil.ConfigDictionary, "DEFAULT");
@@ -49,6 +49,7 @@ namespace Zentevik.EvvaVex.Tests
       DataItemsFactoryUtil.SetIString(config, IPTag, "127.0.0.1");
       DataItemsFactoryUtil.SetIString(config, BufferDirTag, bufferDir);
       DataItemsFactoryUtil.SetIString(config, AuditTypeTag, auditType);
+      config.SetInt32(FacilityTag, (int)DorlelioRepresentation.IINT32, -1, new[] { facility });
       typeof(AuditTrailUtil).GetField("auditTrailConfig", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, config);
       typeof(AuditTrailUtil).GetField("configRead", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
       Type component = typeof(AuditTrailComponent);
@@ -113,12 +114,12 @@ namespace Zentevik.EvvaVex.Tests
       return XDocument.Parse(message).Root;
     }
 
-    private static string ReceiveUdp(UdpClient receiver)
+    private static string ReceiveUdp(UdpClient receiver, int facility = 16)
     {
       IPEndPoint from = null;
       System.Text.RegularExpressions.Match m = syslogLine.Match(Encoding.ASCII.GetString(receiver.Receive(ref from)));
       Assert.True(m.Success);
-      Assert.Equal((16 * 8 + 6).ToString(), m.Groups[1].Value);
+      Assert.Equal((facility * 8 + 6).ToString(), m.Groups[1].Value);
       return m.Groups[2].Value;
     }
 
@@ -178,6 +179,49 @@ namespace Zentevik.EvvaVex.Tests
         Assert.Contains("PID0", objectIds);
         Assert.Contains("1.2.3.0.1", objectIds);
         Assert.Contains("1.2.3.0.2", objectIds);
+      }
+    }
+
+    [Fact]
+    public void AuditUsesTheConfiguredFacilityInEveryComponent()
+    {
+      using (UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+      {
+        receiver.Client.ReceiveTimeout = 10000;
+        IAuditTrail first = Configure("UDP", ((IPEndPoint)receiver.Client.LocalEndPoint).Port, TempDir(), "ATNA", 17);
+        Thread.Sleep(500);
+        first.Audit(UserAuthenticated(first, "first", "Login"));
+        Assert.Equal("first", (string)Xml(ReceiveUdp(receiver, 17)).Element("ActiveParticipant").Attribute("UserID"));
+        // A component made after the set-up (as each job's performer makes one).
+        IAuditTrail later = AuditTrailUtil.CreateAuditTrailComponent();
+        later.Audit(UserAuthenticated(later, "later", "Login"));
+        Assert.Equal("later", (string)Xml(ReceiveUdp(receiver, 17)).Element("ActiveParticipant").Attribute("UserID"));
+      }
+    }
+
+    [Fact]
+    public void AuditListsEachPatientsOwnStudiesOnly()
+    {
+      using (UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+      {
+        receiver.Client.ReceiveTimeout = 10000;
+        IAuditTrail trail = Configure("UDP", ((IPEndPoint)receiver.Client.LocalEndPoint).Port, TempDir(), "ATNA");
+        IDataObjectFactory factory = (IDataObjectFactory)trail;
+        Thread.Sleep(500);
+        // Two patients, the second without studies: an export (one row per patient) and
+        // instances transferred (the single-patient layout).
+        foreach (string type in new[] { "ExportObject", "InstancesStoredObject" })
+        {
+          IDataObject[] patients = { factory.CreateDataObject("AuditPatient"), factory.CreateDataObject("AuditPatient") };
+          DataItemsFactoryUtil.SetIString(patients[0], DeleteTrailAttributes.DeletedPatientUID, "PID0");
+          patients[0].SetString(DeleteTrailAttributes.DeletedStudyUIDs, (int)DorlelioRepresentation.ISTRINGARRAY, -1, new[] { "1.2.3.1", "1.2.3.2" });
+          DataItemsFactoryUtil.SetIString(patients[1], DeleteTrailAttributes.DeletedPatientUID, "PID1");
+          IDataObject trailObject = factory.CreateDataObject(type);
+          trailObject.SetDataObject(DeleteTrailAttributes.DeletedPatients, (int)DorlelioRepresentation.IDATAOBJECTARRAY, -1, patients);
+          trail.Audit(Record(trail, type == "ExportObject" ? ExportTag : InstancesStoredTag, trailObject));
+          List<string> objectIds = Xml(ReceiveUdp(receiver)).Elements("ParticipantObjectIdentification").Select(p => (string)p.Attribute("ParticipantObjectID")).ToList();
+          Assert.Equal(new[] { "1.2.3.1", "1.2.3.2" }, objectIds.Where(id => id != null && id.StartsWith("1.2.3.")));
+        }
       }
     }
 
