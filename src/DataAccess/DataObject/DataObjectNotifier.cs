@@ -177,18 +177,18 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         {
             get
             {
-                listening = aa != null || 
-                            ab != null || 
-                            ac != null ||
-                            ad != null || 
-                            ae != null || 
-                            af != null ||
-                            ag != null || 
-                            ah != null || 
-                            ai != null ||
-                            aj != null ||
-                            ak != null ||
-                            al != null ||
+                listening = dataAttributeAddedHandlers != null || 
+                            dataAttributeRemovedHandlers != null || 
+                            dataAttributeChangedHandlers != null ||
+                            dataAttributeTransientAddedHandlers != null || 
+                            dataAttributeTransientRemovedHandlers != null || 
+                            dataAttributeTransientChangedHandlers != null ||
+                            nestedDataObjectAddedHandlers != null || 
+                            nestedDataObjectRemovedHandlers != null || 
+                            nestedDataObjectChangedHandlers != null ||
+                            nestedDataObjectTransientAddedHandlers != null ||
+                            nestedDataObjectTransientRemovedHandlers != null ||
+                            nestedDataObjectTransientChangedHandlers != null ||
                             transactionCounter > 0 ||
                             transientCount > 0;
                 return listening;
@@ -464,15 +464,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             DataAttributeEventHandler handler = null;
             if (cat == ModifyCategory.Change)
             {
-                handler = ac;
+                handler = dataAttributeChangedHandlers;
             }
             else if (cat == ModifyCategory.Remove)
             {
-                handler = ab;
+                handler = dataAttributeRemovedHandlers;
             }
             else if (cat == ModifyCategory.Add)
             {
-                handler = aa;
+                handler = dataAttributeAddedHandlers;
             }
             if (handler != null)
             {
@@ -487,15 +487,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             DataAttributeEventHandler handler = null;
             if (cat == ModifyCategory.Change)
             {
-                handler = af;
+                handler = dataAttributeTransientChangedHandlers;
             }
             else if (cat == ModifyCategory.Remove)
             {
-                handler = ae;
+                handler = dataAttributeTransientRemovedHandlers;
             }
             else if (cat == ModifyCategory.Add)
             {
-                handler = ad;
+                handler = dataAttributeTransientAddedHandlers;
             }
             if (handler != null)
             {
@@ -510,15 +510,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             NestedDataObjectEventHandler handler = null;
             if (cat == ModifyCategory.Change)
             {
-                handler = ai;
+                handler = nestedDataObjectChangedHandlers;
             }
             else if (cat == ModifyCategory.Remove)
             {
-                handler = ah;
+                handler = nestedDataObjectRemovedHandlers;
             }
             else if (cat == ModifyCategory.Add)
             {
-                handler = ag;
+                handler = nestedDataObjectAddedHandlers;
             }
             if (handler != null)
             {
@@ -536,15 +536,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 NestedDataObjectEventHandler handler = null;
                 if (cat == ModifyCategory.Change)
                 {
-                    handler = al;
+                    handler = nestedDataObjectTransientChangedHandlers;
                 }
                 else if (cat == ModifyCategory.Remove)
                 {
-                    handler = ak;
+                    handler = nestedDataObjectTransientRemovedHandlers;
                 }
                 else if (cat == ModifyCategory.Add)
                 {
-                    handler = aj;
+                    handler = nestedDataObjectTransientAddedHandlers;
                 }
                 if (handler != null)
                 {
@@ -567,12 +567,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                aa += value;
+                dataAttributeAddedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    aa -= value;
+                    dataAttributeAddedHandlers -= value;
             }
         }
 
@@ -582,12 +582,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ab += value;
+                dataAttributeRemovedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ab -= value;
+                    dataAttributeRemovedHandlers -= value;
             }
         }
 
@@ -597,12 +597,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ac += value;
+                dataAttributeChangedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ac -= value;
+                    dataAttributeChangedHandlers -= value;
             }
         }
 
@@ -612,12 +612,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ad += value;
+                dataAttributeTransientAddedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ad -= value;
+                    dataAttributeTransientAddedHandlers -= value;
             }
         }
 
@@ -627,12 +627,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ae += value;
+                dataAttributeTransientRemovedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ae -= value;
+                    dataAttributeTransientRemovedHandlers -= value;
             }
         }
 
@@ -642,12 +642,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                af += value;
+                dataAttributeTransientChangedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    af -= value;
+                    dataAttributeTransientChangedHandlers -= value;
             }
         }
 
@@ -657,12 +657,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ag += value;
+                nestedDataObjectAddedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ag -= value;
+                    nestedDataObjectAddedHandlers -= value;
             }
         }
 
@@ -672,12 +672,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ah += value;
+                nestedDataObjectRemovedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ah -= value;
+                    nestedDataObjectRemovedHandlers -= value;
             }
         }
 
@@ -687,12 +687,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ai += value;
+                nestedDataObjectChangedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ai -= value;
+                    nestedDataObjectChangedHandlers -= value;
             }
         }
 
@@ -702,12 +702,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                aj += value;
+                nestedDataObjectTransientAddedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    aj -= value;
+                    nestedDataObjectTransientAddedHandlers -= value;
             }
         }
 
@@ -717,12 +717,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                ak += value;
+                nestedDataObjectTransientRemovedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    ak -= value;
+                    nestedDataObjectTransientRemovedHandlers -= value;
             }
         }
 
@@ -732,12 +732,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                al += value;
+                nestedDataObjectTransientChangedHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                    al -= value;
+                    nestedDataObjectTransientChangedHandlers -= value;
             }
         }
 
@@ -763,17 +763,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event DataAttributeEventHandler DataAttributeAdded
         {
-            add { aa += value; }
+            add { dataAttributeAddedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (aa != null)
+                    if (dataAttributeAddedHandlers != null)
                     {
-                        DataAttributeEventHandler handler = GetLocalEventHandler(aa.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler = GetLocalEventHandler(dataAttributeAddedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            aa -= handler;
+                            dataAttributeAddedHandlers -= handler;
                         }
                     }
                 }
@@ -784,17 +784,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event DataAttributeEventHandler DataAttributeRemoved
         {
-            add { ab += value; }
+            add { dataAttributeRemovedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ab != null)
+                    if (dataAttributeRemovedHandlers != null)
                     {
-                        DataAttributeEventHandler handler = GetLocalEventHandler(ab.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler = GetLocalEventHandler(dataAttributeRemovedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            ab -= handler;
+                            dataAttributeRemovedHandlers -= handler;
                         }
                     }
                 }
@@ -805,17 +805,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event DataAttributeEventHandler DataAttributeChanged
         {
-            add { ac += value; }
+            add { dataAttributeChangedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ac != null)
+                    if (dataAttributeChangedHandlers != null)
                     {
-                        DataAttributeEventHandler handler = GetLocalEventHandler(ac.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler = GetLocalEventHandler(dataAttributeChangedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            ac -= handler;
+                            dataAttributeChangedHandlers -= handler;
                         }
                     }
                 }
@@ -826,17 +826,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event DataAttributeEventHandler DataAttributeTransientAdded
         {
-            add { ad += value; }
+            add { dataAttributeTransientAddedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ad != null)
+                    if (dataAttributeTransientAddedHandlers != null)
                     {
-                        DataAttributeEventHandler handler = GetLocalEventHandler(ad.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler = GetLocalEventHandler(dataAttributeTransientAddedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            ad -= handler;
+                            dataAttributeTransientAddedHandlers -= handler;
                         }
                     }
                 }
@@ -847,17 +847,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event DataAttributeEventHandler DataAttributeTransientRemoved
         {
-            add { ae += value; }
+            add { dataAttributeTransientRemovedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ae != null)
+                    if (dataAttributeTransientRemovedHandlers != null)
                     {
-                        DataAttributeEventHandler handler  = GetLocalEventHandler(ae.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler  = GetLocalEventHandler(dataAttributeTransientRemovedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            ae -= handler;
+                            dataAttributeTransientRemovedHandlers -= handler;
                         }
                     }
                 }
@@ -868,17 +868,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
      
         public event DataAttributeEventHandler DataAttributeTransientChanged
         {
-            add { af += value; }
+            add { dataAttributeTransientChangedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (af != null)
+                    if (dataAttributeTransientChangedHandlers != null)
                     {
-                        DataAttributeEventHandler handler = GetLocalEventHandler(af.GetInvocationList(), value) as DataAttributeEventHandler;
+                        DataAttributeEventHandler handler = GetLocalEventHandler(dataAttributeTransientChangedHandlers.GetInvocationList(), value) as DataAttributeEventHandler;
                         if (handler != null)
                         {
-                            af -= handler;
+                            dataAttributeTransientChangedHandlers -= handler;
                         }
                     }
                 }
@@ -889,17 +889,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event NestedDataObjectEventHandler NestedDataObjectAdded
         {
-            add { ag += value; }
+            add { nestedDataObjectAddedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ag != null)
+                    if (nestedDataObjectAddedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(ag.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(nestedDataObjectAddedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            ag -= handler;
+                            nestedDataObjectAddedHandlers -= handler;
                         }
                     }
                 }
@@ -910,17 +910,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
       
         public event NestedDataObjectEventHandler NestedDataObjectRemoved
         {
-            add { ah += value; }
+            add { nestedDataObjectRemovedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ah != null)
+                    if (nestedDataObjectRemovedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(ah.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(nestedDataObjectRemovedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            ah -= handler;
+                            nestedDataObjectRemovedHandlers -= handler;
                         }
                     }
                 }
@@ -931,17 +931,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event NestedDataObjectEventHandler NestedDataObjectChanged
         {
-            add { ai += value; }
+            add { nestedDataObjectChangedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ai != null)
+                    if (nestedDataObjectChangedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler = GetLocalEventHandler(ai.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler = GetLocalEventHandler(nestedDataObjectChangedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            ai -= handler;
+                            nestedDataObjectChangedHandlers -= handler;
                         }
                     }
                 }
@@ -952,17 +952,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event NestedDataObjectEventHandler NestedDataObjectTransientAdded
         {
-            add { aj += value; }
+            add { nestedDataObjectTransientAddedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (aj != null)
+                    if (nestedDataObjectTransientAddedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(aj.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(nestedDataObjectTransientAddedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            aj -= handler;
+                            nestedDataObjectTransientAddedHandlers -= handler;
                         }
                     }
                 }
@@ -973,17 +973,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event NestedDataObjectEventHandler NestedDataObjectTransientRemoved
         {
-            add { ak += value; }
+            add { nestedDataObjectTransientRemovedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (ak != null)
+                    if (nestedDataObjectTransientRemovedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(ak.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(nestedDataObjectTransientRemovedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            ak -= handler;
+                            nestedDataObjectTransientRemovedHandlers -= handler;
                         }
                     }
                 }
@@ -994,17 +994,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         public event NestedDataObjectEventHandler NestedDataObjectTransientChanged
         {
-            add { al += value; }
+            add { nestedDataObjectTransientChangedHandlers += value; }
             remove
             {
                 try
                 {
-                    if (al != null)
+                    if (nestedDataObjectTransientChangedHandlers != null)
                     {
-                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(al.GetInvocationList(), value) as NestedDataObjectEventHandler;
+                        NestedDataObjectEventHandler handler  = GetLocalEventHandler(nestedDataObjectTransientChangedHandlers.GetInvocationList(), value) as NestedDataObjectEventHandler;
                         if (handler != null)
                         {
-                            al -= handler;
+                            nestedDataObjectTransientChangedHandlers -= handler;
                         }
                     }
                 }
@@ -1718,17 +1718,17 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         
         private bool supressTransient;
         
-        private DataAttributeEventHandler aa;
-        private DataAttributeEventHandler ab;
-        private DataAttributeEventHandler ac;
-        private DataAttributeEventHandler ad;
-        private DataAttributeEventHandler ae;
-        private DataAttributeEventHandler af;
-        private NestedDataObjectEventHandler ag;
-        private NestedDataObjectEventHandler ah;
-        private NestedDataObjectEventHandler ai;
-        private NestedDataObjectEventHandler aj;
-        private NestedDataObjectEventHandler ak;
-        private NestedDataObjectEventHandler al;
+        private DataAttributeEventHandler dataAttributeAddedHandlers;
+        private DataAttributeEventHandler dataAttributeRemovedHandlers;
+        private DataAttributeEventHandler dataAttributeChangedHandlers;
+        private DataAttributeEventHandler dataAttributeTransientAddedHandlers;
+        private DataAttributeEventHandler dataAttributeTransientRemovedHandlers;
+        private DataAttributeEventHandler dataAttributeTransientChangedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectAddedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectRemovedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectChangedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectTransientAddedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectTransientRemovedHandlers;
+        private NestedDataObjectEventHandler nestedDataObjectTransientChangedHandlers;
     }
 }
