@@ -112,9 +112,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             }
             return CompareUtil.Compare(firstValues, secondValues);
          }
-         catch (InvalidCastException wfbmException)
+         catch (InvalidCastException castException)
          {
-            throw new FailException("Unequal compare types", wfbmException);
+            throw new FailException("Unequal compare types", castException);
          }
       }
 
@@ -154,9 +154,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                Array.Copy(secondVal.GetElementsRange(0, nrOfElements - 1), elementData, nrOfElements);
             }
          }
-         catch (InvalidCastException wfbmException)
+         catch (InvalidCastException castException)
          {
-            throw new FailException("The type is not equal to this data attribute value", wfbmException);
+            throw new FailException("The type is not equal to this data attribute value", castException);
          }
          // This is reached only when the cast succeeded. After a FailException the instance stays
          // uninitialized.

@@ -51,9 +51,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             Int64 secondVal = ((IInt64)compareValue).Value;
             return CompareUtil.Compare(val, secondVal);
          }
-         catch (InvalidCastException wfbmException)
+         catch (InvalidCastException castException)
          {
-            throw new FailException("Unequal compare types", wfbmException);
+            throw new FailException("Unequal compare types", castException);
          }
       }
 
@@ -73,9 +73,9 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
          {
             val = ((IInt64)dataAttributeValue).Value;
          }
-         catch (InvalidCastException wfbmException)
+         catch (InvalidCastException castException)
          {
-            throw new FailException("The type is not equal to this data attribute value", wfbmException);
+            throw new FailException("The type is not equal to this data attribute value", castException);
          }
       }
 
