@@ -520,12 +520,12 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Scheduler
                 if (waitingJob != null && EnabledJob(waitingJob))
                 {
                     // The index into queues, used for both eligibleQues and queues.
-                    int quix = queues.IndexOf(waitingJob.Queue);
+                    int queueIndex = queues.IndexOf(waitingJob.Queue);
                     IJob eligibleJob = null;
 
-                    if (eligibleQues[quix] == -1)
+                    if (eligibleQues[queueIndex] == -1)
                     {
-                        IJobQueue queue = (IJobQueue)queues[quix];
+                        IJobQueue queue = (IJobQueue)queues[queueIndex];
 
                         try
                         {
@@ -533,23 +533,23 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Scheduler
 
                             if (eligibleJob == null || !EnabledJob(eligibleJob))
                             {
-                                eligibleQues[quix] = -2;
+                                eligibleQues[queueIndex] = -2;
                             }
                             else
                             {
-                                eligibleQues[quix] = eligibleJob.Priority;
+                                eligibleQues[queueIndex] = eligibleJob.Priority;
                             }
                         }
                         catch (JobException)
                         {
-                            eligibleQues[quix] = -2;
+                            eligibleQues[queueIndex] = -2;
                         }
                     }
 
                     // A waiting job resumes unless its own queue offers a job of strictly higher
                     // priority. Example: waiting priority 5 resumes against an eligible 5 or 3,
                     // but not against a 7.
-                    if (eligibleQues[quix] < 0 || (eligibleQues[quix] <= waitingJob.Priority))
+                    if (eligibleQues[queueIndex] < 0 || (eligibleQues[queueIndex] <= waitingJob.Priority))
                     {
                         IPerformer performer = null;
                         try
@@ -576,9 +576,9 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Scheduler
                         // the higher-priority job, the same waiting job is re-examined (index--).
                         if (eligibleJob == null)
                         {
-                            eligibleJob = ((IJobQueue)queues[quix]).EligibleJob;
+                            eligibleJob = ((IJobQueue)queues[queueIndex]).EligibleJob;
                         }
-                        eligibleQues[quix] = -1;
+                        eligibleQues[queueIndex] = -1;
                         ExecutePerformer(eligibleJob);
                         index--;
                     }
