@@ -874,7 +874,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                         TypeValuePairType[] typevaluepair = new TypeValuePairType[1];
                         typevaluepair[0] = new TypeValuePairType();
                         typevaluepair[0].type ="TransferSyntax";
-                        Byte[] synrx = null;
+                        Byte[] transferSyntaxBytes = null;
                         // An empty transfer syntax leaves Item null. Otherwise the value is first
                         // taken as base64. A string outside the base64 alphabet, e.g. "1.2.3" with
                         // its dots, throws FormatException and is stored as its own UTF-8 bytes
@@ -884,7 +884,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                             try
                             {
                                 //If a test is added where base64 strings are set to trail objects it will hit this piece
-                                synrx = System.Convert.FromBase64String(dicomTSUID);
+                                transferSyntaxBytes = System.Convert.FromBase64String(dicomTSUID);
                             }
                             catch (FormatException)
                             {
@@ -895,12 +895,12 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
                                     {
                                         tw3.Write(dicomTSUID);
                                         tw3.Flush();
-                                        synrx = ms3.ToArray();
+                                        transferSyntaxBytes = ms3.ToArray();
                                     }
                                 }
                             }
                         }
-                        participantObjectIdentification[i].Item = synrx;
+                        participantObjectIdentification[i].Item = transferSyntaxBytes;
 
                         // The query text is kept as UTF-8 bytes, because the detail value is a
                         // byte array and XmlSerializer writes byte arrays as base64.
