@@ -90,9 +90,9 @@ public class TLSSocket : Socket
         // Host is checked before any native call so no handle is created for a missing host.
         if (host == null)
         {
-            var McsException = new FailException("hostname is need to be specified");
-            McsException.ErrorCode = 6;
-            throw McsException;
+            var missingHostException = new FailException("hostname is need to be specified");
+            missingHostException.ErrorCode = 6;
+            throw missingHostException;
         }
         try
         {
