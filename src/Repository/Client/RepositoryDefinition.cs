@@ -280,251 +280,251 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
         private static TypeDefinition CreateDORLELIORootObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Root";
-            dy2.ColumnTags = null;
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Root";
+            typeDefinition.ColumnTags = null;
             // Root has no columns of its own; it only names Patient as its child type.
             string[] st1 = new string[1] { "Patient" };
-            dy2.RowTypes = st1;
-            return dy2;
+            typeDefinition.RowTypes = st1;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOPatientObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Patient";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Patient";
             string[] st1 = new string[2] { "DICOM_PATIENT_NAME", "DICOM_PATIENT_ID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // Patient lists Study as its row type.
             string[] st2 = new string[1] { "Study" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOStudyObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Study";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Study";
             string[] st1 = new string[4] { "DICOM_STUDY_ID", "DICOM_STUDY_DATE", "DICOM_STUDY_TIME", "DICOM_STUDY_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "Series" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSeriesObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Series";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Series";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // A series lists both presentation states and images as children.
             string[] st2 = new string[2] { "PresentationState", "Image" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreatePMSMRSeriesObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "MRSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "MRSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[7] { "MRImage", "EnhancedMRImage", "EnhancedSpectroscopy", "RawData", "RawInsideMR", "EncapsulatedPDF", "EncapsulatedPDFInsideMR" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOGeneralSeriesObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "GeneralSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "GeneralSeries";
             string[] st4 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st4;
+            typeDefinition.ColumnTags = st4;
             string[] st5 = new string[1] { "Foreign" };
-            dy2.RowTypes = st5;
-            return dy2;
+            typeDefinition.RowTypes = st5;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreatePMSRTSeriesObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RTSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RTSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[4] { "RTDose", "RTPlan", "RTStructureSet", "RTBeamsTreatmentRecord" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIORawDataObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RawData";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RawData";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // Leaf types name themselves as row type, so asking for children of a leaf returns the
             // same type.
             string[] st2 = new string[1] { "RawData" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTDoseObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RTDose";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RTDose";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "RTDose" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTPlanObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RTPlan";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RTPlan";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "RTPlan" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreatePMSRTStructureSetObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RTStructureSet";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RTStructureSet";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "RTStructureSet" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTBeamsTreatmentRecordObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "RTBeamsTreatmentRecord";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "RTBeamsTreatmentRecord";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "RTBeamsTreatmentRecord" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOSpatialRegistrationSeriesObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "SpatialRegistrationSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "SpatialRegistrationSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "SpatialRegistration" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSpatialRegistrationObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "SpatialRegistration";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "SpatialRegistration";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "SpatialRegistration" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
 
         private static TypeDefinition CreateDORLELIOPresentationStateObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "PresentationState";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "PresentationState";
             string[] st1 = new string[2] { "DICOM_CONTENT_LABEL", "DICOM_PRESENTATION_CREATION_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "PresentationState" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOImageObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Image";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Image";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "Image" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreatePMSMRImageObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "MRImage";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "MRImage";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "MRImage" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreatePMSMFImageObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "MFImage";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "MFImage";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // Multiframe images are the only image type here whose children are Frame objects.
             string[] st2 = new string[1] { "Frame" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOForeignObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Foreign";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Foreign";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "Foreign" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOFrameObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Frame";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Frame";
             string[] st1 = new string[1] { "PIIM_FRAME_NUMBER" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "Frame" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOEnhancedSpectroscopyObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "EnhancedSpectroscopy";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "EnhancedSpectroscopy";
             string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "SpectroscopyFrame" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSpectroscopyFrameObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "SpectroscopyFrame";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "SpectroscopyFrame";
             string[] st1 = new string[1] { "PIIM_FRAME_NUMBER" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // Spectroscopy goes three levels deep: EnhancedSpectroscopy to SpectroscopyFrame to
             // Voxel.
             string[] st2 = new string[1] { "Voxel" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOVoxelObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "Voxel";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "Voxel";
             string[] st1 = new string[1] { "PIIM_VOXEL_NUMBER" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "Voxel" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
 
         }
 
@@ -570,85 +570,85 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
         private static TypeDefinition CreateDORLELIOVolumeDefinition()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "VolumeDefinition";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "VolumeDefinition";
             string[] st1 = new string[2] { "PIIM_VOLUME_DEFINITION_NUMBER","PIIM_VOLUME_SLICES" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "VolumeDefinition" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
 
         private static TypeDefinition CreateDORLELIOVolumeSetSeriesObject() //PIIM - VolumeSet
         {
-            TypeDefinition dy2 = new TypeDefinition();
+            TypeDefinition typeDefinition = new TypeDefinition();
             // Object type is VolumeSeries, and this is the name other types must use to refer to
             // it.
-            dy2.ObjectType = "VolumeSeries";
+            typeDefinition.ObjectType = "VolumeSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "VolumeSet" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOEmbeddedDocumentSeriesObject() //PIIM - EmbeddedDocument
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "EmbeddedDocumentSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "EmbeddedDocumentSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "EmbeddedDocument" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOEncapsulatedPdfSeriesObject() //PIIM - Encapsulated PDF
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "EncapsulatedPDFSeries";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "EncapsulatedPDFSeries";
             string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "EncapsulatedPDF" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreatePiimVolumeSetDataObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "VolumeSet";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "VolumeSet";
             string[] st1 = new string[2] { "DICOM_INSTANCE_CREATION_DATE", "DICOM_SOP_INSTANCE_UID" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             // A volume set's children are VolumeDefinition objects, which in turn list themselves
             // as row type.
             string[] st2 = new string[1] { "VolumeDefinition" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
 
         private static TypeDefinition CreatePiimEmbeddedDocumentDataObject()
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "EmbeddedDocument";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "EmbeddedDocument";
             string[] st1 = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "EmbeddedDocument" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
         private static TypeDefinition CreateDORLELIOEncapsulatedPdfDataObject()	//PIIM - Encapsulated PDF
         {
-            TypeDefinition dy2 = new TypeDefinition();
-            dy2.ObjectType = "EncapsulatedPDF";
+            TypeDefinition typeDefinition = new TypeDefinition();
+            typeDefinition.ObjectType = "EncapsulatedPDF";
             string[] st1 = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
-            dy2.ColumnTags = st1;
+            typeDefinition.ColumnTags = st1;
             string[] st2 = new string[1] { "EncapsulatedPDF" };
-            dy2.RowTypes = st2;
-            return dy2;
+            typeDefinition.RowTypes = st2;
+            return typeDefinition;
         }
 
 
