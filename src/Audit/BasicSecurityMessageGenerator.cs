@@ -538,9 +538,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             if (strCUID != null && strCUID.Length > 0)
                 iheYr4DQObject.CUID = strCUID[0];
 
-            //added for AVT-1042 (CR) and AVT-1024(BSA)
             iheYr4DQObject.SyntaxUID = DAIUtil.GetStringValue(iheYr4DataObject, 0x30016059);
-            //added for AVT-1042 (CR) and AVT-1024(BSA)
 
             //mandatory as per IHE Yr 4
             string queryKeys = DAIUtil.GetStringValue(iheYr4DataObject, 0x30016004);
@@ -645,7 +643,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             IDataObject patientObject = DAIUtil.GetDataObjectValue(iheDO, 0x30016018);
             // Falls back to the enclosing object when there is no nested patient object, so flat
             // records still supply patient ID and name.
-            if (patientObject == null) //for AVT-1013: CR
+            if (patientObject == null)
                 patientObject = iheDO;
             patientTypeObj.PatientID = DAIUtil.GetStringValue(patientObject, 0x30016020);
             patientTypeObj.PatientName = DAIUtil.GetStringValue(patientObject, 0x30016019);

@@ -35,12 +35,12 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 		// this is set to false if at least one BulkType element in bulkArray has a different size
 		private bool                          bulkSizesAreSame = true;
 
-		//PCR 4971: reading windows from inside a fake bulkdatavector without being positioned at the right index in the array
+		// reading windows from inside a fake bulkdatavector without being positioned at the right index in the array
 		// keep track of bulksize of each element
 
 		private long[]                        bulkSizeArray;
 
-		//PCR 4971: to avoid searching through the whole array, we also keep track of the offset of the array (computing the offsetInBigBulk is not that hard)
+		// to avoid searching through the whole array, we also keep track of the offset of the array (computing the offsetInBigBulk is not that hard)
 		private long                          currentOffset;
 		private long						  offsetInBigBulk;
 
@@ -77,7 +77,6 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 			// different from the already existing one, current will be retrieved from the
 			// bulk vector and checks are made to see if the current need be a BulkDataWindow.
 
-			//PCR 4971
 			AdjustCurrentAndOffset(offset);
 
 			// Here, current is suitable and the proper currentOffset is calculated; also the
@@ -116,7 +115,6 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 				leftover -= nrOfBytes;
 				currentOffset += nrOfBytes;
 				
-				//PCR 4971
 				offsetInBigBulk += nrOfBytes;
 
 				if (leftover == 0)
@@ -139,7 +137,6 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 			return nrOfBytesCopiedToBuffer;
 		}
 
-		//PCR 4971
 		/* Adjust current, vectorIndex, currentOffset and leftover based on the global offset that is asked. this method is called from GetSegment.
 		Earlier, we only searched in the bulkArray from the last element above the more recent offsetInBigBulk. When a user would do a second GetWindow
 		with a lower offset than a former window, no window would be returned.
@@ -328,7 +325,6 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 			{
 				bulkArray = myBulkArray;
 				
-				//PCR 4971
 				bulkSizeArray = new long[bulkArray.Count];
 				
 				long previousBulkSize = 0;

@@ -64,8 +64,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         /// </summary>
         private short dicomRepresentationCache = -2;
 
-        //FIR-894, additional constraint to make sure VR ='NONE' (-1) will never be used as cache
-        //Because, using dictionary default value of VR as cache can be real cause of FIR-850
+        // additional constraint to make sure VR ='NONE' (-1) will never be used as cache
+        // because using the dictionary default value of VR as cache can be a real cause of errors
 
         private short dorlelioRepresentationCache = -2;
 

@@ -32,7 +32,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             }
         }
         
-        #region bug #49764
+        #region lazy initialization
         public void AttributeAccessed(uint tag)
         {
             if (lazy)
@@ -1034,7 +1034,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 
                 if (lazy)
                 {
-                    #region bug #49764
+                    #region lazy initialization
                     if (!lazyInitDone.Contains(tag))
                     {
                         lock (lazyInitDone)
@@ -1080,15 +1080,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
                 }
                 catch (FailException)
                 {
-                    //Bug #2182659 - Automatic stop/disconnect/close of storage and/or datasets (beta release 1)
+                    // Automatic stop/disconnect/close of storage and/or datasets (beta release 1)
                 }
                 catch (NoConnectionException)
                 {
-                    //Bug #2182659 - Automatic stop/disconnect/close of storage and/or datasets (beta release 1)
+                    // Automatic stop/disconnect/close of storage and/or datasets (beta release 1)
                 }
                 catch (NotPresentException)
                 {
-                    //RadiologyLib #2951913 R2.0 - Clean up database when deleting a study
+                    // Clean up database when deleting a study
                 }
             }
         }

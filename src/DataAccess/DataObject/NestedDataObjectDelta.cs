@@ -182,7 +182,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         /// if we don't use this function and use ContainsKey instead, the call may return uninitializd
         /// </summary>
         /// <remarks>
-        /// See Bug 12209.  This function will return false if value is NULL, or if it is not present - all the same thing.
+        /// This function will return false if value is NULL, or if it is not present - all the same thing.
         /// to maintain state the may objects in a key we have to maitain a list and this is a small list. 
         /// </remarks>
         internal static bool ObjectIsIn(UIntKeyDictionary<List<IDataObject>> tagToObjectArray, uint tag, IDataObject aDataObject)

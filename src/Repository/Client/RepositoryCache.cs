@@ -177,7 +177,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         /// This uses statistics on non-locked cache objects determining the occurrences per objecttype.
         /// </summary>
         /// <remarks>
-        /// This is merely the re-implementation of CacheTest method 'SimplestRepoObjectKeyStatistics' (introduced to improve AOTD-25845). 
+        /// This is merely the re-implementation of CacheTest method 'SimplestRepoObjectKeyStatistics'. 
         /// </remarks>
         public System.Collections.Generic.IDictionary<string, int> OccurrencesPerObjectType
         {

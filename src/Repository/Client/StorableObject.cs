@@ -445,7 +445,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                 return;
             }
 
-            // Is equal to Filling workspace in remote laterality, bug7468
+            // Is equal to Filling workspace in remote laterality
             ForceWriteAccess();
             // The shallow copy itself is deferred to the first write through EnsureWriteAccess,
             // EnsureAttributeModify or EnsureModify.
@@ -1552,7 +1552,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                             childObject.ParentKey	= key;
                             // Makes each newly linked child detach from the shared original object
                             // before it is modified.
-                            childObject.ForceCopyLazy();	// bug 5751
+                            childObject.ForceCopyLazy();
                         }
                     }
                 }
@@ -2414,7 +2414,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
                 try
                 {
-			        // Bug 6211, we need estimates
+			        // we need estimates
 			        if (!IsKindOfObjectType("Image") && !MultiFrameUtils.IsVolumeSet(dataObject.Type, (IDataDictionary) null))
 			        {
 			            // regular, no images

@@ -60,7 +60,6 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
 
             set
             {
-                // Got PRS: 543397 
                 if (roid != null && ! roid.Equals(value))
                 {
                     // The cached object is moved from the old ROID to the new one before roid

@@ -444,7 +444,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
 
                 // Pending results are dropped here. AddQueryResult ignores adds until the worker
                 // makes a new list, so stale results from an earlier run cannot leak in.
-                threadQueryResult = null; // by #1348
+                threadQueryResult = null;
 
                 runtimeException = null;
                 queryDataQuery = dataQuery;
@@ -478,7 +478,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 // Cancelling when idle does nothing and does not block. Without this check,
                 // WaitForCancel would wait for a status change that never comes.
                 if (status == (QUERY_IDLE))
-                { // #25135 do nothing
+                { // do nothing
                     return;
                 }
                 // A failed worker that left partial results has already exited, so nothing would
@@ -518,7 +518,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 // the lock. The wait only applies while the cancel is still pending.
                 if (status == (QUERY_CANCEL_PENDING))
                 {
-                    WaitForCancel(); // bug #6596 - wait for cancel
+                    WaitForCancel(); // wait for cancel
                 }
             }
         }
@@ -721,7 +721,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
         }
 
         /// <summary>
-        /// Initialize evaluation of query in given domain, by #1348
+        /// Initialize evaluation of query in given domain
         /// @return domain to use in this evaluation
         /// @throws internal or external error.
         /// </summary>
@@ -734,10 +734,10 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
         }
 
         /// <summary>
-        ///  Clear evaluation, by #1348
+        ///  Clear evaluation
         ///  @throws internal or external error.
         /// </summary>
-        protected virtual void ClearEvaluate()  //#1348
+        protected virtual void ClearEvaluate()
         {
             lock (this)
             {
@@ -1142,7 +1142,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
             }
 
 
-            // #25135 check for abort - another query...		
+            // check for abort - another query...		
             if ((intermediateQueryResult == null) && (status != QUERY_BUSY))
             {
                 return null;

@@ -1291,7 +1291,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Dicom.NativeModel
                     {
                         if (objectTypeIsStudy)
                         {
-                            //CR7044 if the service sets studyRoot for storage queries denormalisation also occurs on the true study query
+                            // if the service sets studyRoot for storage queries denormalisation also occurs on the true study query
                             objectTypeEquals = string.Compare(type, "Patient", true) == 0;
                         }
                     }
