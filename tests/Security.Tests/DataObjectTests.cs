@@ -23,7 +23,7 @@ namespace Zentevik.EvvaVex.Tests
       return obj;
     }
 
-    // An object with one attribute of each kind the jobs name.
+    // An object with one attribute of each kind.
     internal static IDataObject Sample()
     {
       IDataObject obj = Make("PATIENT");

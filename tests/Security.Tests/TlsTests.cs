@@ -87,7 +87,7 @@ namespace Zentevik.EvvaVex.Tests
       return Encoding.ASCII.GetString(buffer);
     }
 
-    // Job 1: a loopback server accepts a client; bytes both ways; peer and cipher reported.
+    // A loopback server accepts a client; bytes both ways; peer and cipher reported.
     // A NULL suite is reported as RSA_NULL_SHA, any other by its IANA number
     // (0x1302: TLS_AES_256_GCM_SHA384).
     [Theory]
@@ -120,7 +120,7 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Throws<TLSSocketException>(() => client.Close());
     }
 
-    // Job 2: refusals, with the exceptions and reasons TLSSocket/TLSServerSocket map.
+    // Refusals, with the exceptions and reasons TLSSocket/TLSServerSocket map.
     [Theory]
     [InlineData("other", NativeTLS.TLSErrCertCnNoMatch)]
     [InlineData("selfsigned", NativeTLS.TLSErrAuthSelfsigCertNotAllowed)]
