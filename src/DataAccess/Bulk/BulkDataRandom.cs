@@ -1873,8 +1873,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 
             if (randomOnStreamMemoryFactory != null)
             {
-                pArrayBulk = randomOnStreamMemoryFactory.CreatePrimitiveArray(null, typeof(byte), checked((int)length))
-                           as IPrimitiveArray;
+                pArrayBulk = randomOnStreamMemoryFactory.CreatePrimitiveArray(null, typeof(byte), checked((int)length));
                 if (pArrayBulk != null)
                 {
                     memBulk = (byte[])pArrayBulk.ObtainArray();

@@ -378,7 +378,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
             long nrOfBytesToRead = ActualReadMax(streamReadPosition, numToReadMaximum);
             if (nrOfBytesToRead > 0)
             {
-                CopyInto(buffer, (long) streamReadPosition, offsetInBuffer, nrOfBytesToRead);
+                CopyInto(buffer, streamReadPosition, offsetInBuffer, nrOfBytesToRead);
                 streamReadPosition += nrOfBytesToRead;
             }
 
@@ -420,7 +420,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
             long nrOfBytesToRead = ActualReadMax(offset, length);
             if (nrOfBytesToRead > 0)
             {
-                CopyInto(buffer, (long) offset, offsetInBuffer, nrOfBytesToRead);
+                CopyInto(buffer, offset, offsetInBuffer, nrOfBytesToRead);
             }
 
             return nrOfBytesToRead;

@@ -454,7 +454,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			// disturb the iteration.
 			uint[] tags = convertObject.AttributeTags;
 			IDataObjectWriteAccess modifyObject = convertObject as IDataObjectWriteAccess;
-			int nr = (int)tags.Length;
+			int nr = tags.Length;
 			for (int i = 0; i < nr; i++)
 			{
 				uint tag = tags[i];
@@ -1013,7 +1013,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 			for (; !type && objectTypeDefinition != null;
 				 objectTypeDefinition = objectTypeDefinition.Super)
 			{
-				String testObjectType = (objectTypeDefinition as IDataObjectTypeDefinition).Name;
+				String testObjectType = objectTypeDefinition.Name;
 				for (int j = 0;
 						!type && j < nestedObjectTypes.Count;
 						j++)
@@ -1108,11 +1108,11 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
 
 						if (currentAttributeMandatoriness == AttributeMandatoriness.Type1Required)
 						{
-							mandatorinessONE.Add((IDataAttributeDefinition)currentAttributeDefinition);
+							mandatorinessONE.Add(currentAttributeDefinition);
 						}
 						else if (currentAttributeMandatoriness == AttributeMandatoriness.Type2Mandatory)
 						{
-							mandatorinessTWO.Add((IDataAttributeDefinition)currentAttributeDefinition);
+							mandatorinessTWO.Add(currentAttributeDefinition);
 						}
 					}
 					catch (NotPresentException notPresentEx)

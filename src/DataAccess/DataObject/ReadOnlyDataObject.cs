@@ -2598,7 +2598,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
         {
             // The returned table holds full attribute objects. Building it promotes every stored
             // bare value and raises one access notification per tag.
-            UIntKeyArrayHashtable attrTable = (UIntKeyArrayHashtable)new UIntKeyArrayHashtable(DEF_INITIAL_SIZE);
+            UIntKeyArrayHashtable attrTable = new UIntKeyArrayHashtable(DEF_INITIAL_SIZE);
             IDictionaryEnumerator dict = attributeValueTable.GetEnumerator();
             while (dict.MoveNext())
             {
@@ -3719,7 +3719,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.DataObject
             IList attrs = dataObject.Attributes;
             if (attrs != null)
             {
-                for (int i = 0; i < (int)attrs.Count; ++i)
+                for (int i = 0; i < attrs.Count; ++i)
                     AddAttribute((IDataAttribute)attrs[i]);
             }
         }

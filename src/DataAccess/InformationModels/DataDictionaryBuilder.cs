@@ -307,7 +307,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 
 				return null;
 
-			return ((IDataAttributeDefinition) unfinishedAttributeDef.GetAttributeDefinition());
+			return unfinishedAttributeDef.GetAttributeDefinition();
 			}
 
 		public virtual IOrderedCollection GetAttributeDefinitions()
@@ -320,7 +320,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 			while (unfinishedAttributeDefs.MoveNext())
 
 				{
-				IDataAttributeDefinition atd = (IDataAttributeDefinition) ((UnfinishedAttributeDef) unfinishedAttributeDefs.Current).GetAttributeDefinition();
+				IDataAttributeDefinition atd = ((UnfinishedAttributeDef) unfinishedAttributeDefs.Current).GetAttributeDefinition();
 				res.Add(atd);
 				}
 
@@ -379,7 +379,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 			if (doConsistencyCheck && nameToUnfinishedAttributeDefTable.TryGetValue(atdName,out conflictingUnfinishedAttributeDef))
 
 				{
-				IDataAttributeDefinition conflictingAtd = (IDataAttributeDefinition) conflictingUnfinishedAttributeDef.GetAttributeDefinition();
+				IDataAttributeDefinition conflictingAtd = conflictingUnfinishedAttributeDef.GetAttributeDefinition();
 
 				if (conflictingAtd.Tag != toBeAdded.Tag)
 

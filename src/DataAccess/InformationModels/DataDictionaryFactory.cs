@@ -116,7 +116,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 							{
 							// Init runs while the cache lock is held, so other callers wait for
 							// the first build of any dictionary.
-							dictionary = (IDataDictionary) (object) Broker.CreateInstance("DataDictionary",brokerContext);
+							dictionary = (IDataDictionary) Broker.CreateInstance("DataDictionary",brokerContext);
 							((IDataDictionaryModify) (object) dictionary).Init(searchDir,indexFileName,fallback,true);
 
 							/* put dictionary to cache */

@@ -96,7 +96,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
 				IDataAttributeTypeDefinition oldAtd = (IDataAttributeTypeDefinition) attributeTypeDefinitions[j];
 				// Each attribute type definition is copied with its own Queryable and
 				// Mandatoriness, so the copy shares no instances with this module.
-				IDataAttributeTypeDefinition newAtd = (IDataAttributeTypeDefinition) oldAtd.Copy(oldAtd.Queryable, oldAtd.Mandatoriness);
+				IDataAttributeTypeDefinition newAtd = oldAtd.Copy(oldAtd.Queryable, oldAtd.Mandatoriness);
 				newModuleDef.AddAttributeTypeDefinition(newAtd);
 			}
 			return newModuleDef;

@@ -864,7 +864,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
                 inStrem.Read(intByteArray, 0, StreamerConstants.int64Size);
                 // Only the low four bytes of the eight-byte length field are read here. A length
                 // of 2^32 or more would be truncated, and so would the byte count taken from it.
-                objectLength =(int) BitConverter.ToInt32(intByteArray, 0);
+                objectLength = BitConverter.ToInt32(intByteArray, 0);
                 // retVal counts the version bytes plus the object length. Example: with a version
                 // stamp and an objectLength of 100, 104 bytes are copied into readBytes.
                 retVal += objectLength;

@@ -675,7 +675,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
 
 			offset += WriteIntValue(nrOfAttributes, buffer, startOffset + offset);
 
-			offset += WriteInt16Value((short) objectInfo.type, buffer, startOffset + offset);
+			offset += WriteInt16Value(objectInfo.type, buffer, startOffset + offset);
 
 			// Only the top object of the buffer gets child/ROID fields, because nested objects
 			// were built as independent objects.
