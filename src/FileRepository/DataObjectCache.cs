@@ -270,7 +270,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
             BeginRead();
             try
             {
-                IOrderedCollection resultCltn = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                IOrderedCollection resultCltn = Factory.CreateIOrderedCollection();
                 for (int i = 0, c = roids.Count; i < c; ++i)
                 {
                     // Each element must be a string ROID, or the cast throws InvalidCastException.
@@ -798,7 +798,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
                 IPersistentDataObject persistentDataObject = null;
                 // Results are kept in input order, one entry per input. A null input gives a null
                 // entry.
-                IOrderedCollection createdObjects = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                IOrderedCollection createdObjects = Factory.CreateIOrderedCollection();
 
                 int count;
                 for (count = 0; count < dataObjects.Count; count++)

@@ -563,7 +563,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
                                             // lowestLevelToKeep at level 3, a level 3 object is a
                                             // fake parent because 4 > 3. A level 2 object is not,
                                             // because 3 is not greater than 3.
-                                            ObjectTypeLevel fakeParentLevel = (ObjectTypeLevel) (objectTypeLevel+1);
+                                            ObjectTypeLevel fakeParentLevel = objectTypeLevel+1;
                                             isFakeParent = fakeParentLevel > lowestLevelToKeep;
                                         }
                                         else

@@ -349,7 +349,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
             }
             // The sync path makes its own result list because the worker thread is not involved.
             // AddQueryResult drops items while this field is null.
-            threadQueryResult = (IOrderedCollection)Factory.CreateIOrderedCollection();
+            threadQueryResult = Factory.CreateIOrderedCollection();
             IList result = null;
 
             try
@@ -812,7 +812,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 {
                     // This list is created outside the lock. Results found from here on are
                     // collected for GetTimedOutQueryResult.
-                    threadQueryResult = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                    threadQueryResult = Factory.CreateIOrderedCollection();
                     InternalEvaluate(queryDataQuery, queryDomain);
                     lock (this)
                     {
@@ -1006,7 +1006,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
             }
             if (domainObject == null)
             {
-                domainObject = (IHierarchicalDataObject)connection.Root;
+                domainObject = connection.Root;
                 if (domainObject == null)
                 {
                     return;
@@ -1085,7 +1085,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 }
                 else
                 {
-                    IOrderedCollection tmpColl = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                    IOrderedCollection tmpColl = Factory.CreateIOrderedCollection();
                     tmpColl.Add(dataObject);
                     interTasks = (IOrderedCollection)nativeQueryEvaluator.EvaluateRestrictedDomain(dataQuery,tmpColl);
                 }
@@ -1093,7 +1093,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
             else
             {
 
-                interTasks = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                interTasks = Factory.CreateIOrderedCollection();
 
                 if (dataObject == null)
                 {
@@ -1103,7 +1103,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                     // A missing entry leaves childrenType null, and GetChildren then returns all
                     // children with no type filter.
                     parentToChildTable.TryGetValue(rootName, out childrenType);
-                    interTasks.AddAll(GetChildren(childrenType, (IHierarchicalDataObject)root));
+                    interTasks.AddAll(GetChildren(childrenType, root));
                 }
                 else
                 {
@@ -1179,7 +1179,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                     {
                         if (result == null)
                         {
-                            result = (IOrderedCollection)Factory.CreateIOrderedCollection();
+                            result = Factory.CreateIOrderedCollection();
                         }
                         result.Add(hierarchObj);
                     }
@@ -1262,7 +1262,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 Expression expr = (Expression)dataQuery.Expression;
 
                 //Extracts the query expression from ExpressionKinds
-                dataExpr = ((Expression)expr).DataQueryExpression;
+                dataExpr = expr.DataQueryExpression;
                 dataQuery.Expression = ((IQueryExpression)expr).QueryExpression;
                 requestedTags = ((IQueryExpression)expr).RequestedTags;
 
@@ -1390,7 +1390,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 // new list, so each call returns only new items.
                 correctObjectTypes = threadQueryResult;
                 threadQueryResult =
-                      (IOrderedCollection)Factory.CreateIOrderedCollection();
+                      Factory.CreateIOrderedCollection();
             }
 
             if (sortAttributes != null && correctObjectTypes.Count > 1)
@@ -1398,7 +1398,7 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Query
                 correctObjectTypes = (IOrderedCollection)DataQueryUtil.Sort(sortAttributes, correctObjectTypes);
             }
 
-            IOrderedCollection actualResult = (IOrderedCollection)Factory.CreateIOrderedCollection(); 
+            IOrderedCollection actualResult = Factory.CreateIOrderedCollection(); 
             int count = 0;
             if (correctObjectTypes != null)
             {

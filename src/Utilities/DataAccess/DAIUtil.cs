@@ -417,7 +417,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.DataAccess
           IDataObjectArray array = (IDataObjectArray)value;
           for (int i = 0; i < array.NrOfElements; i++)
           {
-            FindTagInNestedDataObjects(array[i] as IDataObject, tag, found);
+            FindTagInNestedDataObjects(array[i], tag, found);
           }
         }
       }
