@@ -714,7 +714,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             // Assigns User only when a user name or a user node was found, so an empty User
             // element is not serialized. The cast to object forces a reference comparison against
             // null.
-            if ((object)userType.Item != null)
+            if (userType.Item != null)
             {
                 objInstancesAction.User = userType;
             }
@@ -936,7 +936,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
 
             PrinterType destinationObject = GetPrinterType(iheYr4DataObject);
             // The destination is attached only when either a printer name or a node was found.
-            if ((object)destinationObject.Item != null)
+            if (destinationObject.Item != null)
             {
                 iheYr4ExportObj.Destination = destinationObject;
             }
@@ -1052,7 +1052,7 @@ namespace Zentevik.EvvaVex.Private.Base.Audit
             iheYr4ImportObj.MediaType = DAIUtil.GetStringValue(iheYr4DataObject, 0x30016030);
 
             PrinterType destinationObject = GetPrinterType(iheYr4DataObject);
-            if ((object)destinationObject.Item != null)
+            if (destinationObject.Item != null)
             {
                 iheYr4ImportObj.Destination = destinationObject;
             }

@@ -24,7 +24,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job
     public static string ComposeJobQueueToString(IJobQueue theJobQueue)
     {
         // The queue is shown by its ID alone.
-        return ((IJobQueue)theJobQueue).ID;
+        return theJobQueue.ID;
     }
 	}
 }

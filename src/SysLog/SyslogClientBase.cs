@@ -179,7 +179,7 @@ namespace Zentevik.EvvaVex.Private.Base.SysLog
 
       // PRI = facility * 8 + severity; for example, facility 4 and severity 2 give 34, written as
       // "<34>". The faci argument is not range-checked here.
-      int priValue = (int) (faci << 3 | this.severity);
+      int priValue = faci << 3 | this.severity;
 
       // The check is on loggerName, which Init sets only after an address resolves.
       if (this.loggerName == null)

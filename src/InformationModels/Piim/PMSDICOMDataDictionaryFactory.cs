@@ -106,7 +106,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 		/// </summary>
 		public string DataDictionaryIdIssuer
 		{
-			get {return ((IDataDictionary)piimDictionary).DataDictionaryIdIssuer;}
+			get {return piimDictionary.DataDictionaryIdIssuer;}
 		}
 
 		/// <summary>
@@ -114,7 +114,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 		/// </summary>
 		public string DataDictionaryIdModality
 		{
-			get {return ((IDataDictionary)piimDictionary).DataDictionaryIdModality;}
+			get {return piimDictionary.DataDictionaryIdModality;}
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 		/// </summary>
 		public string DataDictionaryIdVersion
 		{
-			get {return ((IDataDictionary)piimDictionary).DataDictionaryIdVersion;}
+			get {return piimDictionary.DataDictionaryIdVersion;}
 		}
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Zentevik.EvvaVex.Private.Base.InformationModels.Piim
 					mDD.PrimaryPredefinedMappings = (IDictionary)DICOMSOPConstants.sopToPIIMObjectHash;
 					wrappedPiimDictionary = (IDataDictionary)mDD;
 				}
-				return wrappedPiimDictionary != null ? wrappedPiimDictionary as IDataDictionary : null;
+				return wrappedPiimDictionary;
 			}
 		}
 

@@ -172,7 +172,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Performer
                     // appended.
                     v.Value = performerType;
 
-                    uint tag = (uint)Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DictionaryLookup.ProcedureType;
+                    uint tag = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DictionaryLookup.ProcedureType;
                     Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels.IDataAttributeDefinition adtmp =
                         dictionary.get_AttributeDefinition(tag);
                     // Init is called only inside both attribute-definition checks; if either tag
@@ -200,7 +200,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Performer
                         string pt = performerObject.GetType().Name;
                         s.Value = pt;
 
-                        tag = (uint)Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DictionaryLookup.MsgNodeName;
+                        tag = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DictionaryLookup.MsgNodeName;
                         Zentevik.EvvaVex.Public.Interfaces.DataAccess.InformationModels.IDataAttributeDefinition ad = dictionary.get_AttributeDefinition(tag);
                         if (ad != null)
                         {

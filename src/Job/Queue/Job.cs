@@ -598,7 +598,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                         // read as a pair.
                         for (int j = 0; j < roidQueryPairList.Capacity; j++)
                         {
-                            currentDataObject = (IDataObject)roidQueryPairList[j];
+                            currentDataObject = roidQueryPairList[j];
                             currentROIDArray = DAIUtil.GetDataROIDArrayValue(currentDataObject, (UInt32)tag);
                             AddtoArray(currentROIDArray, roidCollection);
                             isUsingRoidQueryPairs = true;
@@ -674,7 +674,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
                     
                     for (int j = 0; j < roidQueryPairList.Capacity; j++)
                     {
-                        currentDataObjectInRoidQueryPairList = (IDataObject)roidQueryPairList[j];
+                        currentDataObjectInRoidQueryPairList = roidQueryPairList[j];
                         currentList.Insert(j, currentDataObjectInRoidQueryPairList);
                     }
 

@@ -262,7 +262,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
               Job job = (Job)submittedJobs[i];
               if (job.GetEarliestStartTimeLong() <= nowLong)
               {
-                AddEligibleJob((Job)job);
+                AddEligibleJob(job);
                 remove2++;
               }
               else
@@ -1310,7 +1310,7 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
 #pragma warning disable 612
     private void ReadJobQueue(string fileName)
     {
-      IDataObject jobQueueDO = (IDataObject)StreamerUtil.ReadFromFile(fileName);
+      IDataObject jobQueueDO = StreamerUtil.ReadFromFile(fileName);
       disabled = (DAIUtil.GetInt32Value(jobQueueDO, JOBQUEUE_DISABLED_TAG) == 1);
       disablingMode = (DisablingMode)DAIUtil.GetInt32Value(jobQueueDO, JOBQUEUE_DISABLING_MODE_TAG);
       string[] jobIDs = DAIUtil.GetStringArrayValue(jobQueueDO, JOBQUEUE_ALL_JOB_IDS_TAG);

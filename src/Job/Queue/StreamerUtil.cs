@@ -198,9 +198,9 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Queue
 		protected internal static void SetString(IDataObject dataObject, uint tag, string str)
 		{
 			if ( str != null )
-				DataItemsFactoryUtil.SetIString(dataObject, (uint)tag, str);
+				DataItemsFactoryUtil.SetIString(dataObject, tag, str);
 			else
-				dataObject.SetAttributeNoValue((uint)tag, 15, -1);
+				dataObject.SetAttributeNoValue(tag, 15, -1);
 		}
 
 		protected internal static void SetDT(IDataObject dataObject, uint tag, DateTimeUtil dt)

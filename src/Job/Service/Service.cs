@@ -132,14 +132,14 @@ namespace Zentevik.EvvaVex.Private.Base.Job.Service
 				// firing code reads a consistent handler list.
 				lock (this)
 				{
-					eventHandler = (Zentevik.EvvaVex.Public.Interfaces.Job.Service.ServiceStatusEventHandler)(eventHandler) + value;
+					eventHandler = eventHandler + value;
 				}
 			}
 			remove
 			{
 				lock (this)
 				{
-					eventHandler = ((Zentevik.EvvaVex.Public.Interfaces.Job.Service.ServiceStatusEventHandler)(eventHandler)) - value;
+					eventHandler = eventHandler - value;
 				}
 			}
 		}
