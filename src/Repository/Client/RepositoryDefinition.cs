@@ -284,40 +284,33 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             typeDefinition.ObjectType = "Root";
             typeDefinition.ColumnTags = null;
             // Root has no columns of its own; it only names Patient as its child type.
-            string[] st1 = new string[1] { "Patient" };
-            typeDefinition.RowTypes = st1;
+            typeDefinition.RowTypes = new string[1] { "Patient" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOPatientObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Patient";
-            string[] st1 = new string[2] { "DICOM_PATIENT_NAME", "DICOM_PATIENT_ID" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_PATIENT_NAME", "DICOM_PATIENT_ID" };
             // Patient lists Study as its row type.
-            string[] st2 = new string[1] { "Study" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[1] { "Study" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOStudyObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Study";
-            string[] st1 = new string[4] { "DICOM_STUDY_ID", "DICOM_STUDY_DATE", "DICOM_STUDY_TIME", "DICOM_STUDY_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "Series" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[4] { "DICOM_STUDY_ID", "DICOM_STUDY_DATE", "DICOM_STUDY_TIME", "DICOM_STUDY_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "Series" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSeriesObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Series";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
             // A series lists both presentation states and images as children.
-            string[] st2 = new string[2] { "PresentationState", "Image" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[2] { "PresentationState", "Image" };
             return typeDefinition;
         }
 
@@ -325,10 +318,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "MRSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[7] { "MRImage", "EnhancedMRImage", "EnhancedSpectroscopy", "RawData", "RawInsideMR", "EncapsulatedPDF", "EncapsulatedPDFInsideMR" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[7] { "MRImage", "EnhancedMRImage", "EnhancedSpectroscopy", "RawData", "RawInsideMR", "EncapsulatedPDF", "EncapsulatedPDFInsideMR" };
             return typeDefinition;
         }
 
@@ -336,10 +327,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "GeneralSeries";
-            string[] st4 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st4;
-            string[] st5 = new string[1] { "Foreign" };
-            typeDefinition.RowTypes = st5;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[1] { "Foreign" };
             return typeDefinition;
         }
 
@@ -347,10 +336,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RTSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[4] { "RTDose", "RTPlan", "RTStructureSet", "RTBeamsTreatmentRecord" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[4] { "RTDose", "RTPlan", "RTStructureSet", "RTBeamsTreatmentRecord" };
             return typeDefinition;
         }
 
@@ -358,32 +345,26 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RawData";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
             // Leaf types name themselves as row type, so asking for children of a leaf returns the
             // same type.
-            string[] st2 = new string[1] { "RawData" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[1] { "RawData" };
             return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTDoseObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RTDose";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "RTDose" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "RTDose" };
             return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTPlanObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RTPlan";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "RTPlan" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "RTPlan" };
             return typeDefinition;
         }
 
@@ -391,20 +372,16 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RTStructureSet";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "RTStructureSet" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "RTStructureSet" };
             return typeDefinition;
         }
         private static TypeDefinition CreatePMSRTBeamsTreatmentRecordObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "RTBeamsTreatmentRecord";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "RTBeamsTreatmentRecord" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "RTBeamsTreatmentRecord" };
             return typeDefinition;
         }
 
@@ -412,20 +389,16 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "SpatialRegistrationSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "SpatialRegistration" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[1] { "SpatialRegistration" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSpatialRegistrationObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "SpatialRegistration";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "SpatialRegistration" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "SpatialRegistration" };
             return typeDefinition;
         }
 
@@ -434,30 +407,24 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "PresentationState";
-            string[] st1 = new string[2] { "DICOM_CONTENT_LABEL", "DICOM_PRESENTATION_CREATION_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "PresentationState" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_CONTENT_LABEL", "DICOM_PRESENTATION_CREATION_DATE" };
+            typeDefinition.RowTypes = new string[1] { "PresentationState" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOImageObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Image";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "Image" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "Image" };
             return typeDefinition;
         }
         private static TypeDefinition CreatePMSMRImageObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "MRImage";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "MRImage" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "MRImage" };
             return typeDefinition;
         }
 
@@ -465,11 +432,9 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "MFImage";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
             // Multiframe images are the only image type here whose children are Frame objects.
-            string[] st2 = new string[1] { "Frame" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[1] { "Frame" };
             return typeDefinition;
         }
 
@@ -477,10 +442,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Foreign";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "Foreign" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "Foreign" };
             return typeDefinition;
         }
 
@@ -488,42 +451,34 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Frame";
-            string[] st1 = new string[1] { "PIIM_FRAME_NUMBER" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "Frame" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[1] { "PIIM_FRAME_NUMBER" };
+            typeDefinition.RowTypes = new string[1] { "Frame" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOEnhancedSpectroscopyObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "EnhancedSpectroscopy";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "SpectroscopyFrame" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID" };
+            typeDefinition.RowTypes = new string[1] { "SpectroscopyFrame" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOSpectroscopyFrameObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "SpectroscopyFrame";
-            string[] st1 = new string[1] { "PIIM_FRAME_NUMBER" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[1] { "PIIM_FRAME_NUMBER" };
             // Spectroscopy goes three levels deep: EnhancedSpectroscopy to SpectroscopyFrame to
             // Voxel.
-            string[] st2 = new string[1] { "Voxel" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[1] { "Voxel" };
             return typeDefinition;
         }
         private static TypeDefinition CreateDORLELIOVoxelObject()
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "Voxel";
-            string[] st1 = new string[1] { "PIIM_VOXEL_NUMBER" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "Voxel" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[1] { "PIIM_VOXEL_NUMBER" };
+            typeDefinition.RowTypes = new string[1] { "Voxel" };
             return typeDefinition;
 
         }
@@ -572,10 +527,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "VolumeDefinition";
-            string[] st1 = new string[2] { "PIIM_VOLUME_DEFINITION_NUMBER","PIIM_VOLUME_SLICES" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "VolumeDefinition" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[2] { "PIIM_VOLUME_DEFINITION_NUMBER","PIIM_VOLUME_SLICES" };
+            typeDefinition.RowTypes = new string[1] { "VolumeDefinition" };
             return typeDefinition;
         }
 
@@ -586,10 +539,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             // Object type is VolumeSeries, and this is the name other types must use to refer to
             // it.
             typeDefinition.ObjectType = "VolumeSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "VolumeSet" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[1] { "VolumeSet" };
             return typeDefinition;
         }
 
@@ -597,10 +548,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "EmbeddedDocumentSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "EmbeddedDocument" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[1] { "EmbeddedDocument" };
             return typeDefinition;
         }
 
@@ -608,10 +557,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "EncapsulatedPDFSeries";
-            string[] st1 = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "EncapsulatedPDF" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[5] { "DICOM_SERIES_NUMBER", "DICOM_MODALITY", "DICOM_SERIES_INSTANCE_UID", "DICOM_STUDY_ID", "DICOM_STUDY_DATE" };
+            typeDefinition.RowTypes = new string[1] { "EncapsulatedPDF" };
             return typeDefinition;
         }
 
@@ -619,12 +566,10 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "VolumeSet";
-            string[] st1 = new string[2] { "DICOM_INSTANCE_CREATION_DATE", "DICOM_SOP_INSTANCE_UID" };
-            typeDefinition.ColumnTags = st1;
+            typeDefinition.ColumnTags = new string[2] { "DICOM_INSTANCE_CREATION_DATE", "DICOM_SOP_INSTANCE_UID" };
             // A volume set's children are VolumeDefinition objects, which in turn list themselves
             // as row type.
-            string[] st2 = new string[1] { "VolumeDefinition" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.RowTypes = new string[1] { "VolumeDefinition" };
             return typeDefinition;
         }
 
@@ -633,10 +578,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "EmbeddedDocument";
-            string[] st1 = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "EmbeddedDocument" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
+            typeDefinition.RowTypes = new string[1] { "EmbeddedDocument" };
             return typeDefinition;
         }
 
@@ -644,10 +587,8 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         {
             TypeDefinition typeDefinition = new TypeDefinition();
             typeDefinition.ObjectType = "EncapsulatedPDF";
-            string[] st1 = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
-            typeDefinition.ColumnTags = st1;
-            string[] st2 = new string[1] { "EncapsulatedPDF" };
-            typeDefinition.RowTypes = st2;
+            typeDefinition.ColumnTags = new string[4] { "DICOM_INSTANCE_NUMBER", "DICOM_SOP_INSTANCE_UID", "DICOM_DOCUMENT_TITLE", "DICOM_MIME_TYPE_OF_ENCAPSULATED_DOCUMENT" };
+            typeDefinition.RowTypes = new string[1] { "EncapsulatedPDF" };
             return typeDefinition;
         }
 
