@@ -354,14 +354,14 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
                             {
 
                                 CheckCount(byteStream, offset, size, 1);
-                                byte[] rentVals = new byte[size];
+                                byte[] bulkBytes = new byte[size];
                                 for (long j = 0; j < size; j++)
                                 {
-                                    rentVals[j] = byteStream[offset];
+                                    bulkBytes[j] = byteStream[offset];
                                     offset++;
                                 }
                                 IBulkData bulk = new BulkData();
-                                ((IBulkDataMemory)bulk).Init(rentVals);
+                                ((IBulkDataMemory)bulk).Init(bulkBytes);
                                 values[i] = bulk;
                             }
                         }
