@@ -144,6 +144,17 @@ namespace Security.Tests
                 Assert.Equal(Sub(data, 20, 40), Sub(read, 20, 40));
                 input.Close();
 
+                // Disposed while in its first bulk, an explicitly closing vector closes the last bulk too.
+                BulkDataStream head = new BulkDataStream();
+                head.Init(new RandomAccessFileByteInputStream(file), 20, true);
+                BulkDataStream tail = new BulkDataStream();
+                tail.Init(new RandomAccessFileByteInputStream(file), 40, true);
+                BulkDataVectorStream partly = new BulkDataVectorStream();
+                partly.Init(new ArrayList { head, tail }, true);
+                Assert.Equal(5, partly.ReadNext(5, 5, ref read, 0, out atEnd));
+                partly.Dispose();
+                Assert.Equal(0, tail.ReadNext(0, 40, ref read, 0, out atEnd));
+
                 // A stream bulk read into native memory at an offset.
                 BulkDataStream third = new BulkDataStream();
                 third.Init(new RandomAccessFileByteInputStream(file), 60, true);

@@ -112,7 +112,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 
 					if (currentBulk == null) return;
 
-					while (vectorIndex != bulkVector.Count - 1)
+					while (vectorIndex < bulkVector.Count)
 					{
 						if (explicitClose && currentBulk is IIOControl)
 						{
@@ -149,7 +149,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
 								vectorIndex++;
 							}
 						}
-						SetCurrentBulk(this[vectorIndex]);
+						SetCurrentBulk(vectorIndex < bulkVector.Count ? this[vectorIndex] : null);
 					}
 				}
 			} // lock (..
