@@ -215,6 +215,35 @@ namespace Zentevik.EvvaVex.Tests
       client.Close();
     }
 
+    [Fact]
+    public void CloseUnhooksTheListenersFromTheRepositorysEvents()
+    {
+      UpdatingRepository repository = new UpdatingRepository(Open().RepositoryConnection);
+      RepositoryClient client = new OwnRepositoryClient(repository);
+      Assert.True(client.Open());
+      client.RepositoryUpdated += sender => { };
+      Assert.True(repository.Hooked);
+      client.Close();
+      Assert.False(repository.Hooked);
+    }
+
+    private sealed class UpdatingRepository : Public.Interfaces.DataAccess.Repository.IDataRepository, Private.Interfaces.DataAccess.Repository.Client.IRepositoryUpdatedEvent
+    {
+      private readonly Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection connection;
+      public UpdatingRepository(Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection connection) { this.connection = connection; }
+      public event Private.Interfaces.DataAccess.Repository.Client.RepositoryUpdatedEventHandler RepositoryUpdated;
+      public bool Hooked { get { return RepositoryUpdated != null; } }
+      public void Init(IDataObject initializationData) { }
+      public Public.Interfaces.DataAccess.Repository.IDataRepositoryConnection ConnectToRepository() { return connection; }
+    }
+
+    private sealed class OwnRepositoryClient : RepositoryClient
+    {
+      private readonly Public.Interfaces.DataAccess.Repository.IDataRepository repository;
+      public OwnRepositoryClient(Public.Interfaces.DataAccess.Repository.IDataRepository repository) : base((IRepositoryDefinition) null) { this.repository = repository; }
+      public override Public.Interfaces.DataAccess.Repository.IDataRepository DataRepository { get { return repository; } }
+    }
+
     private sealed class PassOnSettings : Private.Interfaces.Config.Setting.ITransferSettings
     {
       public bool ProcessImages;

@@ -411,14 +411,10 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
             }
             if (connection != null)
             {
-                // Event forwarding is torn down here only when no data repository is held.
-                // ClearEvents reads the event sources through GetMediaEvents and
-                // GetRepositoryUpdatedEvent, and those prefer DataRepository, so this runs before
-                // dataRepository is cleared further down.
-                if (dataRepository == null)
-                {
-                    ClearEvents();
-                }
+                // Event forwarding is torn down here. ClearEvents reads the event sources through
+                // GetMediaEvents and GetRepositoryUpdatedEvent, and those prefer DataRepository, so
+                // this runs before dataRepository is cleared further down.
+                ClearEvents();
                 // The closing flag is true only when the close comes from the connection's own
                 // ClosingConnection event. In that case the connection is not told to close again,
                 // and only this client's reference to it is dropped.
