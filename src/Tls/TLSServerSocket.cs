@@ -73,8 +73,8 @@ namespace Zentevik.EvvaVex.Private.Base.Tls
 			System.UIntPtr tlsSocketHandle = System.UIntPtr.Zero;
 			try
 			{
-				// Exceptions are swallowed, so a failed accept leaves the handle zero and none of
-				// the checks below match it.
+				// Exceptions are swallowed; a failed accept leaves the handle zero, which is
+				// reported below as an invalid socket.
 				tlsSocketHandle = NativeTLS.tls_native_accept( tlsServerSocketHandle );
 				// The peer name and the cipher are read from the listening handle, so they reflect
 				// the most recent negotiation there.
@@ -89,7 +89,7 @@ namespace Zentevik.EvvaVex.Private.Base.Tls
 			{
 				throw new TLSException( "Negotiation error" );
 			}
-			else if ( NativeTLS.TLSInvalidSocket == rslt )
+			else if ( NativeTLS.TLSInvalidSocket == rslt || 0 == rslt )
 			{
 				throw new TLSSocketException( "Invalid socket" );
 			}
