@@ -256,14 +256,18 @@ public class TLSSocket : Socket
     }
 
     /// <summary>
-    /// This hides rather than overrides the base Close, so a call through a Socket reference skips
-    /// the native close.
+    /// This hides the base Close, which is not virtual; a call through a Socket reference reaches
+    /// the native close through Dispose.
     /// </summary>
     public void Close()
     {
         // Only -16 and -1 are treated as failures; any other return value counts as a successful
         // close.
         int retVal = NativeTLS.tls_native_closesocket(tlsSocketHandle);
+        // The handle is cleared and the base socket released before the result is checked, so
+        // both happen even when Close throws.
+        tlsSocketHandle = 0;
+        base.Close();
         switch (retVal)
         {
             case -16:
@@ -275,6 +279,19 @@ public class TLSSocket : Socket
                 throw new TLSSocketException("Socket error");
             }
         }
+    }
+
+    /// <summary>
+    /// Disposing through the base Socket also closes the native handle.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && tlsSocketHandle != 0)
+        {
+            NativeTLS.tls_native_closesocket(tlsSocketHandle);
+            tlsSocketHandle = 0;
+        }
+        base.Dispose(disposing);
     }
 
     public virtual string PeerAddress

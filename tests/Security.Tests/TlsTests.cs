@@ -114,8 +114,11 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal(reported, accepted.GetCipherAlgorithm());
 
       client.Close();
+      Assert.Throws<ObjectDisposedException>(() => ((Socket) client).Available);
       Assert.Equal(0, accepted.InputStream.Read(new byte[1], 0, 1));
-      accepted.Close();
+      // Disposed as a Socket, the accepted socket closes its native connection too.
+      ((Socket) accepted).Dispose();
+      Assert.Throws<TLSSocketException>(() => accepted.Close());
       server.Close();
       Assert.Throws<TLSSocketException>(() => client.Close());
     }
