@@ -1500,8 +1500,7 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
                             DropInMemory();
                             Log.LogWarning(LogEvent.bulkDataRandomProblem, "In Callback, Failure during decompression");
                         }
-
-                        if (managedMemoryBulk == null)
+                        else if (managedMemoryBulk == null)
                         {
                             plainMemoryBulk = decompressedMemoryBulk;
                         }
@@ -1804,11 +1803,10 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Bulk
             int numDecompressed
                 = decompressor.Decompress(compressedStream, checked((int)compressedLength), ref decompressedStream, 0);
 
-            // A short decompression is only logged. The returned buffer may then contain stale
-            // cache bytes beyond numDecompressed.
+            // A short decompression is fatal, as in the DICOM path.
             if (numDecompressed != length)
             {
-                Log.LogWarning(LogEvent.bulkDataRandomProblem, "In DecompressFromStreamToBuffer, Failure during decompression");
+                Fatal("In DecompressFromStreamToBuffer, Failure during decompression");
             }
 
             ByteArrayCacheLargeEnough.Cache.Free(ref compressedStream);
