@@ -77,9 +77,12 @@ namespace Zentevik.EvvaVex.Tests
     public void NestedXmlClassAndTwoLevelExtension()
     {
       // A Class nested in a Class keeps the outer class open for the Module after it; a
-      // dictionary extending an extension replays the base files before the extension's.
+      // dictionary extending an extension replays the base files, a nested index among them,
+      // before the extension's.
       string dir = TempDir(
-        "idx.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = T\nc.xml\n",
+        "idx.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = T\nc.xml\nsub.apf\n",
+        "sub.apf", "DORLELIOModelVersion = 1\nProductGroup = T\nProductModelVersion = S\ns.dad\n",
+        "s.dad", "Nested { 0013,1020 dicomVR = LO dicomVM = 1 }\n",
         "c.xml", "<Dictionary><Attribute Name=\"Note\" Tag=\"0x00204000\" DICOMVR=\"LT\" Multiplicity=\"1\" MaxMultiplicity=\"1\"/>"
           + "<Module Name=\"M2\"><Attribute Name=\"Note\" Mandatoriness=\"3\" Queryable=\"0\"/></Module>"
           + "<Class Name=\"Item\"/>"
@@ -97,6 +100,7 @@ namespace Zentevik.EvvaVex.Tests
         Assert.Equal(-1, ((IDataAttributeDefinitionModify)e1[0x00204000]).MaxMultiplicity);
         Assert.Equal(-1, ((IDataAttributeDefinitionModify)e2[0x00204000]).MaxMultiplicity);
         Assert.Equal("Extra", e2[0x00131010].Name);
+        Assert.Equal("Nested", e2[0x00131020].Name);
       }
       finally
       {

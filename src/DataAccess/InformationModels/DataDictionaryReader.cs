@@ -217,8 +217,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
         }
 
         /// <summary>
-        /// Base files are read again with no search paths or fallback assembly, so each location
-        /// has to open its own stream.
+        /// Base files are read again with no fallback assembly, so each location has to open its
+        /// own stream.
         /// </summary>
         public static void ReadBaseDefinitions(DataDictionaryBuilder dictionaryBuilder, ResourceLocation[] fileLocations)
         {
@@ -247,8 +247,8 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
                     throw new FailException(logMessage, ex);
                 }
 
-                // A nested .apf here would be searched with a null search path.
-                ReadAndCloseStream(dictionaryBuilder, stream, fileName, null, null);
+                // A nested .apf here is searched for, with its own files, where it was found.
+                ReadAndCloseStream(dictionaryBuilder, stream, fileName, resourceLocation.SearchPath, null);
             }
 
             StopTiming(ref timing, "ReadBaseDefinitions() takes ");

@@ -28,6 +28,15 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.InformationModels
             }
         }
 
+        /// <summary>The directory the file was found in ("" for an absolute name), or null.</summary>
+        public string SearchPath
+        {
+            get
+            {
+                return baseLocation == null ? null : baseLocation.Path;
+            }
+        }
+
         /// <summary>Opens the file again at its location; throws InitializationException when it is gone.</summary>
         public System.IO.Stream ResourceAsStream
         {
