@@ -291,6 +291,7 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
             // Eject runs in a fixed order: lock, dismount, allow removal, then eject. The physical
             // eject is tried only once the volume is dismounted, so a failed lock or dismount
             // leaves the media in place.
+            bool ejectFailed = false;
             if(doEject == true)
             {
                 if(LockDevice( handle) == true)
@@ -306,16 +307,18 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
                     }
                     else
                     {
-                        // Failures here only feed the debug message and do not throw, so a failed
-                        // eject or load is silent to the caller.
+                        // A failed lock or dismount is thrown once the handle is closed; a failed
+                        // load only feeds the debug message.
                         long errorCode = GetLastError();
                         sbInformation.Append("could not be Ejected. Additional Error:" + FormErrorMessage(errorCode));
+                        ejectFailed = true;
                     }
                 }
                 else
                 {
                     long errorCode = GetLastError();
                     sbInformation.Append("could not be Ejected. Additional Error:" + FormErrorMessage(errorCode));
+                    ejectFailed = true;
                 }
             }
             else // just load
@@ -333,6 +336,11 @@ namespace Zentevik.EvvaVex.Private.Base.FileRepository
                                       + FormErrorMessage(errorCode);
                 Log.LogNonRecoverableError(LogEvent.mediaAccess, errorMessage);
                 throw new IOException(errorMessage);
+            }
+            if(ejectFailed)
+            {
+                Log.LogNonRecoverableError(LogEvent.mediaAccess, sbInformation.ToString());
+                throw new IOException(sbInformation.ToString());
             }
         }
 

@@ -139,6 +139,8 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal(drive.TotalSize, admin.AdminCapacity);
       Assert.InRange(admin.AdminFree, 100F * drive.AvailableFreeSpace / drive.TotalSize - 1, 100F * drive.AvailableFreeSpace / drive.TotalSize + 1);
       Assert.Equal(0L, admin.BulkCapacity);
+      // The home's device cannot be dismounted, so ejecting it fails.
+      Assert.Throws<IOException>(() => FileDeviceAccessor.EjectDevice(dir));
     }
 
     [Fact]
