@@ -124,6 +124,25 @@ namespace Zentevik.EvvaVex.Tests
     }
 
     [Fact]
+    public void XmlBulkSideFileTakesAFreeNameWhenAllMillisecondNamesExist()
+    {
+      string dir = Directory.CreateTempSubdirectory().FullName;
+      try
+      {
+        string prefix = Path.Combine(dir, "out");
+        for (int ms = 0; ms < 1000; ms++) File.Create(prefix + ".bulk." + ms).Dispose();
+        DataObjectToXMLStreamer xml = new DataObjectToXMLStreamer { BulkDataPrefix = prefix };
+        xml.WriteBulkValues(true);
+        Assert.True(System.Threading.Tasks.Task.Run(() => xml.WriteHierarchicalDataObject(new StringWriter(), Tree())).Wait(10000));
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(prefix + ".bulk.1000"));
+      }
+      finally
+      {
+        Directory.Delete(dir, true);
+      }
+    }
+
+    [Fact]
     public void XmlPersistentObjectNeedsRoid()
     {
       string xml = "<PersistentDataObject ObjectType=\"STUDY\"></PersistentDataObject>";

@@ -1298,12 +1298,13 @@ namespace Zentevik.EvvaVex.Private.Base.DataAccess.Streamer
             if (dorlelioRep == (Int32)DorlelioRepresentation.IBULK && bulkDataPrefix != null)
             {
                 /// create unique name
+                int suffix = DateTime.Now.Millisecond;
                 do
                 {
                     // The name is the prefix plus ".bulk." plus the current millisecond (0 to
-                    // 999), for example "out.bulk.417". The loop retries until the name is not an
+                    // 999), for example "out.bulk.417", counted up until the name is not an
                     // existing file.
-                    bulkFileName = BulkDataPrefix + ".bulk." + DateTime.Now.Millisecond;
+                    bulkFileName = BulkDataPrefix + ".bulk." + suffix++;
                 }
                 while (File.Exists(bulkFileName));
                 // The INCLUDE attribute carries the side file name, so a reader can find the bulk
