@@ -150,17 +150,32 @@ namespace Zentevik.EvvaVex.Tests
       RepositoryClient client = Open();
       IPersistentDataObject patient = Store(client, "Patient", (IPersistentDataObject) client.Root, 0x00100020, "SIZE");
       IPersistentDataObject series = Store(client, "Series", Store(client, "Study", patient, 0x0020000D, "7.1"), 0x0020000E, "7.1.1");
-      IDataObject image = client.CreateDataObject("Image");
-      // Rows 4, columns 3, 16 bits allocated, 1 sample: 24 bytes of pixels besides the 4096-byte header.
-      uint[] tags = { 0x00280010, 0x00280011, 0x00280100, 0x00280002 };
-      ushort[] values = { 4, 3, 16, 1 };
-      for (int i = 0; i < tags.Length; i++) image.SetUInt16(tags[i], VR.UInt16, VR.NONE, new[] { values[i] });
-      IPersistentDataObject stored;
-      client.StoreObject(image, (IPersistentDataObject) ((IStorableObject) series).OriginalDataObject, out stored);
+      // Rows 4, columns 3: 24 bytes of pixels besides the 4096-byte header.
+      IPersistentDataObject stored = StoreImage(client, series, 4, 3);
 
       Assert.Equal(4096 + 24, client.AccessStorableObjectForROID(stored.ROID).EstimatedSize);
       Assert.Equal(4096, ((IStorableObject) patient).EstimatedSize);
+
+      // A pull of two images of 30000 x 30000 pixels, 1.8 GB each, adds up past 2 GB.
+      IPersistentDataObject big = Store(client, "Series", (IPersistentDataObject) ((IStorableObject) series).Parent, 0x0020000E, "7.1.2");
+      PullClient pull = (PullClient) client.PullClient;
+      pull.SizeEstimationEnabled = true;
+      pull.InitializePull(new[] { StoreImage(client, big, 30000, 30000).ROID, StoreImage(client, big, 30000, 30000).ROID }, false, new PassOnSettings { ProcessImages = true });
+      Assert.Equal(2 * (1800000000L + 4096), pull.EstimatedTotalPullSize);
+      pull.Close();
       client.Close();
+    }
+
+    // An image of rows x columns pixels, 16 bits allocated, 1 sample.
+    private static IPersistentDataObject StoreImage(RepositoryClient client, IPersistentDataObject series, ushort rows, ushort columns)
+    {
+      IDataObject image = client.CreateDataObject("Image");
+      uint[] tags = { 0x00280010, 0x00280011, 0x00280100, 0x00280002 };
+      ushort[] values = { rows, columns, 16, 1 };
+      for (int i = 0; i < tags.Length; i++) image.SetUInt16(tags[i], VR.UInt16, VR.NONE, new[] { values[i] });
+      IPersistentDataObject stored;
+      client.StoreObject(image, (IPersistentDataObject) ((IStorableObject) series).OriginalDataObject, out stored);
+      return stored;
     }
 
     [Fact]

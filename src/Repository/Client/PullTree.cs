@@ -882,19 +882,19 @@ namespace Zentevik.EvvaVex.Private.Base.Repository.Client
         /// <summary>
         /// Assumes that every leaf in the group has the same type and size as the first one. Each
         /// leaf also gets estimatedHeaderSize bytes on top. For example, 10 images of 512x512 at 2
-        /// bytes each is 10*524288 + 10*4096 = 5283840. The arithmetic is done in int, so large
-        /// groups can overflow.
+        /// bytes each is 10*524288 + 10*4096 = 5283840. The arithmetic is done in long, so groups
+        /// over 2 GB add up too.
         /// </summary>
-        private int GetEstimatedLeavesSize(IList leafList)
+        private long GetEstimatedLeavesSize(IList leafList)
         {
             if (leafList.Count == 0)
             {
                 return 0;
             }
-            int totalSize = 0;
+            long totalSize = 0;
             try
             {
-                int nrOfLeaves = leafList.Count;
+                long nrOfLeaves = leafList.Count;
                 IDataObject firstLeaf = (IDataObject)leafList[0];
                 if (MultiFrameUtils.IsMultiFrameImage(firstLeaf) || MultiFrameUtils.IsEnhancedSpectroscopy(firstLeaf))
                 {
