@@ -105,6 +105,17 @@ namespace Zentevik.EvvaVex.Tests
       Assert.Equal(CompareResult.Equal, Compare(obj, copy));
       ((IDoubleArray) copy.GetAttributeValue(0x00111002))[2] = 4.0;
       Assert.Equal(CompareResult.Less, Compare(obj, copy));
+
+      // Initialized from null, an array value has no room, and its copy neither.
+      SingleArrayAttributeValue noSingles = new SingleArrayAttributeValue();
+      DoubleArrayAttributeValue noDoubles = new DoubleArrayAttributeValue();
+      UInt32ArrayAttributeValue noUInts = new UInt32ArrayAttributeValue();
+      noSingles.InitFrom(null);
+      noDoubles.InitFrom(null);
+      noUInts.InitFrom(null);
+      Assert.Equal(0, ((ISingleArray) noSingles.Copy()).Capacity);
+      Assert.Equal(0, ((IDoubleArray) noDoubles.Copy()).Capacity);
+      Assert.Equal(0, ((IUInt32Array) noUInts.Copy()).Capacity);
     }
 
     [Fact]
