@@ -23,7 +23,8 @@ namespace Zentevik.EvvaVex.Private.Interfaces.DataAccess.Bulk
 
         /// <summary>
         /// The frame offsets of the basic offset table (relative to the first fragment), or null when it is
-        /// empty; offset is the stream offset of the first fragment and length the total encapsulated length.
+        /// empty; offset is the stream offset of the first fragment and length the stream offset where the
+        /// fragments end.
         /// </summary>
         long[] BasicOffsetTable(out long offset, out long length);
 
