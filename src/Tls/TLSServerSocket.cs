@@ -64,6 +64,10 @@ namespace Zentevik.EvvaVex.Private.Base.Tls
 				// Codes not listed here fall through and the handle is kept as if valid.
 				throw new TLSSocketException( "Invalid socket" );
 			}
+			else if ( NativeTLS.TLSSocketAddressInUse == rslt )
+			{
+				throw new TLSSocketException( "Socket error: Address in use", rslt );
+			}
 
 		}
 

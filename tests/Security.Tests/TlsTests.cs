@@ -157,6 +157,13 @@ namespace Zentevik.EvvaVex.Tests
     {
       var e = Assert.Throws<TLSSocketException>(() => Client("client", AuthENCR, Cipher, FreePort(), false));
       Assert.Equal(NativeTLS.TLSSocketConRefused, e.Reason);
+
+      // A second server on a port that is listened on already is refused too.
+      int port = FreePort();
+      TLSServerSocket server = Server("localhost", AuthENCR, Cipher, port, false);
+      e = Assert.Throws<TLSSocketException>(() => Server("localhost", AuthENCR, Cipher, port, false));
+      Assert.Equal(NativeTLS.TLSSocketAddressInUse, e.Reason);
+      server.Close();
     }
   }
 }
